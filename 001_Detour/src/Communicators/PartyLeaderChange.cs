@@ -1,0 +1,79 @@
+namespace Detour.Communicators
+{
+    public class PartyLeaderChange : Communicator
+    {
+        public override string ToString()
+        {
+            return "PartyLeaderChange:Communicator";
+        }
+
+        public static ushort Id
+        {
+            get
+            {
+                return 5;
+            }
+        }
+
+        public override ushort GetClientToServerId()
+        {
+            return Id;
+        }
+
+
+        public override void TellHostImpl(Player p, params object[] args)
+        {
+            var player = args[0] as Player;
+            ThePacketWriter.Write(player.GamerTag);
+        }
+
+        public override void ProcessTellHostImpl()
+        {
+            var gamertag = ThePacketReader.ReadString();
+
+            var NewPartyLeadersPlayer = Gm.FindPlayerByGamerTag(gamertag);
+            if (NewPartyLeadersPlayer == null)
+            {
+                return;
+            }
+
+            Broadcast(NewPartyLeadersPlayer);
+        }
+
+        public override void BroadcastImpl(Player p, params object[] args)
+        {
+            ThePacketWriter.Write(p.GamerTag);
+        }
+
+
+
+        public override void ReceiveImpl(NetFacade.IGamer n)
+        {
+            var gamertag = ThePacketReader.ReadString();
+            foreach (var p in Gm.Players)
+                p.IsPartyLeader = false;
+
+            var NewPartyLeader = Gm.FindPlayerByGamerTag(gamertag);
+            if (NewPartyLeader == null)
+                 return;
+
+            NewPartyLeader.IsPartyLeader = true;
+
+
+            if (NewPartyLeader.IsLocal)
+                Gm.IsLobbyHost = true;
+            else
+                Gm.IsLobbyHost = false;
+
+            global::Detour.Screens.LobbyLocal.Singelton.SetupMenuItems();
+            global::Detour.Screens.LobbyRanked.Singelton.SetupMenuItems();
+            global::Detour.Screens.LobbySystemLink.Singelton.SetupMenuItems();
+            global::Detour.Screens.LobbyXboxLive.Singelton.SetupMenuItems();
+
+            // updates our display of the party leader's name
+            NetFacade.SteamLinkHook.SteamLink_Matchmaking_SetLobbyData(NetFacade.SteamLinkHook.SteamLobbyID, "name", NetFacade.SteamLinkHook.SH.GetLocalUserGamertag());
+
+        }
+
+    }
+}

@@ -1,0 +1,126 @@
+using System;
+using Microsoft.Xna.Framework;
+using Detour.NetFacade;
+using Detour.Screens;
+using Detour.GamePlay;
+using Detour.Network;
+using Detour.Screens.Menus;
+
+namespace Detour.Communicators
+{
+    /// <summary>
+    /// Server --> Client
+    /// to sync launching a truck in tower defense mode
+    /// </summary>
+    public class TruckLaunchedTurretMode : Communicator
+    {
+
+        public override String ToString()
+        {
+            return "TruckLaunchedTurretMode:Communicator";
+        }
+
+        public static ushort Id
+        {
+            get
+            {
+                const ushort CommId = 54;
+                return CommId;
+            }
+        }
+
+        public override ushort GetClientToServerId()
+        {
+            return Id;
+        }
+
+        public override bool ValidateTellHost(Player p, params object[] args) { return true; }
+
+        #region Implementations
+
+        public override void TellHostImpl(Player p, params object[] args)
+        {
+            throw new NotSupportedException();
+        }
+        public override void ProcessTellHostImpl()
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void BroadcastImpl(Player p, params object[] args)
+        {
+            int xBoardOffset = (int)args[0];
+            int yBoardOffset = (int)args[1];
+            int RowsScrolled = (int)args[2];
+            float v1 = (float)args[3];
+            float v2 = (float)args[4];
+            Player.PlayerThemeType thm = (Player.PlayerThemeType) args[5];
+            float TheScale = (float) args[6];
+            int TruckID = (int)args[7];
+
+            WriteGamerTag(p);
+            ThePacketWriter.Write((byte)(xBoardOffset));
+            ThePacketWriter.Write((byte)(yBoardOffset));
+            ThePacketWriter.Write(RowsScrolled);
+            ThePacketWriter.Write(v1);
+            ThePacketWriter.Write(v2);
+            ThePacketWriter.Write((byte)((int)thm));
+            ThePacketWriter.Write(TheScale);
+            ThePacketWriter.Write(TruckID);
+            ThePacketWriter.Write(p.Coins);
+        }
+
+        public override void ReceiveImpl(IGamer n)
+        {
+            String GamerTag = ThePacketReader.ReadString();
+            
+            int xBoardOffset = (int)ThePacketReader.ReadByte();
+            int yBoardOffset = (int)ThePacketReader.ReadByte();
+            
+            int RowsScrolled = ThePacketReader.ReadInt32();
+            float v1 = (float)ThePacketReader.ReadSingle();
+            float v2 = (float)ThePacketReader.ReadSingle();
+            Player.PlayerThemeType thm = (Player.PlayerThemeType)ThePacketReader.ReadByte();
+            float TheScale = (float)ThePacketReader.ReadSingle();
+            int TruckID = (int)ThePacketReader.ReadInt32();
+
+            float Coins = (float)ThePacketReader.ReadSingle();
+
+
+            DetourBase.Gm.ALocalGamer.Coins = Coins;
+
+            int RowsMine = (RowsScrolled - DetourBase.Sc.TotalRowsScrolled);
+            if (DetourBase.Sc.IsOffBoard(xBoardOffset, yBoardOffset + RowsMine))
+            {
+                return;
+            }
+
+            Tile StartTile = DetourBase.Sc.Board[yBoardOffset + RowsMine][xBoardOffset];
+            
+            if (!DetourBase.Gm.IsLeaderBox)
+            {
+                Truck v = new Truck(null, new Point(xBoardOffset, yBoardOffset),
+                                    Player.BoardSideType.West, thm);
+                v.Rotation.X = 0.0f;
+                v.Rotation.Y = Tile.ONEEIGHTY;
+                v.Rotation.Z = 0.0f;
+                v.Velocity.X = -v1;
+                v.Velocity.Y = 0.0f;
+                v.Velocity.Z = 0.0f;
+                v.Shields = v2;
+                v.LocationWorld.Y -= 20.0f;
+                v.Skin = thm;
+                v.TheScale = TheScale;
+
+                foreach (Player p in DetourBase.Gm.Players)
+                {
+                    p.ScenarioVehicleStateChanged(v);
+                }
+
+                DetourBase.Gm.TowerAI.Trucks.Add(v);
+            }
+            return;
+        }
+        #endregion
+    }
+}
