@@ -4,11 +4,8 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using System.Runtime.InteropServices;
-using Microsoft.Xna.Framework.Media;
 using PalmEngine.Particles;
-using PalmEngine.Physics;
 
-using UpperCuboid = PalmEngine.Physics.Cuboid;
 
 namespace PalmEngine
 {

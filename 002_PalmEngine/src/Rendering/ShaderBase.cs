@@ -1,9 +1,8 @@
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
-using PalmEngine.Animation;
 
-using Light = PalmEngine.Rendering.Scene.LightSolid;
+using Light = PalmEngine.Rendering.Light;
 
 namespace PalmEngine.Rendering
 {
