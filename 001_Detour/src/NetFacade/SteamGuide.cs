@@ -6,7 +6,7 @@ namespace Detour.NetFacade {
         public static SteamGuide SGuide = null;
         
         public SteamGuide(){
-
+            SGuide = this;
         }
         
         public bool IsVisible {
@@ -18,6 +18,12 @@ namespace Detour.NetFacade {
             get {
                 return false;
             }
+        }
+        // The Steam overlay draws itself over the game; the game has nothing to show or hide.
+        public void ShowGuide() {
+        }
+        public string UnShowGuide() {
+            return null;
         }
     }
 }
