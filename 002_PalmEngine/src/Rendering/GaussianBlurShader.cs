@@ -92,7 +92,7 @@ namespace PalmEngine.Rendering
             // blending over it.
             spriteBatch.Begin(SpriteBlendMode.None);
             
-            spriteBatch.Draw(target.GetTexture(), Vector2.Zero, Color.White);
+            spriteBatch.Draw(target.GetTexture(), Vector2.Zero, Microsoft.Xna.Framework.Graphics.Color.White);
             spriteBatch.End();
         }
 
@@ -149,7 +149,7 @@ namespace PalmEngine.Rendering
             effect.Begin();
             effect.CurrentTechnique.Passes[0].Begin();
 
-            spriteBatch.Draw(texture, position, Color.White);
+            spriteBatch.Draw(texture, position, Microsoft.Xna.Framework.Graphics.Color.White);
             
             spriteBatch.End();
             effect.CurrentTechnique.Passes[0].End();

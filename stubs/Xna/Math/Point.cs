@@ -1,0 +1,49 @@
+// Stand-in for XNA 3.1: Point.
+using System;
+using System.Globalization;
+
+namespace Microsoft.Xna.Framework
+{
+	[Serializable]
+	public struct Point : IEquatable<Point>
+	{
+		public int X;
+		public int Y;
+
+		public Point(int x, int y)
+		{
+			X = x;
+			Y = y;
+		}
+
+		public static bool operator ==(Point a, Point b)
+		{
+			return a.X == b.X && a.Y == b.Y;
+		}
+
+		public static bool operator !=(Point a, Point b)
+		{
+			return !(a == b);
+		}
+
+		public bool Equals(Point other)
+		{
+			return this == other;
+		}
+
+		public override bool Equals(object obj)
+		{
+			return obj is Point && this == (Point)obj;
+		}
+
+		public override int GetHashCode()
+		{
+			return X.GetHashCode() + Y.GetHashCode();
+		}
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.CurrentCulture, "{{X:{0} Y:{1}}}", X, Y);
+		}
+	}
+}
