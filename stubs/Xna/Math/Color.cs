@@ -76,6 +76,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		public byte A
 		{
 			get { return (byte)(packedValue >> 24); }
+			set { packedValue = (packedValue & 0x00FFFFFF) | ((uint)value << 24); }
 		}
 
 		public uint PackedValue
