@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Detour.GamePlay;
-using Detour.Signs;
 
 namespace Detour {
   public class AnnouncementItem {

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using PalmEngine.Rendering;
+using GameTypeType = Detour.Detour.GameTypeType;
 
 
 namespace Detour

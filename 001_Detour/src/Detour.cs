@@ -17,7 +17,6 @@ using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.GamerServices;
 using Detour.Screens;
 using Detour.ScreenComponents;
-using Detour.Audio;
 using Detour.Graphics;
 using Detour.AIRules;
 using System.Runtime.InteropServices;
@@ -1414,7 +1413,7 @@ namespace Detour
             }
             else
             {
-                CurrentScreen.SwitchTo(MainMenu.Singelton);
+                CurrentScreen.SwitchTo(MainMenu.Singelton, this.FindALocalNetworkPlayer());
             }
         }
 
@@ -1654,7 +1653,7 @@ namespace Detour
                             if (lastping > 15)
                             {
                                 Communicators.Communicator.Communicators[(int)Communicators.PlayerLeft.Id].Broadcast(p);
-                                p.LastPingTime = Detour.Gm.Gt.TotalRealTime.TotalSeconds;
+                                p.LastPingTime = Detour.Gt.TotalRealTime.TotalSeconds;
                             }
                         }
                     }
@@ -2541,7 +2540,7 @@ namespace Detour
             #region setup
             GameStartTime = Gt;
             TotalSecondsSinceGameStart = 0.0f;
-            CurrentScreen.SwitchTo(Screens.GameWrapperClient.Singelton, Screens.ScreenBase.ReasonType.GameStart);
+            CurrentScreen.SwitchTo(Screens.GameWrapperClient.Singelton, Screens.ScreenBase.ReasonType.GameStart, ALocalGamer);
             Sc.GameStarted();
             DetourBase.AMgr.GameStarted();
             Announcements.Clear();
@@ -2597,13 +2596,13 @@ namespace Detour
             }
             if (IsTutorial)
             {
-                CurrentScreen.SwitchTo(Screens.Singleplayer.Singelton, Screens.ScreenBase.ReasonType.GameOver);
+                CurrentScreen.SwitchTo(Screens.Singleplayer.Singelton, Screens.ScreenBase.ReasonType.GameOver, ALocalGamer);
                 Gm.ForceAllPlayersToWaitForClearControllerButtons();
                 Gm.ForceAllPlayersToWaitForClearMouseButtons();
             }
             else
             {
-                CurrentScreen.SwitchTo(Screens.MainMenu.Singelton, Screens.ScreenBase.ReasonType.GameOver);
+                CurrentScreen.SwitchTo(Screens.MainMenu.Singelton, Screens.ScreenBase.ReasonType.GameOver, ALocalGamer);
             }
         }
         public bool IsPlaying

@@ -440,37 +440,37 @@ namespace Detour
 
         internal bool IsHeld()
         {
-            if (RightMouse && Gm.IsMouseRightHeld()) return true;
-            if (LeftMouse && Gm.IsMouseLeftHeld()) return true;
-            if (MiddleMouse && Gm.IsMouseMiddleHeld()) return true;
-            if (MouseWheel && Gm.GetMouseScrollDelta() != 0) return true;
+            if (RightMouse && Detour.Gm.IsMouseRightHeld()) return true;
+            if (LeftMouse && Detour.Gm.IsMouseLeftHeld()) return true;
+            if (MiddleMouse && Detour.Gm.IsMouseMiddleHeld()) return true;
+            if (MouseWheel && Detour.Gm.GetMouseScrollDelta() != 0) return true;
 
             if (useGamePad1 && Owner.IsButtonHeld(GamePad1))
             {
                 return true;
             }
 
-            return (Keyboard1 != Keys.None && Gm.IsKeyboardHeld(Keyboard1));
+            return (Keyboard1 != Keys.None && Detour.Gm.IsKeyboardHeld(Keyboard1));
         }
 
         internal bool IsPressed()
         {
-            if (RightMouse && Gm.IsMouseRightClicked())
+            if (RightMouse && Detour.Gm.IsMouseRightClicked())
             {
                 Owner.LastActionWasMouse = true;
                 return true;
             }
-            if (LeftMouse && Gm.IsMouseLeftClicked())
+            if (LeftMouse && Detour.Gm.IsMouseLeftClicked())
             {
                 Owner.LastActionWasMouse = true;
                 return true;
             }
-            if (MiddleMouse && Gm.IsMouseMiddleClicked())
+            if (MiddleMouse && Detour.Gm.IsMouseMiddleClicked())
             {
                 Owner.LastActionWasMouse = true;
                 return true;
             }
-            if (MouseWheel && Gm.GetMouseScrollDelta() != 0)
+            if (MouseWheel && Detour.Gm.GetMouseScrollDelta() != 0)
             {
                 Owner.LastActionWasMouse = true;
                 return true;
@@ -482,7 +482,7 @@ namespace Detour
                return true;
             }
 
-            if ((Keyboard1 != Keys.None && Gm.IsKeyboardPressed(Keyboard1)))
+            if ((Keyboard1 != Keys.None && Detour.Gm.IsKeyboardPressed(Keyboard1)))
             {
                 Owner.LastActionWasMouse = false;
                 return true;

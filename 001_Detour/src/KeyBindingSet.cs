@@ -231,7 +231,7 @@ namespace Detour
                     return base[i].ToDisplayName();
                 }
             }
-            return Detour.Properties.Resources.keyname_none;
+            return global::Detour.Properties.Resources.keyname_none;
         }
 
         internal string ToDisplayName2(bool includeGamePad)
@@ -248,7 +248,7 @@ namespace Detour
                     flag = true;
                 }
             }
-            return Detour.Properties.Resources.keyname_none;
+            return global::Detour.Properties.Resources.keyname_none;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Detour
 
 
 
-        public DetourBase.GameTypeType GameType;
+        public Detour.GameTypeType GameType;
 
         public bool NoPlayer = false;
 
@@ -74,10 +74,10 @@ namespace Detour
             ChooserItem.IconView.ForcedWidth = 128;
             ChooserItem.IconView.ForcedHeight = 128;
 
-            ChooserItem.Add((float)DetourBase.GameTypeType.FreeForAll, "GUI\\gametype_ffa_small", "game_type_freeforall_tooltip", "game_type_freeforall");
-            ChooserItem.Add((float)DetourBase.GameTypeType.Team, "GUI\\gametype_team_small", "game_type_team_tooltip", "game_type_team");
-            ChooserItem.Add((float)DetourBase.GameTypeType.EndlessSurvival, "GUI\\gametype_survival_endless_small", "game_type_survival_endless_tooltip", "game_type_survival_endless");
-            ChooserItem.Add((float)DetourBase.GameTypeType.TurretDefense, "GUI\\gametype_defense_small", "game_type_turret_tooltip", "game_type_turret_defense");
+            ChooserItem.Add((float)Detour.GameTypeType.FreeForAll, "GUI\\gametype_ffa_small", "game_type_freeforall_tooltip", "game_type_freeforall");
+            ChooserItem.Add((float)Detour.GameTypeType.Conglomerate, "GUI\\gametype_team_small", "game_type_team_tooltip", "game_type_team");
+            ChooserItem.Add((float)Detour.GameTypeType.SurvivalEndless, "GUI\\gametype_survival_endless_small", "game_type_survival_endless_tooltip", "game_type_survival_endless");
+            ChooserItem.Add((float)Detour.GameTypeType.TurretDefense, "GUI\\gametype_defense_small", "game_type_turret_tooltip", "game_type_turret_defense");
 
 
 
@@ -157,7 +157,7 @@ namespace Detour
             }
 
             // This timestamp is refreshed every frame while the popup is open.
-            LobbyBase.lastPlayerPosBroadcastTime = (float)Gt.TotalGameTime.TotalSeconds;
+            LobbyBase.lastPlayerPosBroadcastTime = (float)Detour.Gt.TotalGameTime.TotalSeconds;
 
             if (p.IsPressed(KeyBinding.BindingCode.Escape) && IsUseable())
             {
@@ -173,7 +173,7 @@ namespace Detour
         public void GameTypeCallback(ScreenComponent source, Player p, ScreenComponent nextScreen)
         {
             // The choice is applied right away, before returning to the caller.
-            DetourBase.Gm.GameType = (DetourBase.GameTypeType)(int)ChooserItem.CurrentValue;
+            DetourBase.Gm.GameType = (Detour.GameTypeType)(int)ChooserItem.CurrentValue;
 
 
             SwitchTo(Caller, ReasonType.GameTypeChosen, p);
@@ -218,7 +218,7 @@ namespace Detour
 
         public LoadingPopup(ScreenComponent parent) : base(parent,"LoadingPopup") {
             IsPopupScreen = true;
-            SetBackground(null, Detour.Properties.Resources.okpopup_background_texture, null);
+            SetBackground(null, global::Detour.Properties.Resources.okpopup_background_texture, null);
         }
 
         public void Popup(ScreenBase caller, Player p)
@@ -308,23 +308,23 @@ namespace Detour
             }
             if (IsWaitingForNet)
             {
-                Detour.NetFacade.SteamLinkHook.SteamLink_Update();
+                global::Detour.NetFacade.SteamLinkHook.SteamLink_Update();
                 // Escape leaves the lobby first, then goes back to the main menu.
                 if (DetourBase.Gm.ALocalGamer.IsPressed(KeyBinding.BindingCode.Escape))
                 {
-                    Detour.NetFacade.SteamLinkHook.SH.LeaveLobby();
+                    global::Detour.NetFacade.SteamLinkHook.SH.LeaveLobby();
                     SwitchTo(MainMenu.Singelton, DetourBase.Gm.ALocalGamer);
                 }
                 
                 // A successful connection is checked before failure; the keep-alive ping is sent
                 // only while neither has happened.
-                if (Detour.NetFacade.SteamLinkHook.IsConnectedP2P)
+                if (global::Detour.NetFacade.SteamLinkHook.IsConnectedP2P)
                 {
                     SwitchTo(BackgroundScreen, ReasonType.GotNetConnection, DetourBase.Gm.ALocalGamer);
                 }
-                else if (Detour.NetFacade.SteamLinkHook.P2PFailedFlag)
+                else if (global::Detour.NetFacade.SteamLinkHook.P2PFailedFlag)
                 {
-                    Detour.NetFacade.SteamLinkHook.SH.LeaveLobby();
+                    global::Detour.NetFacade.SteamLinkHook.SH.LeaveLobby();
                     SwitchTo(MainMenu.Singelton, ReasonType.FailedNetConnection, DetourBase.Gm.ALocalGamer);
                 }
                 // and Steam needs us to ping it for updates to status messages now and then so...
@@ -571,7 +571,7 @@ namespace Detour
                 p = DetourBase.Gm.FindALocalNetworkPlayer();
             }
 
-            LobbyBase.lastPlayerPosBroadcastTime = (float)Gt.TotalGameTime.TotalSeconds;
+            LobbyBase.lastPlayerPosBroadcastTime = (float)Detour.Gt.TotalGameTime.TotalSeconds;
 
             if (p.IsPressed(KeyBinding.BindingCode.Escape) && IsUseable())
             {

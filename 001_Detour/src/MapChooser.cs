@@ -186,7 +186,7 @@ namespace Detour. Screens {
     public override void SetupMenuItems() {
       base.SetupMenuItems();
 
-      SetupDefaultPopupMenuScreenComponents("GUI\\mapselection");
+      SetupDefaultPopupMenuScreenComponents("GUI\\mapselection", null);
 
       MainMenuBackground.Y += 200;
 
@@ -254,13 +254,13 @@ namespace Detour. Screens {
       MapSizeLabel.Y = 40;
       MapSizeLabel.TheFont = Gm.Font18;
 
-      MapWeatherComponent = new ScreenComponents.TextureComponent(MinimapArea, null);
+      MapWeatherComponent = new ScreenComponents.TextureComponent(MinimapArea, null, 0, 0);
       MapWeatherComponent.LocationMethod = ScreenComponents.ScreenComponent.LocationMethodEnum.CenterLeft;
       MapWeatherComponent.X = 460;
       MapWeatherComponent.Y = -80;
       MapWeatherComponent.Id = "MapWeatherComponent";
 
-      MapIsMelterixComponent = new ScreenComponents.TextureComponent(MinimapArea, null);
+      MapIsMelterixComponent = new ScreenComponents.TextureComponent(MinimapArea, null, 0, 0);
       MapIsMelterixComponent.LocationMethod = ScreenComponents.ScreenComponent.LocationMethodEnum.CenterLeft;
       MapIsMelterixComponent.X = 460;
       MapIsMelterixComponent.Y = 80;
@@ -424,12 +424,12 @@ namespace Detour. Screens {
         }
 
         if (Sc.IsMelterixMap) {
-          MapIsMelterixComponent.SetTexture("GUI\\default_map");
+          MapIsMelterixComponent.SetTexture("GUI\\default_map", true);
         } else {
           MapIsMelterixComponent.TheTexture = null;
         }
 
-        MapWeatherComponent.SetTexture(Weather.Icon);
+        MapWeatherComponent.SetTexture(Weather.Icon, true);
 
         MapSizeLabel.SetLabelLitteral(String.Format(Resources.lobby_map_size, Sc.WidthInTiles, Sc.HeightInTiles));
           

@@ -6,13 +6,11 @@ using Microsoft.Xna.Framework.Input;
 using PalmEngine.Rendering;
 using PalmEngine.Particles;
 using Microsoft.Xna.Framework.Audio;
-using MM = Microsoft.Xna.Framework.Media;
 
 using Detour.Graphics;
 using Detour.ScreenComponents;
 using Detour.Sfx;
 using Detour.Screens;
-using Detour.Gestures;
 
 
 namespace Detour
@@ -103,7 +101,7 @@ namespace Detour
 				// MovementRate 6.28 gives about one cycle per second.
 				if (MovementScale != 0)
 				{
-					TheModelInstance.World = Matrix.CreateScale(Scale) * Matrix.CreateRotationY(Rotation) * Matrix.CreateTranslation(WorldLocation + MovementVector * MovementScale * (float)Math.Sin(Gt.TotalGameTime.TotalSeconds * MovementRate));
+					TheModelInstance.World = Matrix.CreateScale(Scale) * Matrix.CreateRotationY(Rotation) * Matrix.CreateTranslation(WorldLocation + MovementVector * MovementScale * (float)Math.Sin(Detour.Gt.TotalGameTime.TotalSeconds * MovementRate));
 				}
 			}
 		}

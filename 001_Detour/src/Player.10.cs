@@ -5,14 +5,12 @@ using PalmEngine.Particles;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
-using MM = Microsoft.Xna.Framework.Media;
 
 using Detour.ScreenComponents;
 using Detour.Graphics;
 using Detour.GamePlay;
 using Detour.Sfx;
 using Detour.Screens;
-using Detour.Gestures;
 using Detour.Achievements;
 
 namespace Detour
@@ -423,7 +421,7 @@ namespace Detour
 		{
 			public float f = 0;
 		}
-		public enum AIDifficultyFlags { Easy = 0, Medium = 1, Hard = 2, }
+		public enum AIDifficultyFlags { Easy = 0, Medium = 1, Hard = 2, NoAI = 3, }
 		public enum BoardSideType { North, South, East, West, None, };
 		//-----------------------------------------------------
 		//   Enums for Menu Items

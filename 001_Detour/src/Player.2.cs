@@ -10,13 +10,10 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Detour.NetFacade;
 using Detour.Screens.Blueprints;
-using Detour.Graphics.DetourModel;
-using Detour.Graphics.Skyboxes;
+using static Detour.Graphics.DetourModel;
 using Detour.Graphics;
-using Detour.Graphics.Interfaces;
 
 #endregion
 
@@ -35,6 +32,7 @@ namespace Detour
         public static string GamerPrefsDirectory = "UserPrefs";
 
         /// <summary>
+        /// These are the codes ClearHotKeyBindings removes before the hot keys are rebuilt.
         /// The initial capacity of 50 is only a size hint and does not limit how many codes the
         /// list can hold.
         /// </summary>
@@ -71,6 +69,10 @@ namespace Detour
             "Detourists",
             "W.A.L.K.",
             "None" }; //should match index from PlayerColor
+        /// <summary>
+        /// These are shown by index for team choices. Their order must match whatever list is used
+        /// to index them.
+        /// </summary>
         public static string[] TeamDescriptions = new string[] { "Red Team", "Blue Team", "Green Team", "None" };
         public static string[] ThemeDescriptions = new string[] {
         "Default",
@@ -133,6 +135,10 @@ namespace Detour
 
         #region Tile Blueprint Helpers
 
+        /// <summary>
+        /// These are the actions whose placement preview uses a single tile model. Any other
+        /// MenuItemId is not a key here, so look it up with TryGetValue or ContainsKey.
+        /// </summary>
         private static Dictionary<MenuItemId, string> MenuItemIdToSimpleTileBlueprintModelId = new Dictionary<MenuItemId,string>();
 
         /// <summary>
@@ -162,7 +168,6 @@ namespace Detour
 
         #region Properties
 
-        private PlayerThemeType _theme;
         public PlayerThemeType Theme
         {
             get
@@ -179,7 +184,6 @@ namespace Detour
             }
         }
 
-        public PlayerColor _positionColor;
         public PlayerColor PositionColor
         {
             get
@@ -191,7 +195,7 @@ namespace Detour
                 _positionColor = value;
                 // In a free-for-all game the free-for-all colour follows every assignment. In
                 // other game types it keeps its last free-for-all value, starting at Red.
-                if (Gm.GameType == GameData.GameType.FreeForAll) {
+                if (Gm.GameType == Detour.GameTypeType.FreeForAll) {
                     this.PositionColorFreeForAll = value;
                 }
             }
@@ -259,7 +263,7 @@ namespace Detour
         }
 
         /// <summary>
-        /// door anim for replacing the factory
+        /// door anim for replacing the factory. The factory door timing values are given in seconds.
         /// </summary>
         public static float FACTORY_DOOR_UP_TIME = 0.3f;
         public static float FACTORY_DOOR_DOWN_TIME = 0.6f;
@@ -275,7 +279,7 @@ namespace Detour
             }
         }
         public static float FactoryCannonUpAngle = 0.5f;
-        public static float FactoryCannonSlewRadsPerSec = 12f;
+        public static float FactoryCannonSlewRadsPerSec = 12f; // radians per second
         public bool _isPartyLeader = false;
         /// <summary>
         /// can be used to make the host player  more important.. for gamerlist vote sorting.
@@ -302,7 +306,6 @@ namespace Detour
             }
         }
 
-        public string __gamerTag;
         public string _gamerTag
         {
             get
@@ -318,7 +321,6 @@ namespace Detour
             }
         }
 
-        public string _gamerTagSanitized;
         public override string ToString()
         {
             // Uses the sanitized tag rather than the raw gamer tag.
@@ -357,7 +359,6 @@ namespace Detour
         }
 
         private BoardSideType _PlayerTarget;
-        private PlayerPositionType _PlayerPosition;
         /// <summary>
         /// My main position
         /// </summary>
@@ -387,7 +388,7 @@ namespace Detour
 
                 /// single player or 1v1
                 ///now in the song editor we call the player team 1 - also in esp on the sync so need the bool - gm.IsNotTutorialTeamGame
-                if (DetourBase.Gm.GameType == GameData.GameType.FreeForAll && DetourBase.Gm.IsNotTutorialTeamGame)
+                if (DetourBase.Gm.GameType == Detour.GameTypeType.FreeForAll && DetourBase.Gm.IsNotTutorialTeamGame)
                 {
                     return this._PlayerPosition;
                 }
@@ -459,7 +460,6 @@ namespace Detour
 
         // just used as a global team then the playerposition - now virturalPosition is being used for most checks for non- single player games when dealing with teams.
         //Player virtal position now returns playerTeam when in 2v2, playerposition when not
-        private PlayerPositionType _PlayerTeam;
         public PlayerPositionType PlayerTeam {
             get
             {
@@ -520,8 +520,6 @@ namespace Detour
                 }
             }
         }
-
-        public PlayerDestinationProcessor PlayerTargetProcessor;
 
         /// <summary>
         /// Camera distance range for this player, with QuickViewDistance lying beyond
@@ -622,7 +620,7 @@ namespace Detour
         /// </summary>
         public static float CoinsPerSecond = 0.8f;
         #region Con Vars
-        public static int MAX_TURRETS = 3;
+        public static int MAX_TURRETS = 3;   // how many turrets pooled out by player, for each player separately
         /// <summary>
         /// Three entries, so whatever indexes this must stay within 0 to 2.
         /// </summary>

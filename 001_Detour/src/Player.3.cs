@@ -62,7 +62,6 @@ namespace Detour
 
         private PlayerThemeType _theme                                = PlayerThemeType.Default;
         public PlayerColor _positionColor                             = PlayerColor.None;
-        public PlayerColor PositionColorFreeForAll                    = PlayerColor.None;
         public float FactoryCannonRotation                            = Tile.ONEEIGHTY;
         public bool FactoryIsFiringNuke                               = true;
          
@@ -327,7 +326,7 @@ namespace Detour
             // Assign Color(s) based on the pool of unassigned color
             if (PositionColor == PlayerColor.None)
             {
-                if (Gm.GameType == GT.Production)
+                if (Gm.GameType == GT.FreeForAll)
                 {
                     AssignAnUnusedFreeForAllColor();
                 }
@@ -355,7 +354,7 @@ namespace Detour
             // Assign factory if it hasn't been
             if (FactoryTile == null)
             {
-                if (Gm.GameType == GT.Production)
+                if (Gm.GameType == GT.FreeForAll)
                 {
                     FactoryTile          = Sc.FindSuggestedOwnedFactoryUnowned(this);
                 }
@@ -549,7 +548,7 @@ namespace Detour
             if (editor)
             {
                 TerrainButtonList                = new HorizontalIconButtonListComponent(VerticalCategoryIcons, "GUI\\mountaintile_icon");
-                TerrainButtonList.ClientInt      = (int)DetourBase.ComponentIdEnum.Terrain;
+                TerrainButtonList.ClientInt      = (int)MenuItemId.MainGameMenuTerrain;
                 SetupTerrainSubmenu(editor);
             }
 
@@ -559,21 +558,21 @@ namespace Detour
             {
                 // Menu items for the Turret Upgrades submenu.
                 UpgradeTurretButtonList          = new HorizontalIconButtonListComponent(VerticalCategoryIcons, "GUI\\upgradeturret_icon");
-                UpgradeTurretButtonList.ClientInt = (int)DetourBase.ComponentIdEnum.TurretUpgrades;
+                UpgradeTurretButtonList.ClientInt = (int)MenuItemId.MainGameMenuUpgrades;
                 SetupTurretUpgradesSubmenu(editor);
             }
             else
             {
                 // Menu items for the Roads submenu.
                 RoadsButtonList                  = new HorizontalIconButtonListComponent(VerticalCategoryIcons, "GUI\\roads_icon");
-                RoadsButtonList.ClientInt        = (int)DetourBase.ComponentIdEnum.Roads;
+                RoadsButtonList.ClientInt        = (int)MenuItemId.MainGameMenuRoads;
                 SetupRoadsSubmenu(editor);
             }
 
             if (editor)
             {
                 FactoryButtonList                    = new HorizontalIconButtonListComponent(VerticalCategoryIcons, "GUI\\factory_icon");
-                FactoryButtonList.ClientInt          = (int)DetourBase.ComponentIdEnum.Factory;
+                FactoryButtonList.ClientInt          = (int)MenuItemId.MainGameMenuFactory;
                 SetupFactorySubmenu(editor);
             }
 
@@ -581,12 +580,12 @@ namespace Detour
             if (isSinglePlayerGame && !Gm.IsTurretDefense)
             {
                 VehicleButtonList                = new HorizontalIconButtonListComponent(VerticalCategoryIcons, "GUI\\vehicle_icon");
-                VehicleButtonList.ClientInt      = (int)DetourBase.ComponentIdEnum.Vehicles;
+                VehicleButtonList.ClientInt      = (int)MenuItemId.MainGameMenuVehicles;
                 SetupVehicleSubmenu(editor);
 
                 // Menu items for the Weapons submenu.
                 WeaponsButtonListButtonList      = new HorizontalIconButtonListComponent(VerticalCategoryIcons, "GUI\\explosions_icon");
-                WeaponsButtonListButtonList.ClientInt = (int)DetourBase.ComponentIdEnum.Weapons;
+                WeaponsButtonListButtonList.ClientInt = (int)MenuItemId.MainGameMenuWeapons;
                 SetupWeaponsSubmenu(editor);
             }
 
@@ -594,7 +593,7 @@ namespace Detour
 
             // Menu items for the  Economy Subemenu.
             EconomyButtonList                = new HorizontalIconButtonListComponent(VerticalCategoryIcons, "GUI\\economy_icon");
-            EconomyButtonList.ClientInt      = (int)DetourBase.ComponentIdEnum.Economy;
+            EconomyButtonList.ClientInt      = (int)MenuItemId.MainGameMenuEconomy;
             if (isSinglePlayerGame)
             {
                 SetupEconomySubmenu(editor);

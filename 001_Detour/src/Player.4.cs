@@ -5,17 +5,16 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Detour.Graphics.DetourModel;
+using Detour.Graphics;
 using PalmEngine;
 using Detour.Sfx;
 using Detour.ScreenComponents;
-using Detour.Misc;
 
 #if WINDOWS
 using System.Windows.Forms;
 using Graph = System.Drawing.Graphics;
 using PixelFormat = System.Drawing.Imaging.PixelFormat;
-using Color = Microsoft.Xna.Framework.Color;
+using Color = Microsoft.Xna.Framework.Graphics.Color;
 using D3dColor = System.Drawing.Color;
 using Brushes = System.Drawing.Brushes;
 #endif
@@ -24,19 +23,6 @@ namespace Detour
 {
     public partial class Player : DetourBase, LoadStoreI, SfxListener
     {
-        HorizontalIconButtonListComponent
-            TerrainButtonList, VehicleButtonList,
-            WeaponsButtonListButtonList, UpgradeTurretButtonList,
-            EconomyButtonList;
-
-        public static Dictionary<MenuItemId, float> CooldownTable;
-
-        InGameIconButtonComponent
-            UpgradeTruckButton, LaunchTruckButton, UpgradeTurretArmorButton,
-            UpgradeTurretRangeButton, UpgradeTurretRateOfFireButton, UpgradeTurretDamageButton;
-
-        public TileBuildCost BuildCostCalc;
-
         public void ResetInGameMenu() {
             SetSelectedIconButtonItemById(MenuItemId.BuildRoad);
             MenuItemChanged(null, null);

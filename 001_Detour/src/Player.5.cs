@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using Comm = Detour.Net.Comm;
 using Detour.Sfx;
 using Detour.ScreenComponents;
 using Detour.Graphics;
@@ -30,7 +29,7 @@ namespace Detour
                 bt = new InGame3DButtonComponent(TerrainButtonList, DetourModel.MountainModel.ModelId, InGameMenuHandler);
                 bt.OnFocus = MenuItemChanged;
                 bt.Description = Properties.Resources.btip_mountaintile;
-                bt.ClientInt = (int)MenuItemId.MountainTile;
+                bt.ClientInt = (int)MenuItemId.PlaceHill;
                 // Terrain models are shifted down and scaled up so they fit inside the menu
                 // button; each model has its own offset and scale.
                 bt.WorldMatrix = Matrix.CreateTranslation(0,-110,0)*Matrix.CreateScale(2f);
@@ -41,7 +40,7 @@ namespace Detour
             bt = new InGame3DButtonComponent(TerrainButtonList, DetourModel.JaggedMountainModel.ModelId, InGameMenuHandler);
             bt.OnFocus = MenuItemChanged;
             bt.Description = Properties.Resources.btip_jaggedmountaintile;
-            bt.ClientInt = (int)MenuItemId.JaggedMountainTile;
+            bt.ClientInt = (int)MenuItemId.PlaceJaggedMountain;
             bt.WorldMatrix = Matrix.CreateTranslation(0, -110, 0) * Matrix.CreateScale(2f);
             bt.Tooltip = Properties.Resources.menu_jaggedmountaintile;
             bt.MoneyNeededDelegate = BuildCostCalc.PlaceJaggedMountainCost;
@@ -50,7 +49,7 @@ namespace Detour
             bt = new InGame3DButtonComponent(TerrainButtonList, DetourModel.WetlandsModel.ModelId, InGameMenuHandler);
             bt.OnFocus = MenuItemChanged;
             bt.Description = Properties.Resources.btip_wetlandstile;
-            bt.ClientInt = (int)MenuItemId.WetlandsTile;
+            bt.ClientInt = (int)MenuItemId.PlaceWetlands;
             bt.WorldMatrix = Matrix.CreateTranslation(0, -110, 0) * Matrix.CreateScale(2f);
             bt.Tooltip = Properties.Resources.menu_wetlandstile;
             bt.MoneyNeededDelegate = BuildCostCalc.PlaceWetlands;
@@ -60,7 +59,7 @@ namespace Detour
                 bt = new InGame3DButtonComponent(TerrainButtonList, DetourModel.CityModel.ModelId, InGameMenuHandler);
                 bt.OnFocus = MenuItemChanged;
                 bt.Description = Properties.Resources.btip_citytile;
-                bt.ClientInt = (int)MenuItemId.CityTile;
+                bt.ClientInt = (int)MenuItemId.PlaceCity;
                 bt.WorldMatrix = Matrix.CreateTranslation(0, -260, 0) * Matrix.CreateScale(1.2f);
                 bt.Tooltip = Properties.Resources.menu_citytile;
                 bt.MoneyNeededDelegate = BuildCostCalc.PlaceCityCost;
@@ -69,7 +68,7 @@ namespace Detour
             bt = new InGame3DButtonComponent(TerrainButtonList, DetourModel.MineModel.ModelId, InGameMenuHandler);
             bt.OnFocus = MenuItemChanged;
             bt.Description = Properties.Resources.btip_goldmine;
-            bt.ClientInt = (int)MenuItemId.GoldMine;
+            bt.ClientInt = (int)MenuItemId.PlaceGoldmine;
             bt.WorldMatrix = Matrix.CreateTranslation(0, -90, 0) * Matrix.CreateScale(2f);
             bt.Tooltip = Properties.Resources.menu_mine;
             bt.MoneyNeededDelegate = BuildCostCalc.PlaceGoldMineCost;
@@ -84,7 +83,7 @@ namespace Detour
                 bt = new InGame3DButtonComponent(RoadsButtonList, DetourModel.GrassModel.ModelId, InGameMenuHandler);
                 bt.OnFocus = MenuItemChanged;
                 bt.Description = Properties.Resources.btip_blanktile;
-                bt.ClientInt = (int)MenuItemId.BlankTile;
+                bt.ClientInt = (int)MenuItemId.EditorGrass;
                 bt.WorldMatrix = Matrix.CreateTranslation(0, -10, 0) * Matrix.CreateScale(2.1f);
                 bt.Tooltip = Properties.Resources.menu_blanktile;
                 bt.MoneyNeededDelegate = BuildCostCalc.RoadBuildCost;
@@ -104,7 +103,7 @@ namespace Detour
             bt.HotKeyTip = "2";
             bt.OnFocus = MenuItemChanged;
             bt.Description = Properties.Resources.btip_bridge;
-            bt.ClientInt = (int)MenuItemId.Bridge;
+            bt.ClientInt = (int)MenuItemId.BuildBridge;
             bt.Tooltip = Properties.Resources.menu_bridge;
             bt.MoneyNeededDelegate = BuildCostCalc.RoadBuildBridgeCost;
             // Bridge and damaged bridge models are moved back by one tile spacing so they show
@@ -116,7 +115,7 @@ namespace Detour
                 bt = new InGame3DButtonComponent(RoadsButtonList, DetourModel.BridgeDamagedModel.ModelId, InGameMenuHandler);
                 bt.OnFocus = MenuItemChanged;
                 bt.Description = Properties.Resources.btip_damaged_bridge;
-                bt.ClientInt = (int)MenuItemId.DamagedBridge;
+                bt.ClientInt = (int)MenuItemId.EditorBuildDamagedBridge;
                 bt.Tooltip = Properties.Resources.menu_damaged_bridge;
                 bt.MoneyNeededDelegate = BuildCostCalc.RoadBuildBridgeCost;
                 bt.WorldMatrix = Matrix.CreateTranslation(-Scenario.TileSpacing, 0, 0) * Matrix.CreateScale(1.7f);
@@ -134,7 +133,7 @@ namespace Detour
                 bt = new InGame3DButtonComponent(RoadsButtonList, DetourModel.SuburbiaModel.ModelId, InGameMenuHandler);
                 bt.OnFocus = MenuItemChanged;
                 bt.Description = Properties.Resources.btip_suburbia;
-                bt.ClientInt = (int)MenuItemId.SuburbiaTile;
+                bt.ClientInt = (int)MenuItemId.EditorSuburbia;
                 bt.Tooltip = Properties.Resources.menu_suburbia;
                 bt.MoneyNeededDelegate = BuildCostCalc.RoadBuildBridgeCost;  // suburbia should cost the same as road + bridge
                 bt.WorldMatrix = Matrix.CreateTranslation(0, -10, 0) * Matrix.CreateScale(2.1f);
@@ -148,14 +147,14 @@ namespace Detour
             bt = new InGame3DButtonComponent(FactoryButtonList, DetourModel.FactoryModel.ModelId, InGameMenuHandler);
             bt.OnFocus = MenuItemChanged;
             bt.Description = Properties.Resources.btip_factory;
-            bt.ClientInt = (int)MenuItemId.Factory;
+            bt.ClientInt = (int)MenuItemId.EditorFactory;
             bt.Tooltip = Properties.Resources.menu_factory;
             bt.WorldMatrix = Matrix.CreateTranslation(0, -120, Scenario.TileSpacing /2) * Matrix.CreateScale(1.1f); 
 
             bt = new InGame3DButtonComponent(FactoryButtonList, DetourModel.GarageModel.ModelId, InGameMenuHandler);
             bt.OnFocus = MenuItemChanged;
             bt.Description = Properties.Resources.btip_garage;
-            bt.ClientInt = (int)MenuItemId.Garage;
+            bt.ClientInt = (int)MenuItemId.EditorGarage;
             bt.Tooltip = Properties.Resources.menu_garage;
             bt.WorldMatrix = Matrix.CreateTranslation(0, -90, 0) * Matrix.CreateScale(2f);
 
@@ -164,21 +163,21 @@ namespace Detour
             bt.Description = Properties.Resources.btip_goldmine;
             // This button uses the mine and city models from the terrain menu but has its own menu
             // ids, so the two menus can handle it separately.
-            bt.ClientInt = (int)MenuItemId.FactoryMine;
+            bt.ClientInt = (int)MenuItemId.EditorMine;
             bt.Tooltip = Properties.Resources.menu_mine;
             bt.WorldMatrix = Matrix.CreateTranslation(0, -90, 0) * Matrix.CreateScale(2f);
 
             bt = new InGame3DButtonComponent(FactoryButtonList, DetourModel.CityModel.ModelId, InGameMenuHandler);
             bt.OnFocus = MenuItemChanged;
             bt.Description = Properties.Resources.btip_citytile;
-            bt.ClientInt = (int)MenuItemId.FactoryCity;
+            bt.ClientInt = (int)MenuItemId.EditorCity;
             bt.Tooltip = Properties.Resources.menu_citytile;
             bt.WorldMatrix = Matrix.CreateTranslation(0, -260, 0) * Matrix.CreateScale(1.2f);
 
             bt = new InGame3DButtonComponent(FactoryButtonList, DetourModel.FarmModel.ModelId, InGameMenuHandler);
             bt.OnFocus = MenuItemChanged;
             bt.Description = Properties.Resources.btip_farm;
-            bt.ClientInt = (int)MenuItemId.Farm;
+            bt.ClientInt = (int)MenuItemId.EditorFarm;
             bt.Tooltip = Properties.Resources.menu_farm;
             bt.WorldMatrix = Matrix.CreateTranslation(0, -10, 0) * Matrix.CreateScale(2.1f);
         }
@@ -589,8 +588,8 @@ namespace Detour
             UpgradeTruckButton.padlocked = !UpgradeTruckButton.Active;
             }
 
-            if ((this.Gm.CurrentScreen is GameWrapper) ||
-                (this.Gm.CurrentScreen is LobbyBase))
+            if ((Gm.CurrentScreen is GameWrapper) ||
+                (Gm.CurrentScreen is LobbyBase))
                 PopChatIf();
 
             // Editor updates run only for the editor owner; other players in editing mode skip

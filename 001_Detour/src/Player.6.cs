@@ -8,24 +8,16 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Media;
 using Detour.ScreenComponents;
 using Detour.Screens;
 using Detour.Graphics;
 using Detour.GamePlay;
-using Detour.GamePlay.PathFinding;
-using Detour.Misc;
 using Detour.AIRules;
-using Detour.SpecialRules;
 using Detour.NetFacade;
-using Detour.Screens.OptionsMenu;
 using Detour.Screens.Blueprints;
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 using Detour.Communicators;
 using Detour.Sfx;
-using Detour.Screens.GameArgs;
-using Detour.Screens.Utility;
-using Detour.UI;
 
 namespace Detour
 {

@@ -26,14 +26,14 @@ namespace Detour
                 if (IsFoggy(FocusTile)) return;
             }
             
-            DetourBase.Sd.Draw(DrawContext, this.ShieldBarOut, drawLoc + new Vector2(-18, 15), Color.White);
+            DetourBase.Sd.Draw(DrawContext, ShieldBarOut, drawLoc + new Vector2(-18, 15), Color.White);
             
             // ShieldValue is a percentage, so at 50 on a 40-pixel bar the fill is 20 pixels,
             // anchored to the bottom of the outline.
-            int height = (int)(this.ShieldBarIn.Height * t.ShieldValue / 100f);
+            int height = (int)(ShieldBarIn.Height * t.ShieldValue / 100f);
             float heatIndex = t.ShieldValue / 100f;
-            DetourBase.Sd.Draw(DrawContext, this.ShieldBarIn,
-                new Rectangle((int)drawLoc.X - 18, (int)drawLoc.Y + this.ShieldBarIn.Height - height + 15, this.ShieldBarIn.Width, height),
+            DetourBase.Sd.Draw(DrawContext, ShieldBarIn,
+                new Rectangle((int)drawLoc.X - 18, (int)drawLoc.Y + ShieldBarIn.Height - height + 15, ShieldBarIn.Width, height),
                 ColorUtil.ThermalColor(heatIndex));
                 
             // Upgrade markers show only in turret defense while a menu item has focus.
@@ -66,7 +66,7 @@ namespace Detour
                     // GetTurretTeltaleColor replaces the colour worked out above, so that earlier
                     // result is not what gets drawn.
                     markColor = GetTurretTeltaleColor(t, MenuItemId.UpgradeTurretArmor);
-                    DetourBase.Sd.Draw(DrawContext, this.UpgradeTurretArmorTexture, drawLoc, markColor);
+                    DetourBase.Sd.Draw(DrawContext, UpgradeTurretArmorTexture, drawLoc, markColor);
                     DrawTurretTeltaleSingleLabel(t, levelLoc, markColor, Properties.Resources.upgrade_turret_armor_label, t.TurretUpgradeLevelArmor);
                 }
                 
@@ -82,7 +82,7 @@ namespace Detour
                     if (isFocusTile || menuId == (int)MenuItemId.UpgradeTurretDamage)
                     {
                         markColor = GetTurretTeltaleColor(t, MenuItemId.UpgradeTurretDamage);
-                        DetourBase.Sd.Draw(DrawContext, this.UpgradeTurretDamageTexture, drawLoc, markColor);
+                        DetourBase.Sd.Draw(DrawContext, UpgradeTurretDamageTexture, drawLoc, markColor);
                         DrawTurretTeltaleSingleLabel(t, levelLoc, markColor, Properties.Resources.upgrade_turret_damage_label, t.TurretUpgradeLevelDamage);
                     }
                     
@@ -92,7 +92,7 @@ namespace Detour
                     if (isFocusTile || menuId == (int)MenuItemId.UpgradeTurretRange)
                     {
                         markColor = GetTurretTeltaleColor(t, MenuItemId.UpgradeTurretRange);
-                        DetourBase.Sd.Draw(DrawContext, this.UpgradeTurretRangeTexture, drawLoc, markColor);
+                        DetourBase.Sd.Draw(DrawContext, UpgradeTurretRangeTexture, drawLoc, markColor);
                         DrawTurretTeltaleSingleLabel(t, levelLoc, markColor, Properties.Resources.upgrade_turret_range_label, t.TurretUpgradeLevelRange);
                     }
                     
@@ -102,7 +102,7 @@ namespace Detour
                     if (isFocusTile || menuId == (int)MenuItemId.UpgradeTurretRateOfFire)
                     {
                         markColor = GetTurretTeltaleColor(t, MenuItemId.UpgradeTurretRateOfFire);
-                        DetourBase.Sd.Draw(DrawContext, this.UpgradeTurretRateOfFireTexture, drawLoc, markColor);
+                        DetourBase.Sd.Draw(DrawContext, UpgradeTurretRateOfFireTexture, drawLoc, markColor);
                         DrawTurretTeltaleSingleLabel(t, levelLoc, markColor, Properties.Resources.upgrade_turret_rate_of_fire_label, t.TurretUpgradeLevelRateOfFire);
                     }
                 }
@@ -115,13 +115,13 @@ namespace Detour
             Vector2 drawLoc = new Vector2((float)(v.X - 25), (float)(v.Y - 100));
             Tile currFocusTile = FocusTile;
             
-            DetourBase.Sd.Draw(DrawContext, this.ShieldBarOut, drawLoc + new Vector2(-18, 15), Color.White);
+            DetourBase.Sd.Draw(DrawContext, ShieldBarOut, drawLoc + new Vector2(-18, 15), Color.White);
             
             float heatIndex = t.ShieldValue / 100f;
-            int height = (int)(this.ShieldBarIn.Height * t.ShieldValue / 100f);
+            int height = (int)(ShieldBarIn.Height * t.ShieldValue / 100f);
             
-            DetourBase.Sd.Draw(DrawContext, this.ShieldBarIn,
-                new Rectangle((int)drawLoc.X - 18, (int)drawLoc.Y + this.ShieldBarIn.Height - height + 15, this.ShieldBarIn.Width, height),
+            DetourBase.Sd.Draw(DrawContext, ShieldBarIn,
+                new Rectangle((int)drawLoc.X - 18, (int)drawLoc.Y + ShieldBarIn.Height - height + 15, ShieldBarIn.Width, height),
                 ColorUtil.ThermalColor(heatIndex));
         }
 
@@ -131,15 +131,15 @@ namespace Detour
             Vector2 drawLoc = new Vector2((float)(v.X - 25), (float)(v.Y - 100));
             Tile currFocusTile = FocusTile;
             
-            DetourBase.Sd.Draw(DrawContext, this.ShieldBarOut, drawLoc + new Vector2(-18, 15), Color.White);
+            DetourBase.Sd.Draw(DrawContext, ShieldBarOut, drawLoc + new Vector2(-18, 15), Color.White);
             
             // The bar fills as the cooldown runs out; the divisor is taken as the full cooldown,
             // so a zero cooldown draws a full bar.
             float heatIndex = 1.0f - (t.GarageCooldown / (CalcCooldown(5) * 2f + 2f));
-            int height = (int)(this.ShieldBarIn.Height * heatIndex);
+            int height = (int)(ShieldBarIn.Height * heatIndex);
             
-            DetourBase.Sd.Draw(DrawContext, this.ShieldBarIn,
-                new Rectangle((int)drawLoc.X - 18, (int)drawLoc.Y + this.ShieldBarIn.Height - height + 15, this.ShieldBarIn.Width, height),
+            DetourBase.Sd.Draw(DrawContext, ShieldBarIn,
+                new Rectangle((int)drawLoc.X - 18, (int)drawLoc.Y + ShieldBarIn.Height - height + 15, ShieldBarIn.Width, height),
                 ColorUtil.ThermalColor(heatIndex));
         }
         
@@ -149,15 +149,15 @@ namespace Detour
             Vector2 drawLoc = new Vector2((float)(v.X - 25), (float)(v.Y - 100));
             Tile currFocusTile = FocusTile;
             
-            DetourBase.Sd.Draw(DrawContext, this.ShieldBarOut, drawLoc + new Vector2(-18, 15), Color.White);
+            DetourBase.Sd.Draw(DrawContext, ShieldBarOut, drawLoc + new Vector2(-18, 15), Color.White);
             
             // If both capacities are integers this is integer division, which gives only 0 or 1; a
             // capacity of zero would divide by zero.
             float heatIndex = t.GoldMineCapacityLeft / t.GoldMineCapacity;
-            int height = (int)(this.ShieldBarIn.Height * heatIndex);
+            int height = (int)(ShieldBarIn.Height * heatIndex);
             
-            DetourBase.Sd.Draw(DrawContext, this.ShieldBarIn,
-                new Rectangle((int)drawLoc.X - 18, (int)drawLoc.Y + this.ShieldBarIn.Height - height + 15, this.ShieldBarIn.Width, height),
+            DetourBase.Sd.Draw(DrawContext, ShieldBarIn,
+                new Rectangle((int)drawLoc.X - 18, (int)drawLoc.Y + ShieldBarIn.Height - height + 15, ShieldBarIn.Width, height),
                 ColorUtil.ThermalColor(heatIndex));
         }
         
@@ -197,14 +197,14 @@ namespace Detour
                     screenPos.X = screenPos.X + 60;
                     screenPos.Y = screenPos.Y - 60;
                     
-                    DetourBase.Sd.Draw(DrawContext, this.ShieldBarOut,
+                    DetourBase.Sd.Draw(DrawContext, ShieldBarOut,
                         new Vector2(screenPos.X, screenPos.Y), Color.White);
                         
                     // HitPoints is treated as a 0 to 1 fraction of the bar height.
-                    int height = (int)(t.HitPoints * this.ShieldBarOut.Height);
-                    DetourBase.Sd.Draw(DrawContext, this.ShieldBarIn,
-                        new Rectangle(screenPos.X, screenPos.Y + this.ShieldBarIn.Height - height, this.ShieldBarIn.Width, height),
-                        this.PlayerColorValues[1]);
+                    int height = (int)(t.HitPoints * ShieldBarOut.Height);
+                    DetourBase.Sd.Draw(DrawContext, ShieldBarIn,
+                        new Rectangle(screenPos.X, screenPos.Y + ShieldBarIn.Height - height, ShieldBarIn.Width, height),
+                        PlayerColorValues[1]);
                 }
             }
             
@@ -367,7 +367,7 @@ namespace Detour
                     int y = this.ViewArea.AbsoluteCenterY - FactorySel.Height / 2;
                     
                     DetourBase.Sd.Draw(DrawContext, FactorySel, new Vector2((float)x, (float)y), Color.White);
-                    DetourBase.Sd.Draw(DrawContext, this.ItemBox, new Vector2((float)(x + 210), (float)(y + 40)), Color.White);
+                    DetourBase.Sd.Draw(DrawContext, ItemBox, new Vector2((float)(x + 210), (float)(y + 40)), Color.White);
                     
                     if (icon is InGame3DButtonComponent i3d)
                     {
@@ -471,7 +471,7 @@ namespace Detour
                         winMsg = String.Format(Properties.Resources.game_over_multi_player_turret_defense, Gm.ALocalGamer.GamerTag, highScore.ToString());
                     }
                 }
-                else if (Gm.GameType == GameTypes.FreeForAll || Gm.IsTurretDefense)
+                else if (Gm.GameType == Detour.GameTypeType.FreeForAll || Gm.IsTurretDefense)
                 {
                     Player p = Gm.FindPlayerByGamerTag(Gm.WinnerGamertag);
                     AnnouncementItem ann = null;
@@ -554,7 +554,7 @@ namespace Detour
         private bool IsMyTeamWinner()
         {
             // Free-for-all has no teams, so only an exact gamertag match counts as a win there.
-            if (Gm.GameType == GameTypes.FreeForAll) return false;
+            if (Gm.GameType == Detour.GameTypeType.FreeForAll) return false;
             
             Player p = Gm.FindPlayerByGamerTag(Gm.WinnerGamertag);
             if (p == null) return false;

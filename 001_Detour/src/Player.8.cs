@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Input;
 
 using Detour.Screens;
-using Detour.Screens.Tutorial;
 using Detour.Sfx;
 using Detour.ScreenComponents;
 using Detour.Properties;
@@ -469,35 +468,35 @@ namespace Detour
         public static void LoadResources()
         {
             // Create text equivalents of colors from resx file
-            PlayerColorTeamNames[(int)PlayerPositionType.TeamOne] = Resources.red_title;
-            PlayerColorTeamNames[(int)PlayerPositionType.TeamTwo] = Resources.blue_title;
-            PlayerColorTeamNames[(int)PlayerPositionType.TeamThree] = Resources.green_title;
-            PlayerColorTeamNames[(int)PlayerPositionType.TeamFour] = Resources.yellow_title;
-            PlayerColorTeamNames[(int)PlayerPositionType.TeamFive] = Resources.purple_title;
-            PlayerColorTeamNames[(int)PlayerPositionType.TeamSix] = Resources.pink_title;
-            PlayerColorTeamNames[(int)PlayerPositionType.TeamSeven] = Resources.orange_title;
-            PlayerColorTeamNames[(int)PlayerPositionType.TeamEight] = Resources.cyan_title;
-            PlayerColorTeamNames[(int)PlayerPositionType.None] = Resources.none_title;
+            PlayerColorTeamNames[(int)PlayerColor.Red] = Resources.red_title;
+            PlayerColorTeamNames[(int)PlayerColor.Blue] = Resources.blue_title;
+            PlayerColorTeamNames[(int)PlayerColor.Green] = Resources.green_title;
+            PlayerColorTeamNames[(int)PlayerColor.Yellow] = Resources.yellow_title;
+            PlayerColorTeamNames[(int)PlayerColor.Purple] = Resources.purple_title;
+            PlayerColorTeamNames[(int)PlayerColor.Pink] = Resources.pink_title;
+            PlayerColorTeamNames[(int)PlayerColor.Orange] = Resources.orange_title;
+            PlayerColorTeamNames[(int)PlayerColor.Cyan] = Resources.cyan_title;
+            PlayerColorTeamNames[(int)PlayerColor.None] = Resources.none_title;
 
-            PlayerColorNames[(int)PlayerPositionType.TeamOne] = Resources.red;
-            PlayerColorNames[(int)PlayerPositionType.TeamTwo] = Resources.blue;
-            PlayerColorNames[(int)PlayerPositionType.TeamThree] = Resources.green;
-            PlayerColorNames[(int)PlayerPositionType.TeamFour] = Resources.yellow;
-            PlayerColorNames[(int)PlayerPositionType.TeamFive] = Resources.purple;
-            PlayerColorNames[(int)PlayerPositionType.TeamSix] = Resources.pink;
-            PlayerColorNames[(int)PlayerPositionType.TeamSeven] = Resources.orange;
-            PlayerColorNames[(int)PlayerPositionType.TeamEight] = Resources.cyan;
-            PlayerColorNames[(int)PlayerPositionType.None] = Resources.no_color;
+            PlayerColorNames[(int)PlayerColor.Red] = Resources.red;
+            PlayerColorNames[(int)PlayerColor.Blue] = Resources.blue;
+            PlayerColorNames[(int)PlayerColor.Green] = Resources.green;
+            PlayerColorNames[(int)PlayerColor.Yellow] = Resources.yellow;
+            PlayerColorNames[(int)PlayerColor.Purple] = Resources.purple;
+            PlayerColorNames[(int)PlayerColor.Pink] = Resources.pink;
+            PlayerColorNames[(int)PlayerColor.Orange] = Resources.orange;
+            PlayerColorNames[(int)PlayerColor.Cyan] = Resources.cyan;
+            PlayerColorNames[(int)PlayerColor.None] = Resources.no_color;
 
-            PlayerColorTeamDescriptions[(int)PlayerPositionType.TeamOne] = Resources.red_desc;
-            PlayerColorTeamDescriptions[(int)PlayerPositionType.TeamTwo] = Resources.blue_desc;
-            PlayerColorTeamDescriptions[(int)PlayerPositionType.TeamThree] = Resources.green_desc;
-            PlayerColorTeamDescriptions[(int)PlayerPositionType.TeamFour] = Resources.yellow_desc;
-            PlayerColorTeamDescriptions[(int)PlayerPositionType.TeamFive] = Resources.purple_desc;
-            PlayerColorTeamDescriptions[(int)PlayerPositionType.TeamSix] = Resources.pink_desc;
-            PlayerColorTeamDescriptions[(int)PlayerPositionType.TeamSeven] = Resources.orange_desc;
-            PlayerColorTeamDescriptions[(int)PlayerPositionType.TeamEight] = Resources.cyan_desc;
-            PlayerColorTeamDescriptions[(int)PlayerPositionType.None] = Resources.none_desc;
+            PlayerColorTeamDescriptions[(int)PlayerColor.Red] = Resources.red_desc;
+            PlayerColorTeamDescriptions[(int)PlayerColor.Blue] = Resources.blue_desc;
+            PlayerColorTeamDescriptions[(int)PlayerColor.Green] = Resources.green_desc;
+            PlayerColorTeamDescriptions[(int)PlayerColor.Yellow] = Resources.yellow_desc;
+            PlayerColorTeamDescriptions[(int)PlayerColor.Purple] = Resources.purple_desc;
+            PlayerColorTeamDescriptions[(int)PlayerColor.Pink] = Resources.pink_desc;
+            PlayerColorTeamDescriptions[(int)PlayerColor.Orange] = Resources.orange_desc;
+            PlayerColorTeamDescriptions[(int)PlayerColor.Cyan] = Resources.cyan_desc;
+            PlayerColorTeamDescriptions[(int)PlayerColor.None] = Resources.none_desc;
 
 
             TeamDescriptions[(int)PlayerTeamType.Red] = Resources.redteam_desc;

@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using PalmEngine;
-using PalmEngine.AssetPackage;
-using PalmEngine.InputPackage;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -1038,7 +1036,7 @@ namespace Detour
 				ptt.TheColor = Vector3.One;	//white
             }
 			// Colour rules: an owning player's colour wins. In the editor, a factory takes its
-			// suggested team's colour, where the team value is offset from Player01 to index the
+			// suggested team's colour, where the team value is offset from One to index the
 			// colour table, and other tiles take their owner colour. Unowned tiles otherwise stay
 			// white.
 			Player p = t.OwnerPlayer;
@@ -1053,7 +1051,7 @@ namespace Detour
 					if (t.SuggestedTeam == PlayerPositionType.None)
 						ptt.TheColor = Color.White.ToVector3();
 					else
-						ptt.TheColor = PlayerPositionColorValues[(int)t.SuggestedTeam - (int)PlayerPositionType.Player01].ToVector3();
+						ptt.TheColor = PlayerPositionColorValues[(int)t.SuggestedTeam - (int)PlayerPositionType.One].ToVector3();
 				}
 				else if (t.Owner == PlayerPositionType.None)
 					ptt.TheColor = Color.White.ToVector3();

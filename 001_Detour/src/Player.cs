@@ -11,14 +11,10 @@ using System.Windows.Forms;
 using System.Text;
 using System.Linq;
 using Detour.Screens;
-using Detour.PathFinding;
-using DT2;
 using Microsoft.Xna.Framework.Audio;
 using global::Detour.Sfx;
 using global::Detour.ScreenComponents;
-using WinDetour;
 using global::Detour.AIRules;
-using global::Detour.AIActions;
 using Detour.Screens.Blueprints;
 using PalmEngine;
 using global::Detour.GamePlay;
@@ -31,12 +27,8 @@ namespace Detour
         private const float PowerCurveFactor = 1.0f;
         public double LastPingTime = 0;
 
-        public static bool NoGamePad = false;
-
         public bool IsGamerPrefsLoaded = false;
         public bool TurretLimitAnnounced = false;
-        public static Dictionary<string, string> GamerTagToGamerFileName;
-        public static string GamerPrefsDirectory;
 
         public PalmEngine.Rendering.Renderer renderer;
         public PalmEngine.Rendering.Scene scene;
@@ -77,37 +69,6 @@ namespace Detour
         public int CountOfTrucksThatDroveByDonutShopsWhileFullyUpgraded = 0;
         public int TotalTruckFlatTireWinsThisGame = 0;
 
-        /// <summary>
-        /// These are the codes ClearHotKeyBindings removes before the hot keys are rebuilt. A new
-        /// hot key code has to be listed here as well, or rebuilding on an existing map will throw
-        /// on the duplicate Add.
-        /// </summary>
-        static public List<KeyBinding.BindingCode> AllHotKeyCodes = new List<KeyBinding.BindingCode> 
-        {
-            KeyBinding.BindingCode.BuildRoad
-            , KeyBinding.BindingCode.BuildBridge
-            , KeyBinding.BindingCode.BuildTunnel
-            , KeyBinding.BindingCode.LaunchTruck
-            , KeyBinding.BindingCode.FasterSpeed
-
-            , KeyBinding.BindingCode.StreetSweeper
-            , KeyBinding.BindingCode.BuildDonutShop
-            , KeyBinding.BindingCode.ShieldTruck
-            , KeyBinding.BindingCode.SmallBomb
-            , KeyBinding.BindingCode.LargeBomb
-            , KeyBinding.BindingCode.EmpBomb
-
-            , KeyBinding.BindingCode.Scan
-            , KeyBinding.BindingCode.Nails
-            , KeyBinding.BindingCode.Bribe
-            , KeyBinding.BindingCode.DonateToCharity
-
-            , KeyBinding.BindingCode.BuildGroundTurret
-            , KeyBinding.BindingCode.BuildAirTurret
-
-            , KeyBinding.BindingCode.BuildScannerTower
-        };
-
         public bool isAbandoned = false;
         private float TimeSinceLastMenuPress;
 
@@ -129,7 +90,7 @@ namespace Detour
         public AIDifficultyFlags AISkillLevel
         {
             get { return _aISkillLevel; }
-            // The enum value indexes AIDifficultyTimes directly. A flag value outside 0 to 14, or
+            // The enum value indexes AIDifficultyTimes directly. A flag value outside 0 to 2, or
             // a combination of flags, throws IndexOutOfRangeException.
             set 
             { 
@@ -148,12 +109,9 @@ namespace Detour
         public bool AIReroutRoadFlag = false;
         public DestroyTurretRule TheDestroyTurretRule = null;
 
-        public AIRule.GamePhase GamePhase = AIRule.GamePhase.Mining;
+        public AIRule.GamePhase GamePhase = AIRule.GamePhase.EARLY;
         public AIRule AICoinTargetRule = null;
         public float SecondsSinceTilePathAvoidanceFlip = 0f;
-
-
-        public static Dictionary<MenuItemId, float> CooldownTable = new Dictionary<MenuItemId, float>();
         #endregion
 
         #region Keyboard Stuff
@@ -187,12 +145,11 @@ namespace Detour
             }
         }
 
-        public MenuItemId OverrideMenuItemLockDisplay = MenuItemId.none;
+        public MenuItemId OverrideMenuItemLockDisplay = MenuItemId.None;
         #endregion
         #region RUMBLE & Handicaps
 
         #region Rumble Ojbects
-        public static float KeyboardThumbstickEquiv = 0.0f;
         public float RumbleLeft = 0;
         public float RumbleRight = 0;
 
@@ -237,140 +194,6 @@ namespace Detour
         public int IncrementalBoardUpdateX = 0;
         public int IncrementalBoardUpdateY = 0;
 
-        #region Truck color stuff;
-        /// <summary>
-        /// At least one path check runs per frame, and otherwise a quarter of the board size. For
-        /// example, a BOARD_SIZE of 3 gives 0 from integer division, which is raised to 1.
-        /// </summary>
-        public static int PATH_CHECKS_PER_FRAME = Math.Max(1, TileBoard.BOARD_SIZE / 4);
-        #endregion
-        #region PLAYER COLORS
-
-        /// <summary>
-        /// This holds one colour per board position and has only four entries, so a position index
-        /// of four or more throws.
-        /// </summary>
-        public static Microsoft.Xna.Framework.Graphics.Color[] PlayerPositionColorValues = new Microsoft.Xna.Framework.Graphics.Color[] {Microsoft.Xna.Framework.Graphics.Color.Blue, Microsoft.Xna.Framework.Graphics.Color.Red, Microsoft.Xna.Framework.Graphics.Color.Green, Microsoft.Xna.Framework.Graphics.Color.Violet };
-
-        /// <summary>
-        /// The colour index used for a player selects from this array and from the name arrays
-        /// below, so its order must match theirs.
-        /// </summary>
-        public static Microsoft.Xna.Framework.Graphics.Color[] PlayerColorValues = new Microsoft.Xna.Framework.Graphics.Color[] { 
-                                           Microsoft.Xna.Framework.Graphics.Color.MediumVioletRed,
-                                           Microsoft.Xna.Framework.Graphics.Color.DarkViolet,
-                                           Microsoft.Xna.Framework.Graphics.Color.DeepPink,
-                                           Microsoft.Xna.Framework.Graphics.Color.DeepSkyBlue,
-                                           Microsoft.Xna.Framework.Graphics.Color.Firebrick, 
-                                           Microsoft.Xna.Framework.Graphics.Color.ForestGreen,
-                                           Microsoft.Xna.Framework.Graphics.Color.Gold,
-                                           Microsoft.Xna.Framework.Graphics.Color.Goldenrod,
-                                           Microsoft.Xna.Framework.Graphics.Color.IndianRed,
-                                           Microsoft.Xna.Framework.Graphics.Color.Olive,
-                                           Microsoft.Xna.Framework.Graphics.Color.Orange,
-                                           Microsoft.Xna.Framework.Graphics.Color.OrangeRed,
-                                           Microsoft.Xna.Framework.Graphics.Color.Teal,
-                                           Microsoft.Xna.Framework.Graphics.Color.Salmon
-                                       
-                                       
-                                        };
-
-
-        /// <summary>
-        /// This array is indexed in parallel with PlayerColorValues, PlayerColorTeamNames and
-        /// PlayerColorTeamDescriptions. All four hold 14 entries, and adding or reordering a colour
-        /// means changing all four together.
-        /// </summary>
-        public static string[] PlayerColorNames = new string[] { 
-                                        "Magenta", 
-                                        "Purple", 
-                                        "Pink", 
-                                        "Blue", 
-                                        "Red", 
-                                        "Green", 
-                                        "Gold", 
-                                        "Yellow", 
-                                        "Brown",
-                                        "Black",
-                                        "Orange",
-                                        "Red-Orange",
-                                        "Teal",
-                                        "Salmon"
-                                    };
-        public static string[] PlayerColorTeamNames = new string[] {
-                                        "Magenta Blue", 
-                                        "Red Purple", 
-                                        "High School", 
-                                        "Blue Team", 
-                                        "Red Team", 
-                                        "Mercenaries", 
-                                        "Gold Rush", 
-                                        "Skid Row", 
-                                        "Great White",
-                                        "Oil Barons",
-                                        "Orange Fleet",
-                                        "Teamsters",
-                                        "Teal Tigers",
-                                        "Salmon Run"
-                                    
-                                    
-                                    
-                                    };
-        public static string[] PlayerColorTeamDescriptions = new string[] {
-                                    "The cool color team" ,
-                                    "The fancy color team",
-                                    "Director has hot pink!",
-                                    "For playing on Blue Team!",
-                                    "For playing on Red Team!", 
-                                    "Savage realm of all that is evertdown", 
-                                    "Perfect for Boom-Town!", 
-                                    "Perfect for Boom-Town! (repeat)",
-                                    "In memory of \"Jaws\"",
-                                    "For the Masters of the World",
-                                    "Nice color for an orange fleet!",
-                                    "Sings 'Driving my truck'",
-                                    "Nature's color",
-                                    "South of Red China"
-                                    
-                                    
-                                    };
-
-
-        /// <summary>
-        /// These are shown by index for team or game-type choices. Their order must match whatever
-        /// list is used to index them.
-        /// </summary>
-        public static string[] TeamDescriptions = new string[] {
-                        "Play for your team of one or more people",
-                        "Play with whoever is logged in",
-                        "Play with random people from around the world",
-                        "Your console chooses the color",
-                        "Drive by churches to potentially get faster",
-                        "Lose to a human and show who the machines are over Xbox Live!",
-                        "Fun at parties!",
-                        "Make up new rules as you play!",
-                        "Gather what people are available to play on Xbox Live",
-                        "Play with another team against the machines!",
-                        "Play against -other- teams!",
-                        "Play with and get rankings on Xbox Live!"
-                        
-                        
-                        
-                        };
-
-        /// <summary>
-        /// These are shown by index for theme choices. There are five entries, so a theme index
-        /// must be 0 to 4.
-        /// </summary>
-        public static string[] ThemeDescriptions = new string[] {
-                        "The sensible choice",
-                        "The mysterious choice",
-                        "The smart choice",
-                        "The urbane choice",
-                        "The rustic choice"
-                    
-                        };
-        #endregion
         #region GameMenuItems
         private InGameIconButtonComponent UpgradeTruckButton;
         private InGameIconButtonComponent LaunchTruckButton;
@@ -382,13 +205,9 @@ namespace Detour
 
         #endregion
 
-        Microsoft.Xna.Framework.PlayerIndex _playerControllerIndex = Microsoft.Xna.Framework.PlayerIndex.One;
         public bool IsPlayerControllerIndexValid = false;
 
-        IGamer _theGamer;
-
         #region WinLoseIcons
-        static Texture2D WinLoseTexture;
         static Texture2D YouLose1;
         static Texture2D YouLose2;
         static Texture2D YouLose3;
@@ -442,12 +261,8 @@ namespace Detour
         public bool IsTeamRep = false; //true if this player is primary in a group
         public int PlayerLobbyIndex = 0; // this is the index in the lobby (members list)
 
-        private BoardSideType _PlayerTarget;
-
-        private float _viewDistance = 0;
         public float ViewDistanceBeforeQuickView = 0;
         public Vector3 LookAtPoint;
-        public Vector3 ConePoint;
         public Vector3 ViewPoint;
 
         public bool AutoMoveToViewPoint = false;
@@ -457,65 +272,26 @@ namespace Detour
         public float AutoMoveViewDistanceRate;
         public float AutoMoveTimeToGo;
 
-        /// <summary>
-        /// These are the actions whose placement preview uses a single tile model. Any other
-        /// MenuItemId is not a key here, so look it up with TryGetValue or ContainsKey.
-        /// </summary>
-        private static Dictionary<MenuItemId, string> MenuItemIdToSimpleTileBlueprintModelId = new Dictionary<MenuItemId, string>()
-        {
-            {MenuItemId.bomb,CityBombTile.Code},
-            {MenuItemId.largeBomb,CityLargeBombTile.Code},
-            {MenuItemId.empBomb,CityEmpBombTile.Code},
-            {MenuItemId.flatTire,CityPoliceTile.Code}
-        };
+        public MenuItemId LastClickedOnAction = MenuItemId.None;
 
-        public MenuItemId LastClickedOnAction = MenuItemId.none;
-
-        Blueprint _theBlueprint = null;
         public Matrix View;
         public Matrix Projection;
 
         public Vector3 MaxLookat = new Vector3(100, 0, 100);
         public Vector3 MinLookat = new Vector3(-100, 0, -100);
-        /// <summary>
-        /// The camera distance is meant to stay between these two bounds. QuickViewDistance lies
-        /// between them.
-        /// </summary>
-        public static float MinViewDistance = 23f;
-        public static float MaxViewDistance = 44f;
-        public static float QuickViewDistance = 34f;
-
-        /// <summary>
-        /// The view tilt range is given in degrees.
-        /// </summary>
-        public static float ViewTiltAngleMax = 70f;
-        public static float ViewTiltAngleMin = 40f;
 
         public float FastMoveTimer = 0;
 
-        /// <summary>
-        /// There is one delay per difficulty value, in seconds between AI moves. All are 0.20, so
-        /// at present every skill level acts five times a second.
-        /// </summary>
-        public static float[] AIDifficultyTimes = { 0.20f, 0.20f, 0.20f, 0.20f, 0.20f, 0.20f, 0.20f, 0.20f, 0.20f, 0.20f, 0.20f, 0.20f, 0.20f, 0.20f, 0.20f };
         private float TimeSinceLastAIMove = 0f;
        
         public bool IsProfileValid = false;
         
         public Texture2D GamerIcon = null;
 
-        float _coins;
-        public static float CoinsPerSecond = 1f;
-
         public TileBuildCost BuildCostCalc;
 
 
         public float ScriptRotation = 0.0f;
-
-        /// <summary>
-        /// This limit applies to each player separately.
-        /// </summary>
-        public static int MAX_TURRETS = 5;   // how many turrets pooled out by player
 
         #region General hints structure
         public float ForceTimer = 0f;
@@ -538,7 +314,6 @@ namespace Detour
         public static Texture2D LeftBumperButtonTexture;
         public static Texture2D RightBumperButtonTexture;
 
-        public bool _isPartyLeader = false;
         public bool IsBoxLeader = false;
 
 
@@ -551,23 +326,8 @@ namespace Detour
 
         public bool IsFriend = false;
 
-        private Tile _factoryTile;
-
         public float FactoryDoorPosition;
         public float FactoryDoorTimer;
-        /// <summary>
-        /// The factory door timing values are given in seconds.
-        /// </summary>
-        public static float FACTORY_DOOR_UP_TIME = .8f;
-        public static float FACTORY_DOOR_DOWN_TIME = 1.1f;
-        public static float FACTORY_DOOR_HOLD_TIME = .5f;
-        public static float FACTORY_DOOR_MOVE_DIST = .33f;
-        public static float FactoryCannonUpAngle = MathHelper.Pi / 4;
-
-        /// <summary>
-        /// The slew rate is given in radians per second.
-        /// </summary>
-        public static float FactoryCannonSlewRadsPerSec = DTMath.PISMALL / 16;
 
         public bool FactoryIsTargeted = false;
         public Vector3 FactoryTargetWorld;
@@ -663,10 +423,6 @@ namespace Detour
                 ClearHotKeyBindings(m);
                 if (DetourBase.Gm.IsTurretDefense)
                 {
-                    // The turret defense codes added here are not all in AllHotKeyCodes, so
-                    // ClearHotKeyBindings does not remove them. If this runs twice in turret
-                    // defense mode on the same map, the first Add throws, the catch swallows it,
-                    // and the mode's hot keys are left as they were.
                     KeyBindingMapAdd(m, new KeyBindingSet(this, KeyBinding.BindingCode.UpgradeTurretArmor, Keys.D1));
                     KeyBindingMapAdd(m, new KeyBindingSet(this, KeyBinding.BindingCode.UpgradeTurretDamage, Keys.D2));
                     KeyBindingMapAdd(m, new KeyBindingSet(this, KeyBinding.BindingCode.UpgradeTurretRange, Keys.D3));

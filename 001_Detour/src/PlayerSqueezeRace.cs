@@ -8,14 +8,11 @@ using Microsoft.Xna.Framework.Net;
 using PalmEngine;
 using PalmEngine.Rendering;
 using Detour.Sfx;
-using Detour.Statistics;
-using Detour.Controllers;
 using Detour.GamePlay;
 using Detour.Screens;
 using Detour.ScreenComponents;
 using Detour.Graphics;
-using Detour.Graphics.DetourModel;
-using Detour.Injection;
+using static Detour.Graphics.DetourModel;
 
 namespace Detour
 {
@@ -23,7 +20,7 @@ namespace Detour
     /// Wrapper for everything a player needs. Basic information such as its position in the game, team, color, etc...
     /// plus its vehicles and everything else. Each player gets 8 vehicles now.
     /// </summary>
-    public partial class Player : DetourBase, PalmEngine.IO.LoadStoreI, SfxListener
+    public partial class Player : DetourBase, LoadStoreI, SfxListener
     {
         private void SetupNoBuildPlanarTextureTrackers()
         {
@@ -203,7 +200,7 @@ namespace Detour
                 if (Gm.Players[i] == p)
                     break;
                 if (Gm.Players[i] != this)
-                    if (Gm.GameType == GameTypes.FFA || Gm.Players[i].IsPrimaryColor)
+                    if (Gm.GameType == Detour.GameTypeType.FreeForAll || Gm.Players[i].IsPrimaryColor)
                         plus++;
             }
 
@@ -425,7 +422,7 @@ namespace Detour
             if (fog == false)
                 focus = FocusCoords;
 
-            Detour.Graphics.FogOfWar.DrawFogOfWar(Gm.GraphicsDevice, TileTrackers, focus, PositionColorColor);
+            global::Detour.Graphics.FogOfWar.DrawFogOfWar(Gm.GraphicsDevice, TileTrackers, focus, PositionColorColor);
 
             Vector3 vec = new Vector3(FocusCoords.X * 255f, 800f, FocusCoords.Y * 255f);
             renderer.ShadowCamera.View = Matrix.CreateLookAt(vec + Weather.LightDirection * 4000f, vec, Vector3.Up);
@@ -497,7 +494,7 @@ namespace Detour
                 // radian per second.
                 Vector3 conePos = new Vector3(ConePoint.X, 550f + (float)(Math.Sin(Detour.Gt.TotalGameTime.TotalSeconds * 5) * 20), ConePoint.Z);
                 Matrix rotated = (Matrix.CreateRotationY((float)Detour.Gt.TotalGameTime.TotalSeconds) * Matrix.CreateTranslation(conePos));
-                Shader.CurrentTechnique = TechniqueIndex.Instanced;
+                Shader.CurrentTechnique = TechniqueIndex.Color;
                 lightingShader.DrawBlueprint = false;
                 lightingShader.LookupShadows = false;
                 Shader.Begin();
@@ -512,14 +509,14 @@ namespace Detour
         private void drawSceneHandler(Pass pass, ref Camera camera)
         {
             Shader.Begin();
-            // The border is drawn only in the instanced pass; the scan wave and lasers also draw
+            // The border is drawn only in the colour pass; the scan wave and lasers also draw
             // in the depth pass.
-            if (pass == Pass.Instanced)
+            if (pass == Pass.Color)
                 Border.Instance.Draw(camera, this.PlayerTarget);
             scene.Draw(ref camera);
-            if (pass == Pass.Depth || pass == Pass.Instanced)
+            if (pass == Pass.Depth || pass == Pass.Color)
                 ScanWave.Instance.Draw(camera);
-            if (pass == Pass.Depth || pass == Pass.Instanced)
+            if (pass == Pass.Depth || pass == Pass.Color)
                 DrawLaserShots();
             Shader.End();
         }

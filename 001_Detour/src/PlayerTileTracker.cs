@@ -6,13 +6,11 @@ using Microsoft.Xna.Framework;
 
 
 using PalmEngine;
-using PalmEngine.Graphics;
 using PalmEngine.Particles;
 
 using Detour;
 using Detour.Screens;
 using Detour.GamePlay;
-using Detour.GamePlay.Specials;
 using Detour.Graphics;
 
 

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
-using Detour.OpenTKNet;
 using PalmEngine;
 using Detour.GamePlay;
 using Detour.ScreenComponents;
@@ -41,7 +40,7 @@ namespace Detour {
                     // when the scoreboard view is shown.
                     Gm.ShowPortraits = false;
 
-                    Texture2D txt = PostGameLobbyBackground;
+                    Texture2D txt = Detour.PostGameLobbyBackground;
                     
                     // The background is placed by fixed offsets from the view centre, so
                     // everything below is positioned relative to its top-left corner.
@@ -91,7 +90,7 @@ namespace Detour {
         /// </summary>
         private void DrawPostGameStatsTrucks(Player[] ps, int x, int y)
         {
-            Texture2D txt = PostGameLobbyBackground;
+            Texture2D txt = Detour.PostGameLobbyBackground;
 
             int h = 47;
             int xstep = 310;
@@ -138,7 +137,7 @@ namespace Detour {
         }
         private void DrawPostGameStatsCarnage(Player[] ps, int x, int y)
         {
-            Texture2D txt = PostGameLobbyBackground;
+            Texture2D txt = Detour.PostGameLobbyBackground;
 
             int h = 47;
             int xstep = 310;
@@ -176,7 +175,7 @@ namespace Detour {
         }
         private void DrawPostGameStatsProduction(Player[] ps, int x, int y)
         {
-            Texture2D txt = PostGameLobbyBackground;
+            Texture2D txt = Detour.PostGameLobbyBackground;
 
             int h = 47;
             int xstep = 310;
@@ -263,7 +262,7 @@ namespace Detour {
                         bool isdrawn = t == FocusedFlatTireTruck;
                         // brit swings between 0.7 and 1.3 with the blink timer. Values above 1
                         // saturate to full white, so the icon holds bright for half of each cycle.
-                        float brit = 0.7f + 0.3f * (1.0f + (float)Math.Sin((Gt.TotalGameTime.TotalSeconds - ScreenComponent.blinkTimerBase) * FlashMultiplier));
+                        float brit = 0.7f + 0.3f * (1.0f + (float)Math.Sin((Detour.Gt.TotalGameTime.TotalSeconds - ScreenComponent.blinkTimerBase) * Detour.FlashMultiplier));
                         Rectangle smallSafeArea = Gm.ScreenRect;
                         // The screen rectangle shrinks by 230 on the left and right and by 180 on
                         // the top and bottom. A truck whose anchor falls outside it is shown by an
@@ -304,8 +303,8 @@ namespace Detour {
                         {
                             // The two scales swap every 0.45 seconds, so the left and right bumper
                             // icons pulse in turn.
-                            float scl1 = (Gt.TotalGameTime.TotalSeconds % 0.9f < 0.45f ? 1 : 1.1f),
-                                  scl2 = (Gt.TotalGameTime.TotalSeconds % 0.9f < 0.45f ? 1.1f : 1);
+                            float scl1 = (Detour.Gt.TotalGameTime.TotalSeconds % 0.9f < 0.45f ? 1 : 1.1f),
+                                  scl2 = (Detour.Gt.TotalGameTime.TotalSeconds % 0.9f < 0.45f ? 1.1f : 1);
                             // Half the scaled size is subtracted so each bumper icon is centred on
                             // its anchor point.
                             int iw = (int)((LeftBumperButtonTexture.Width/2) * scl1);
@@ -317,7 +316,7 @@ namespace Detour {
                             Vector2 v2off = (c + new Vector2((110 - iw), -20 - ih));
                             // Controller players see bumper icons that darken while held. PC
                             // players see the text prompts instead.
-                            if (!IsPC)
+                            if (!Detour.IsPC)
                             {
                                 Sd.Draw(DrawContext, LeftBumperButtonTexture, new Rectangle((int)v1off.X, (int)v1off.Y, (int)(LeftBumperButtonTexture.Width * scl1), (int)(LeftBumperButtonTexture.Height * scl1)), new Rectangle(0, 0, LeftBumperButtonTexture.Width, LeftBumperButtonTexture.Height), 
                                     IsButtonHeld(Buttons.LeftShoulder) ? Color.DarkGray : Color.White, 
@@ -362,13 +361,13 @@ namespace Detour {
                             // width.
                             Vector2 xc = Detour.MeasureStringSafe(Gm.Font24Bold, Properties.Resources.flattire_pump), p = new Vector2(c.X - xc.X / 2 + 4, c.Y + 4);
 
-                            Sd.Draw(DrawContext, ButtonBarMiddle, new Rectangle((int)p.X - 100, (int)p.Y + 15, 400, 40), Color.White);
+                            Sd.Draw(DrawContext, Detour.ButtonBarMiddle, new Rectangle((int)p.X - 100, (int)p.Y + 15, 400, 40), Color.White);
                             
                             Sd.DrawString(DrawContext, Gm.Font24Bold, Properties.Resources.flattire_pump, p + new Vector2(0,10), Color.Black);
                             // The red copy is drawn over the black one, one pixel down and right.
                             // Its alpha pulses between 0.3 and 0.9 with the blink timer.
                             Sd.DrawString(DrawContext, Gm.Font24Bold, Properties.Resources.flattire_pump, p + new Vector2(0, 10) + new Vector2(1,1),
-                                new Color(Color.Red, 0.6f + 0.3f * (float)Math.Sin((Gt.TotalGameTime.TotalSeconds - ScreenComponent.blinkTimerBase) * FlashMultiplier)));
+                                new Color(Color.Red, 0.6f + 0.3f * (float)Math.Sin((Detour.Gt.TotalGameTime.TotalSeconds - ScreenComponent.blinkTimerBase) * Detour.FlashMultiplier)));
                         }
                     }
 
@@ -381,7 +380,7 @@ namespace Detour {
                         Vector2 off = new Vector2(yp.X - 23, yp.Y - 70);
 
                         // The two pull-over frames swap every 0.2 seconds.
-                        if ((int)(Gt.TotalGameTime.TotalSeconds * 5) % 2 == 0)
+                        if ((int)(Detour.Gt.TotalGameTime.TotalSeconds * 5) % 2 == 0)
                         {
                             Sd.Draw(DrawContext, TruckPO1Icon, off, Color.White);
                         }

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using System.IO.IsolatedStorage;
 using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
@@ -171,7 +170,7 @@ namespace Detour
                 // the loop.
                 using (Detour game = new Detour())
                 {
-                    GamePlay.Player.LoadResources();
+                    Player.LoadResources();
 
                     game.Run();
                 }

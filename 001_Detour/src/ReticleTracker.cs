@@ -6,13 +6,11 @@ using Microsoft.Xna.Framework.Input;
 using PalmEngine.Rendering;
 using PalmEngine.Particles;
 using Microsoft.Xna.Framework.Audio;
-using MM = Microsoft.Xna.Framework.Media;
 
 using Detour.Graphics;
 using Detour.ScreenComponents;
 using Detour.Sfx;
 using Detour.Screens;
-using Detour.Gestures;
 
 namespace Detour
 {

@@ -13,7 +13,6 @@ using Microsoft.Xna.Framework.Storage;
 
 using PalmEngine;
 using PalmEngine.Rendering;
-using PalmEngine.Layouts;
 using PalmEngine.Particles;
 
 using Detour.Screens;

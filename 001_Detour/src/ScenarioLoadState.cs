@@ -256,7 +256,7 @@ namespace Detour
             if (i < min || i > max)
             {
                 // Words is an array, so the message shows its type name rather than its contents.
-                throw new IOException("Integer[" + wordsIdx + "] out of range (" + min + " to " + max + "), " + Sc.Name + ": line " + Line + " " + Words);
+                throw new IOException("Integer[" + wordsIdx + "] out of range (" + min + " to " + max + "), " + Detour.Sc.Name + ": line " + Line + " " + Words);
             }
             return i;
         }
@@ -281,7 +281,7 @@ namespace Detour
             float f = ParseFloat(wordsIdx);
             if (f < min || f > max)
             {
-                throw new IOException("Float[" + wordsIdx + "] out of range (" + min + " to " + max + "), " + Sc.Name + ": line " + Line + " " + Words);
+                throw new IOException("Float[" + wordsIdx + "] out of range (" + min + " to " + max + "), " + Detour.Sc.Name + ": line " + Line + " " + Words);
             }
             return f;
         }

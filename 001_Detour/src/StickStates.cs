@@ -2,14 +2,12 @@ using PalmEngine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
-using MM = Microsoft.Xna.Framework.Media;
 
 using Detour.ScreenComponents;
 using Detour.Graphics;
 using Detour.GamePlay;
 using Detour.Sfx;
 using Detour.Screens;
-using Detour.Gestures;
 
 namespace Detour
 {

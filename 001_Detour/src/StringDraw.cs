@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Content;
 
 using System.Windows.Forms;
 
-using Detour.Tutorial.Script;
+using static Detour.Tutorial.Script;
 
 namespace Detour {
     public class StringDraw : DetourBase {
@@ -534,7 +534,7 @@ namespace Detour {
         
         public WordOutput(StringDraw owner, string s, SpriteFont f) : base(owner) {
             TheString = s;
-            TheWidth = MeasureStringSafe(f, TheString).X;
+            TheWidth = Detour.MeasureStringSafe(f, TheString).X;
         }
         
         public override void Draw(ScreenDrawContext sdc) {
@@ -554,7 +554,7 @@ namespace Detour {
         
         public SpaceOutput(StringDraw owner, SpriteFont f) : base(owner) {
             TheString = " ";
-            TheWidth = MeasureStringSafe(f, TheString).X;
+            TheWidth = Detour.MeasureStringSafe(f, TheString).X;
         }
         
         public override void Draw(ScreenDrawContext sdc) {
@@ -582,7 +582,7 @@ namespace Detour {
             string s = StringDraw.SanitizeArgString(Owner.TheArgs[paramIdx].ToString());
 
             Sd.DrawString(sdc, Owner.TheFont, s, Owner.TheScreenLocation, Owner.TheColor);
-            Owner.TheScreenLocation.X += MeasureStringSafe(Owner.TheFont, s).X;
+            Owner.TheScreenLocation.X += Detour.MeasureStringSafe(Owner.TheFont, s).X;
         }
         
     }

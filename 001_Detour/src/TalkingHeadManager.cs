@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Detour.Tutorial.Script;
+using static Detour.Tutorial.Script;
 using Microsoft.Xna.Framework.Graphics;
 using Detour.Sfx;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Detour.Gui_Code;
 using Detour.Properties;
-using Detour.DetourDebug;
 
 namespace Detour
 {

@@ -1,13 +1,12 @@
+using Detour.Achievements;
+using Detour.AIRules;
+using Detour.Communicators;
+using Detour.GamePlay;
+using Detour.Properties;
 namespace Detour
 {
     using System;
     using System.Collections.Generic;
-
-    using Detour.Achievements;
-    using Detour.AIRules;
-    using Detour.Communicators;
-    using Detour.GamePlay;
-    using Detour.Properties;
 
     using Microsoft.Xna.Framework;
 

@@ -27,39 +27,39 @@ namespace Detour
             switch (t)
             {
                 case WeatherType.Day:
-                    return Detour.Properties.Resources.editoptions_board_weather_day;
+                    return global::Detour.Properties.Resources.editoptions_board_weather_day;
 
                 case WeatherType.Night:
-                    return Detour.Properties.Resources.editoptions_board_weather_night;
+                    return global::Detour.Properties.Resources.editoptions_board_weather_night;
 
                 case WeatherType.Storm:
-                    return Detour.Properties.Resources.editoptions_board_weather_storm;
+                    return global::Detour.Properties.Resources.editoptions_board_weather_storm;
 
                 case WeatherType.Dawn:
-                    return Detour.Properties.Resources.editoptions_board_weather_dawn;
+                    return global::Detour.Properties.Resources.editoptions_board_weather_dawn;
 
                 case WeatherType.Dull:
-                    return Detour.Properties.Resources.editoptions_board_weather_dull;
+                    return global::Detour.Properties.Resources.editoptions_board_weather_dull;
 
                 case WeatherType.Evening:
-                    return Detour.Properties.Resources.editoptions_board_weather_evening;
+                    return global::Detour.Properties.Resources.editoptions_board_weather_evening;
 
                 case WeatherType.Overcast:
-                    return Detour.Properties.Resources.editoptions_board_weather_overcast;
+                    return global::Detour.Properties.Resources.editoptions_board_weather_overcast;
 
                 case WeatherType.Romantic:
-                    return Detour.Properties.Resources.editoptions_board_weather_romantic;
+                    return global::Detour.Properties.Resources.editoptions_board_weather_romantic;
 
                 case WeatherType.Summer:
-                    return Detour.Properties.Resources.editoptions_board_weather_summer;
+                    return global::Detour.Properties.Resources.editoptions_board_weather_summer;
 
                 case WeatherType.Cloudy:
-                    return Detour.Properties.Resources.editoptions_board_weather_cloudy;
+                    return global::Detour.Properties.Resources.editoptions_board_weather_cloudy;
 
                 case WeatherType.CloudyNight:
-                    return Detour.Properties.Resources.editoptions_board_weather_cloudynight;
+                    return global::Detour.Properties.Resources.editoptions_board_weather_cloudynight;
             }
-            return Detour.Properties.Resources.editoptions_board_weather_day;
+            return global::Detour.Properties.Resources.editoptions_board_weather_day;
         }
 
         public static void Initialize(GraphicsDevice device, ContentManager content)

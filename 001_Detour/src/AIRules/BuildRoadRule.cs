@@ -1,15 +1,9 @@
 using Detour.Screens;
 using Detour.Communicators;
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 using Microsoft.Xna.Framework;
-using PalmEngine.Core;
-using PalmEngine.Audio;
-using PalmEngine.Input;
-using PalmEngine.Graphics;
-using PalmEngine.Session;
 using Detour.Screens.Blueprints;
 using Microsoft.Xna.Framework.Storage;
-using Detour.Logic;
 using Detour.GamePlay;
 
 namespace Detour.AIRules

@@ -1,8 +1,8 @@
+using Detour.GamePlay;
 namespace Detour.AIRules
 {
     using System.Collections.Generic;
     using Communicators;
-    using Detour.GamePlay;
     using Microsoft.Xna.Framework;
 
     /// <summary>

@@ -1,5 +1,5 @@
 using Detour;
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 
 namespace Detour.AIRules
 {

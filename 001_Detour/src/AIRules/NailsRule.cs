@@ -1,8 +1,7 @@
+using Detour.Communicators;
+using Detour.Screens.Blueprints;
 namespace Detour.AIRules
 {
-    using Detour.Communicators;
-    using Detour.GamePlay.Vehicles;
-    using Detour.Screens.Blueprints;
 
     /// <summary>
     /// AI rule that drops nails on a rival's road tile picked at random. Its cooldown comes from
@@ -32,7 +31,7 @@ namespace Detour.AIRules
         /// </summary>
         public override float WeightEarlyGame()
         {
-            if (this.Owner.AISkillLevel == Player.AIDifficulty.Easy)
+            if (this.Owner.AISkillLevel == Player.AIDifficultyFlags.Easy)
             {
                 return this.lotsOnails ? 100 : 2.0f;
             }
@@ -41,7 +40,7 @@ namespace Detour.AIRules
 
         public override float WeightMidGame()
         {
-            if (this.Owner.AISkillLevel == Player.AIDifficulty.Easy)
+            if (this.Owner.AISkillLevel == Player.AIDifficultyFlags.Easy)
             {
                 return this.lotsOnails ? 100 : 5.0f;
             }
@@ -50,7 +49,7 @@ namespace Detour.AIRules
 
         public override float WeightLateGame()
         {
-            if (this.Owner.AISkillLevel == Player.AIDifficulty.Easy)
+            if (this.Owner.AISkillLevel == Player.AIDifficultyFlags.Easy)
             {
                 return this.lotsOnails ? 100 : 6.0f;
             }

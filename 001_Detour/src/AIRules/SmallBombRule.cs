@@ -63,7 +63,7 @@ namespace Detour.AIRules
             int maxAttempts = 40;
             for (int attemptNumber = 0; attemptNumber < maxAttempts; attemptNumber++)
             {
-                Tile tx = DetourBase.Sc.Board[Rand.Next(DetourBase.Sc.HeightInTiles)][Rand.Next(DetourBase.Sc.WidthInTiles)];
+                Tile tx = DetourBase.Sc.Board[Detour.Rand.Next(DetourBase.Sc.HeightInTiles)][Detour.Rand.Next(DetourBase.Sc.WidthInTiles)];
                 if (tx.IsOwnedByVirtualOther(Owner.VirtualPosition) && !tx.IsTooNearAnyFactory())
                 {
                     if (tx.IsRoadway || tx.IsBridge || tx.IsDonutShop || tx.IsAnyTurret)

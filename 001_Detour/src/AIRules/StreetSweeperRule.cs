@@ -1,7 +1,6 @@
 using Detour.GamePlay;
 using Microsoft.Xna.Framework;
 using Detour.Screens.Blueprints;
-using Detour.Screens.Menus;
 using Detour.Communicators;
 
 namespace Detour.AIRules

@@ -26,19 +26,19 @@ namespace Detour.AIRules
 
         public override float WeightEarlyGame()
         {
-            if (Owner.TurretCount >= Player.MAX_TURRETS) return 0;
+            if (Owner.Stats._turretCount >= Player.MAX_TURRETS) return 0;
             return 4;
         }
 
         public override float WeightMidGame()
         {
-            if (Owner.TurretCount >= Player.MAX_TURRETS) return 0;
+            if (Owner.Stats._turretCount >= Player.MAX_TURRETS) return 0;
             return 10;
         }
 
         public override float WeightLateGame()
         {
-            if (Owner.TurretCount >= Player.MAX_TURRETS) return 0;
+            if (Owner.Stats._turretCount >= Player.MAX_TURRETS) return 0;
             return 5;
         }
 

@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
-using PalmEngine.PalmObjects;
 using Detour.GamePlay;
-using PalmEngine.PalmStorage;
-using PalmEngine.PalmBase.Array;
 using Microsoft.Xna.Framework;
-using Detour.PlayerClasses;
 
 namespace Detour.Achievements
 {

@@ -1,5 +1,4 @@
 namespace Detour.Achievements {
-    using Detour;
     /// <summary>
     /// Awarded once the local gamer has had at least three trucks drive past donut shops while
     /// fully upgraded; the win unlocks the Hippy truck theme.

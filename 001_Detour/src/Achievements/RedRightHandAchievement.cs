@@ -1,4 +1,3 @@
-using Detour.PlayerClasses;
 using Detour.GamePlay;
 
 namespace Detour.Achievements

@@ -5,11 +5,7 @@ using Microsoft.Xna.Framework.Net;
 using Detour.ScreenComponents;
 using Detour.Screens;
 using Microsoft.Xna.Framework;
-using Detour.PlayerStates;
 using Detour.AIRules;
-using Detour.OrderClasses;
-using Detour.Music;
-using Detour.Constants;
 
 namespace Detour.Communicators
 {

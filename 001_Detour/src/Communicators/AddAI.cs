@@ -88,7 +88,7 @@ namespace Detour.Communicators
             {
                 DetourBase.Sc.ValidateFactoriesListAndMineAndGarageCounts();
                 // While a game is starting, positions are not rebroadcast.
-                if (Detour.Screens.LobbyBase.IsStartingGame)
+                if (global::Detour.Screens.LobbyBase.IsStartingGame)
                     return;
 
                 Communicator.Communicators[(int)LobbyPosition.Id].Broadcast(null);

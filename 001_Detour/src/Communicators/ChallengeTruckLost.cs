@@ -1,6 +1,6 @@
 using System;
 using Detour.NetFacade;
-using PalmEngine.Net;
+using GameTypeType = Detour.Detour.GameTypeType;
 
 namespace Detour.Communicators
 {

@@ -1,6 +1,7 @@
 using PalmEngine;
 using Detour.NetFacade;
 using System;
+using GameTypeType = Detour.Detour.GameTypeType;
 namespace Detour.Communicators
 {
 	/// <summary>

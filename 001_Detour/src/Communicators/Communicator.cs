@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Detour.NetFacade;
 
 
@@ -24,8 +23,8 @@ namespace Detour.Communicators
         
         public static string exts = "";
 
-        public abstract void TellHostImpl(Player p, params object[] args);
-        public abstract void ProcessTellHostImpl();
+        public virtual void TellHostImpl(Player p, params object[] args) { }
+        public virtual void ProcessTellHostImpl() { }
         public abstract void BroadcastImpl(Player p, params object[] args);
         public abstract void ReceiveImpl(IGamer n);
 

@@ -4,8 +4,6 @@ using Detour.NetFacade;
 using Detour.Screens;
 using Detour.Screens.Blueprints;
 using Detour.GamePlay;
-using Detour.Network;
-using Detour.Screens.Menus;
 
 namespace Detour.Communicators
 {

@@ -1,8 +1,7 @@
+using Detour.NetFacade;
 namespace Detour.Communicators
 {
     using System;
-
-    using Detour.NetFacade;
 
     /// <summary>
     /// A between-rounds message carrying the round/wave flag, a self flag and the new number.

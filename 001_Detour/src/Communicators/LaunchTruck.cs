@@ -1,6 +1,6 @@
 using System;
 using Detour.GamePlay;
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Net;

@@ -3,10 +3,9 @@ using Microsoft.Xna.Framework;
 using Detour.NetFacade;
 using Detour.Screens.Blueprints;
 using Detour.Screens;
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 
 using Detour.Achievements;
-using Detour.Screens.Menus;
 using Detour.GamePlay;
 
 namespace Detour.Communicators

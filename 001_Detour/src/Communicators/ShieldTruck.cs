@@ -1,13 +1,9 @@
 using System;
-using Detour.GUI;
 using Detour.GamePlay;
-using Detour.StrideFacade;
 using Detour.NetFacade;
 using Detour.Screens;
 using Detour.ScreenComponents;
 
-using Gamer = Detour.GamePlay.Gamer;
-using Player = Detour.GamePlay.Player;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

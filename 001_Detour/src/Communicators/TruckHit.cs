@@ -2,8 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Detour.Screens;
-using Detour.Particles;
-using Detour.Components.NetComps;
 using Detour.GamePlay;
 using Detour.NetFacade;
 

@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework;
 using Detour.NetFacade;
 using Detour.Screens;
 using Detour.GamePlay;
-using Detour.Network;
-using Detour.Screens.Menus;
 
 namespace Detour.Communicators
 {

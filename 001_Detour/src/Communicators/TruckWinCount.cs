@@ -1,6 +1,7 @@
 using System;
 using Detour.NetFacade;
 using Detour.GamePlay;
+using GameTypeType = Detour.Detour.GameTypeType;
 
 namespace Detour.Communicators
 {
@@ -121,9 +122,9 @@ namespace Detour.Communicators
             // as this is a client side test.
             if (!Gm.IsLeaderBox)
             {
-                // Outside sandbox the count is a team score, so every player on the same team gets
+                // Outside free-for-all the count is a team score, so every player on the same team gets
                 // it.
-                if (Gm.GameType != GameTypeType.Sandbox)
+                if (Gm.GameType != GameTypeType.FreeForAll)
                 {
                     for (int i = 0; i < Gm.Players.Count; ++i)
                     {

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Net;
 using Detour.NetFacade;
 using Microsoft.Xna.Framework.Storage;
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 using Detour.Graphics;
 
 namespace Detour.Communicators

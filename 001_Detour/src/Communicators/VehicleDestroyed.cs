@@ -1,3 +1,4 @@
+using Detour.NetFacade;
 namespace Detour.Communicators
 {
     using Achievements;
@@ -5,7 +6,6 @@ namespace Detour.Communicators
     using System;
 
     using Xna = Microsoft.Xna.Framework;
-    using Detour.NetFacade;
 
     public class VehicleDestroyed : Communicator
     {

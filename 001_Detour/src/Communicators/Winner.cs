@@ -3,10 +3,8 @@ using Microsoft.Xna.Framework;
 using Detour.NetFacade;
 using Detour.Screens;
 using Detour.GamePlay;
-using Detour.Network;
 using Detour.Achievements;
 using Detour.Properties;
-using Detour.Screens.Menus;
 
 
 namespace Detour.Communicators

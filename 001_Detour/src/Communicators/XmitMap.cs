@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Detour.NetFacade;
 using Detour.GamePlay;
+using GameTypeType = Detour.Detour.GameTypeType;
 
 namespace Detour.Communicators
 {
@@ -170,8 +171,8 @@ namespace Detour.Communicators
             Gm.SetSessionMapNumber();
             
             // Signals the lobby that the map arrived; the lobby timer is set before the flag.
-            Detour.Screens.LobbyBase.LoadingMapTimer = 0.25f;
-            Detour.Screens.LobbyBase.SetHasRecievedMap(true);
+            global::Detour.Screens.LobbyBase.LoadingMapTimer = 0.25f;
+            global::Detour.Screens.LobbyBase.SetHasRecievedMap(true);
             
             return;
         }

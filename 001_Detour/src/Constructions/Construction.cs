@@ -9,11 +9,9 @@ using Microsoft.Xna.Framework.Audio;
 
 using PalmEngine;
 
-using Detour.ai;
 using Detour.Screens;
 using Detour.Graphics;
 using Detour.Constructions;
-using Detour.Io;
 
 namespace Detour.Constructions {
 	/// <summary>

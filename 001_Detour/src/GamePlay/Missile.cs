@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Detour.Achievements;
 using Detour.Communicators;
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 using Detour.Interp;
 using Detour.Tutorial;
 using Microsoft.Xna.Framework;

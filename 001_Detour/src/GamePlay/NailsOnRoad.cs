@@ -3,9 +3,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Detour.Graphics;
-using Detour.Extras;
 using Detour.ScreenComponents;
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 
 namespace Detour.GamePlay
 {

@@ -1,22 +1,16 @@
 using System;
 using PalmEngine;
-using PalmEngine.Notify;
-using PalmEngine.Graphics;
-using PalmEngine.Utils;
 
 using Detour.Graphics;
 using Detour.GamePlay;
-using Detour.SoundManager;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
-using Detour.Notify;
 using Detour.ScreenComponents;
 
 using Detour.Achievements;
-using Detour.Input;
 using Detour.Tutorial;
 
 //=========================================================================//
@@ -284,7 +278,7 @@ namespace Detour.GamePlay
             WaypointMove();
 
             // A hidden car becomes visible and moving once it has a path.
-            if (TheState == VehicleState.Hide)
+            if (TheState == VehicleState.InGarage)
             {
                 TheState = VehicleState.Moving;
             }

@@ -107,7 +107,7 @@ namespace Detour.GamePlay
                 return;
             }
             WaypointMove();
-            if (TheState == VehicleState.Driving)
+            if (TheState == VehicleState.InGarage)
                 TheState = VehicleState.Moving;
         }
     }

@@ -8,8 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 //-----
 using PalmEngine;
-using PalmEngine.Graphics;
-using PalmEngine.Audio;
 
 //----
 using Detour.Achievements;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PalmEngine;
-using PalmEngine.Math;
 using PalmEngine.Rendering;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -915,14 +914,14 @@ namespace Detour.Graphics
 
                 Weather.Current = Weather.WeatherType.Day;
 
-                // The model is drawn twice, once with the Normal technique and once with
-                // GrassNormal. Each pass needs its own Begin/End pair.
-                Shader.CurrentTechnique = TechniqueIndex.Normal;
+                // The model is drawn twice, once with the Color technique and once with
+                // Transparents (the grass). Each pass needs its own Begin/End pair.
+                Shader.CurrentTechnique = TechniqueIndex.Color;
                 Shader.Begin();
                 model.Draw(camera, ref thisMat, Color.White);
                 Shader.End();
 
-                Shader.CurrentTechnique = TechniqueIndex.GrassNormal;
+                Shader.CurrentTechnique = TechniqueIndex.Transparents;
                 Shader.Begin();
                 model.Draw(camera, ref thisMat, Color.White);
                 Shader.End();

@@ -1,6 +1,4 @@
 using System;
-using PalmEngine.Rendering.Lighting;
-using Detour.Rendering;
 using PalmEngine.Rendering;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
@@ -17,11 +15,11 @@ namespace Detour.Graphics
         private static void ensureLaserModel()
         {
             if (laserModel == null)
-                laserModel = MeshUtility.CreatePlane(Gm.GraphicsDevice, Gm.Content.Load<Shader>("Models\\Shaders\\LaserShader"), null);
+                laserModel = MeshUtility.CreatePlane(Detour.Gm.GraphicsDevice, Detour.Gm.Content.Load<Shader>("Models\\Shaders\\LaserShader"), null);
 
             if (laserEmitter == null)
             {
-                ParticleEffect[] effects = Gm.Content.Load<ParticleEffect[]>("Models\\Data\\laserEffect");
+                ParticleEffect[] effects = Detour.Gm.Content.Load<ParticleEffect[]>("Models\\Data\\laserEffect");
 
                 laserEmitter = effects[0].CreateEmitter<ForceEmitter>(Matrix.Identity);
             }

@@ -26,7 +26,7 @@ namespace Detour.Graphics
             this.device = device;
 
             shader = (ScanWaveShader)content.Load<Shader>(@"Models\Shaders\ScanWaveShader"); 
-            circle = MeshUtility.CreateCircle(device, shader); 
+            circle = MeshUtility.CreateCircle(device, shader, null); 
 
             // The map is clipped 128 units in from each edge; the two near edges are fixed.
             cullPlanes[0] = new Plane(Vector3.UnitX, 128);

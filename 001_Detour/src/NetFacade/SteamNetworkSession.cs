@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Detour.GamePlay;
 using Microsoft.Xna.Framework.Net;
-using PalmEngine.Core;
 
 namespace Detour.NetFacade
 {

@@ -3,14 +3,9 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
-using PalmEngine.Utils;
-using PalmEngine.Graphics;
-using Detour.Input;
-using PalmEngine.Input;
 using Detour.GamePlay;
 
 using Detour.Achievements;
-using PalmEngine.SoundManager;
 using PalmEngine;
 
 namespace Detour.ScreenComponents

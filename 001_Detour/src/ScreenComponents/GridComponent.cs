@@ -3,13 +3,9 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 
-using PalmEngine.Utils;
-using PalmEngine.Graphics;
-using Detour.Input;
 using Detour.GamePlay;
 
 using Detour.Achievements;
-using PalmEngine.SoundManager;
 
 namespace Detour.ScreenComponents
 {

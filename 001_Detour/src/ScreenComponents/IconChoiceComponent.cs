@@ -4,7 +4,6 @@ using System.Linq;
 using PalmEngine;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Input;
 
 namespace Detour.ScreenComponents
@@ -59,12 +58,12 @@ namespace Detour.ScreenComponents
             if(LeftArrow == null)
             {
                 AcceptHandler = acceptHandler;
-                LeftArrow = new ImageButtonComponent(this, "GUI\\left_number_arrow", LeftArrowClicked);
+                LeftArrow = new ImageButtonComponent(this, "GUI\\left_number_arrow", LeftArrowClicked, 0, 0);
                 LeftArrow.LocationMethod = LocationMethodEnum.UpperLeft;
                 LeftArrow.SetupDefaultFocusTexture();
                 LeftArrow.IsClickTakesFocus = true;
 
-                RightArrow = new ImageButtonComponent(this, "GUI\\right_number_arrow", RightArrowClicked);
+                RightArrow = new ImageButtonComponent(this, "GUI\\right_number_arrow", RightArrowClicked, 0, 0);
                 RightArrow.LocationMethod = LocationMethodEnum.UpperRight;
                 RightArrow.SetupDefaultFocusTexture();
                 RightArrow.IsClickTakesFocus = true;

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Detour.Screens;
-using Detour.GUI;
 
 namespace Detour.ScreenComponents
 {

@@ -1,3 +1,4 @@
+using Detour.NetFacade;
 namespace Detour.ScreenComponents
 {
     #region Using Directives
@@ -10,7 +11,6 @@ namespace Detour.ScreenComponents
 
     using PalmEngine;
 
-    using Detour.NetFacade;
     #endregion
 
     /// <summary>

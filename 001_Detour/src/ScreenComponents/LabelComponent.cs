@@ -1,3 +1,4 @@
+using Detour.NetFacade;
 namespace Detour.ScreenComponents
 {
     #region Using Directives
@@ -9,8 +10,6 @@ namespace Detour.ScreenComponents
     using Microsoft.Xna.Framework.Input;
 
     using PalmEngine;
-
-    using Detour.NetFacade;
 
     using PalmEngine.Rendering;
     #endregion

@@ -6,10 +6,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Detour.Screens;
-using Detour.ScreenComponents.Network;
 
 using PalmEngine;
-using PalmEngine.Map;
 
 namespace Detour.ScreenComponents
 {

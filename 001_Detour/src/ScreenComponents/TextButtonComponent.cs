@@ -4,7 +4,6 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Detour.Screens;
-using Detour.Utility;
 
 namespace Detour.ScreenComponents
 {

@@ -1,27 +1,15 @@
+using Detour.NetFacade;
+using Detour.Properties;
+using Detour.ScreenComponents;
+using Detour.Screens.Elements;
 namespace Detour.Screens
 {
-    using Detour;
-    using Detour.Actors;
-    using Detour.EventSchedule;
-    using Detour.Helpers;
-    using Detour.MapComponents;
-    using Detour.NetFacade;
-    using Detour.Properties;
-    using Detour.ScreenComponents;
-    using Detour.Screens.Elements;
-    using Detour.Statistic;
-    using Detour.TheWheel;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.GamerServices;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.Net;
     using PalmEngine;
-    using PalmEngine.Audio;
-    using PalmEngine.Components;
-    using PalmEngine.Components.Text;
-    using PalmEngine.E3PA;
-    using PalmEngine.Network;
     using System.Windows.Forms;
 
     public class AvailableSessions : ScreenBase
@@ -88,7 +76,7 @@ namespace Detour.Screens
             SteamLinkHook.SteamGameHostID = 0;
             base.OnEnter();
             base.SetButtonState(Resources.available_sessions_a, "", Resources.available_sessions_x, "", null, null, null);
-            LastRefresh = (float)DetourBase.Gt.TotalGameTime.TotalSeconds;
+            LastRefresh = (float)Detour.Gt.TotalGameTime.TotalSeconds;
             Sc.UpdateUidAndFileNameCaches();
             ScreenBase.X.ShowBackgroundBar = true;
             ScreenBase.X.IconToTheRightOfTheText = false;

@@ -1,4 +1,3 @@
-using PalmEngine.StringTranslation;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;

@@ -92,7 +92,7 @@ public class ChooseAIDifficulty : ScreenBase
 		public override void Update(bool idle)
 		{
 			// Only keeps playing if menu or splash music is the expected track.
-			Gm.IfExpectedMusicPlay(new[] { "menu", "splash" });
+			Gm.IfExpectedMusicPlay("menu", "splash");
 			
 			if (NeedsMenuRelayout)
 			{

@@ -6,12 +6,9 @@ using Microsoft.Xna.Framework.Audio;
 
 using PalmEngine;
 
-using Detour.Io;
 using Detour.Screens;
-using Detour.ai;
 using Detour.ScreenComponents;
 using Detour.Constructions;
-using Detour.Networking;
 using Detour.Communicators;
 using Detour.Properties;
 

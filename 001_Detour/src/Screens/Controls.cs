@@ -1,10 +1,9 @@
+using Detour.ScreenComponents;
 namespace Detour.Screens {
     using System.Collections.Generic;
-    using Detour.ScreenComponents;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Input;
     using Microsoft.Xna.Framework.Graphics;
-    using PalmEngine.Graphics;
 
 
     /// <summary>

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Detour.Utils;
 
 namespace Detour.Screens {
   /// <summary>

@@ -2,8 +2,6 @@ using System;
 
 using System.Windows.Forms;
 
-using PalmEngine.World;
-
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
@@ -13,14 +11,10 @@ using Microsoft.Xna.Framework.Audio;
 using PalmEngine;
 
 using Detour.Screens;
-using Detour.ai;
 using Detour.Constructions;
 using Detour.ScreenComponents;
 using Detour.Graphics;
-using Detour.Io;
-using Detour.Networking;
 using Detour.Communicators;
-using Detour.Interfaces;
 
 using Detour.Properties;
 using Detour.Screens.Blueprints;

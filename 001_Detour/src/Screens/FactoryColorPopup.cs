@@ -6,11 +6,9 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Detour.Graphics;
 using Detour.GamePlay;
 using Detour.ScreenComponents;
-using Detour.Extras;
 using Detour.Properties;
 
 namespace Detour.Screens

@@ -1,16 +1,13 @@
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 using Detour.Screens.Elements;
 using Detour.ScreenComponents;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Graphics;
 using Detour;
-using PalmEngine.Graphics;
 using Detour.Communicators;
 using Detour.Tutorial;
-using PalmEngine.Build;
 using Detour.NetFacade;
 using Detour.Sfx;
 

@@ -1,6 +1,5 @@
 using Detour;
 using Detour.Graphics;
-using Detour.Network;
 using Detour.ScreenComponents;
 using Detour.Screens;
 using Microsoft.Xna.Framework;
@@ -69,28 +68,28 @@ namespace Detour.Screens
 
             HideTooltip();
 
-            A.Label = Detour.Properties.Resources.editor_a_button_prompt;
+            A.Label = global::Detour.Properties.Resources.editor_a_button_prompt;
             A.Visible = true;
             A.ShowBackgroundBar = true;
             A.IconToTheRightOfTheText = false;
             A.Position = new Vector2(XRIGHT, yLeft);
             yLeft += YSTEP;
 
-            B.Label = Detour.Properties.Resources.editor_b_button_prompt;
+            B.Label = global::Detour.Properties.Resources.editor_b_button_prompt;
             B.Visible = true;
             B.ShowBackgroundBar = true;
             B.IconToTheRightOfTheText = true;
             B.Position = new Vector2(XLEFT, yRight);
             yRight += YSTEP;
 
-            X.Label = Detour.Properties.Resources.editor_x_button_prompt;
+            X.Label = global::Detour.Properties.Resources.editor_x_button_prompt;
             X.Visible = true;
             X.ShowBackgroundBar = true;
             X.IconToTheRightOfTheText = false;
             X.Position = new Vector2(XRIGHT + X_OFF, yLeft);
             yLeft += YSTEP;
 
-            Y.Label = Detour.Properties.Resources.editor_y_button_promp;
+            Y.Label = global::Detour.Properties.Resources.editor_y_button_promp;
             Y.Visible = true;
             Y.ShowBackgroundBar = true;
             Y.Position = new Vector2(XLEFT - X_OFF, yRight);
@@ -102,7 +101,7 @@ namespace Detour.Screens
             Back.Position = new Vector2(XRIGHT + X_OFF, yLeft);
             yLeft += YSTEP;
 
-            LeftBumper.Label = Detour.Properties.Resources.controls_editor_LB;
+            LeftBumper.Label = global::Detour.Properties.Resources.controls_editor_LB;
             LeftBumper.Visible = true;
             LeftBumper.ShowBackgroundBar = true;
             LeftBumper.IconToTheRightOfTheText = false;
@@ -112,13 +111,13 @@ namespace Detour.Screens
 
             LeftThumbstick.ShowBackgroundBar = true;
             LeftThumbstick.IconToTheRightOfTheText = false;
-            LeftThumbstick.Label = Detour.Properties.Resources.editor_leftthumbstick_prompt;
+            LeftThumbstick.Label = global::Detour.Properties.Resources.editor_leftthumbstick_prompt;
             LeftThumbstick.Visible = true;
             LeftThumbstick.Position = new Vector2(XRIGHT + X_OFF * 3, yLeft);
             yLeft += YSTEP;
 
 
-            Start.Label = Detour.Properties.Resources.editor_start_button_prompt;
+            Start.Label = global::Detour.Properties.Resources.editor_start_button_prompt;
             Start.ShowBackgroundBar = true;
             Start.IconToTheRightOfTheText = true;
             Start.Pulse = false;
@@ -128,7 +127,7 @@ namespace Detour.Screens
             yRight += YSTEP;
 
             RightBumper.Visible = true;
-            RightBumper.Label = Detour.Properties.Resources.rb_minimap;
+            RightBumper.Label = global::Detour.Properties.Resources.rb_minimap;
             RightBumper.ShowBackgroundBar = true;
             RightBumper.IconToTheRightOfTheText = true;
             RightBumper.Position = new Vector2(XLEFT - X_OFF * 3, yRight);
@@ -138,7 +137,7 @@ namespace Detour.Screens
 
 
             RightTrigger.Visible = true;
-            RightTrigger.Label = Detour.Properties.Resources.factory_team_prompt;
+            RightTrigger.Label = global::Detour.Properties.Resources.factory_team_prompt;
             RightTrigger.IconToTheRightOfTheText = true;
             RightTrigger.ShowBackgroundBar = true;
             RightTrigger.Position = new Vector2(XLEFT - X_OFF * 4, yRight);
@@ -225,7 +224,7 @@ namespace Detour.Screens
             factory.SuggestedOwner = (Player.PlayerPositionType)i;
             // Even positions are put on team PlayerPosition5 and odd positions on PlayerPosition6.
             // So 0 and 2 go to 5, and 1 and 3 go to 6.
-            factory.SuggestedTeam = (Player.PlayerPositionType)((i % 2 == 0) ? (int)Player.PlayerPositionType.PlayerPosition5 : (int)Player.PlayerPositionType.PlayerPosition6);
+            factory.SuggestedTeam = (Player.PlayerPositionType)((i % 2 == 0) ? (int)Player.PlayerPositionType.TeamOne : (int)Player.PlayerPositionType.TeamTwo);
             factory.RotationRads = FactoryRotation(factory);
             factory.GroundModelId = DetourModel.FactoryModel.ModelId;
 
@@ -267,7 +266,7 @@ namespace Detour.Screens
             // Screenshots leave out the name banner, the symmetry text and the weather icon.
             if (DetourBase.Gm.ScreenshotFlag ) return;
 
-            string str = string.Format(Detour.Properties.Resources.scenario_name_banner, DetourBase.Sc.Name);
+            string str = string.Format(global::Detour.Properties.Resources.scenario_name_banner, DetourBase.Sc.Name);
             int strLen = (int)(Detour.MeasureStringSafe(DetourBase.Gm.Font18, str).X);
             // The text is centred on its measured width. It is drawn in black, then in white one
             // pixel up and to the left, which gives a drop shadow.
@@ -277,15 +276,15 @@ namespace Detour.Screens
             // The symmetry text appears only for levels 2 to 5.
             if (DetourBase.Gm.ALocalGamer.SymmetryLevel > 1)
             {
-                str = Detour.Properties.Resources.editor_symmetry_two;
+                str = global::Detour.Properties.Resources.editor_symmetry_two;
                 if (DetourBase.Gm.ALocalGamer.SymmetryLevel == 2)
-                    str = Detour.Properties.Resources.editor_symmetry_two;
+                    str = global::Detour.Properties.Resources.editor_symmetry_two;
                 else if (DetourBase.Gm.ALocalGamer.SymmetryLevel == 3)
-                    str = Detour.Properties.Resources.editor_symmetry_three;
+                    str = global::Detour.Properties.Resources.editor_symmetry_three;
                 else if (DetourBase.Gm.ALocalGamer.SymmetryLevel == 4)
-                    str = Detour.Properties.Resources.editor_symmetry_four;
+                    str = global::Detour.Properties.Resources.editor_symmetry_four;
                 else if (DetourBase.Gm.ALocalGamer.SymmetryLevel == 5)
-                    str = Detour.Properties.Resources.editor_symmetry_five;
+                    str = global::Detour.Properties.Resources.editor_symmetry_five;
                 strLen += 800;
                 DetourBase.Gm.DrawStringInCurrentBatch(DetourBase.Gm.Font24, DetourBase.ScreenCenter.X - strLen / 2, 110, Color.Black, str);
                 DetourBase.Gm.DrawStringInCurrentBatch(DetourBase.Gm.Font24, DetourBase.ScreenCenter.X - strLen / 2 - 1, 109, Color.White, str);

@@ -33,7 +33,7 @@ namespace Detour.Screens
             : base(parent, "GraphicsScreen")
         {
             SetBackground();
-            SetBackground("", Detour.Properties.Resources.howtoplay_background_texture, null);
+            SetBackground("", global::Detour.Properties.Resources.howtoplay_background_texture, null);
             TheMenuBackgroundElement.Position = new Vector2(960, 200);
         }
         public override void SetupMenuItems()
@@ -42,7 +42,7 @@ namespace Detour.Screens
             TheMenuTitleElement = null;
             this.UseUpDownAutoRepeat = true;
 
-            base.SetButtonState(Detour.Properties.Resources.abutton_change_checkbox, "", null, null, null, null, null, null);
+            base.SetButtonState(global::Detour.Properties.Resources.abutton_change_checkbox, "", null, null, null, null, null, null);
 
 
             // The A and B prompts are stacked one button spacing apart, starting 50 pixels under
@@ -306,7 +306,7 @@ true, SwitchScreenButtonCallback, BOrBackButtonTarget);
             // transparent passes run.
             if (Gm.DrawComplex)
                 this.ThePlayer.renderer.EnabledPasses = Pass.All;
-            else this.ThePlayer.renderer.EnabledPasses = Pass.Opaque | Pass.Transparent;
+            else this.ThePlayer.renderer.EnabledPasses = Pass.Color | Pass.Transparents;
 
             Gm.CurrentScreen.SwitchTo(BOrBackButtonTarget, Gm.ALocalGamer);
         }

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework.Graphics;
-using Detour.TransitionEffects;
 using Detour.ScreenComponents;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -119,7 +118,7 @@ namespace Detour.Screens
             Gm.IsLobbyHost = false;
             Gm.ALocalGamer.IsPartyLeader = false;
 
-            Gm.StartInitAvailableNetworkSessions(NetworkSessionStyle, SkillLevel.Beginner);
+            Gm.StartInitAvailableNetworkSessions(NetworkSessionStyle, Detour.SkillLevel.Beginner);
             LobbyBase.SetHasRecievedMap(false);
             SwitchTo(AvailableSessions.Singelton, p);
         }

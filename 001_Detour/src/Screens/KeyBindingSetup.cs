@@ -7,10 +7,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Detour.ScreenComponents;
-using Detour.Comm;
-using Detour.DotNetSpecific;
 using Detour.Properties;
-using PalmEngine.Networking;
 using PalmEngine;
 
 #endregion

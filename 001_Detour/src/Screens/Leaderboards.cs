@@ -1,9 +1,6 @@
 using Microsoft.Xna.Framework;
 
-using PalmEngine.General;
-using PalmEngine.Flash;
 using Detour.ScreenComponents;
-using Detour.Data;
 using Microsoft.Xna.Framework.Graphics;
 using Color=Microsoft.Xna.Framework.Graphics.Color;
 using Rectangle=Microsoft.Xna.Framework.Rectangle;

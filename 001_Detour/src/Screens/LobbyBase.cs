@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Detour.NetFacade;
 using Detour.Communicators;
 using Detour.GamePlay;
@@ -13,6 +12,7 @@ using Detour.Achievements;
 using Microsoft.Xna.Framework.Net;
 
 using Ic=Detour.Communicators.Communicator;
+using GameTypeType = Detour.Detour.GameTypeType;
 
 namespace Detour.Screens
 {
@@ -423,14 +423,14 @@ namespace Detour.Screens
             MainMenuButtonsList.EnsureFocus();
             MainMenuButtonsList.SetAllChildrenHeights(23);
 
-            ChatBack = new TextureComponent(MainMenuBackground,"GUI\\chat_list_back");
+            ChatBack = new TextureComponent(MainMenuBackground,"GUI\\chat_list_back", 0, 0);
             ChatBack.LocationMethod = LocationMethodEnum.LowerCenter;
             ChatBack.X = 261;
             ChatBack.Y = 510;
             ChatBack.Width = 512;
             ChatBack.Height = 512;
 
-            ChatBack = new TextureComponent(MainMenuBackground, "GUI\\chat_list_back");
+            ChatBack = new TextureComponent(MainMenuBackground, "GUI\\chat_list_back", 0, 0);
             ChatBack.LocationMethod = LocationMethodEnum.LowerCenter;
             ChatBack.X = -250;
             ChatBack.Y = 510;
@@ -586,7 +586,7 @@ namespace Detour.Screens
             else if (TheReason == ReasonType.ThemeChosen)
             {
                 DetourBase.Gm.ALocalGamer.Theme = ChoosePlayerTheme.Singelton.ChosenTheme;
-                Ic.Communicators[(int)ColorChange.Id].TellHost(DetourBase.Gm.ALocalGamer, DetourBase.Gm.ALocalGamer.PositionColor, DetourBase.Gm.ALocalGamer.PlayerTeam, DetourBase.Gm.ALocalGamer.Theme);
+                Ic.Communicators[(int)Communicators.ColorChange.Id].TellHost(DetourBase.Gm.ALocalGamer, DetourBase.Gm.ALocalGamer.PositionColor, DetourBase.Gm.ALocalGamer.PlayerTeam, DetourBase.Gm.ALocalGamer.Theme);
             }
             else if (TheReason == ReasonType.ColorChosen && (AddAIPending || !ChoosePlayerColor.Singelton.NoPlayer))
             {
@@ -621,7 +621,7 @@ namespace Detour.Screens
                     Ic.Communicators[(int)AddAI.Id].Broadcast(ThePlayer);
                 }
 
-                Ic.Communicators[(int)ColorChange.Id].TellHost(ThePlayer, chosenColor, chosenTeam, ThePlayer.Theme);
+                Ic.Communicators[(int)Communicators.ColorChange.Id].TellHost(ThePlayer, chosenColor, chosenTeam, ThePlayer.Theme);
             }
             else if (TheReason == ReasonType.GameTypeChosen)
             {
@@ -1113,12 +1113,12 @@ namespace Detour.Screens
                 MapTypeIconComponent.Width = 64; MapTypeIconComponent.Height = 64;
 
                 if (DetourBase.Sc.IsMelterixMap)
-                    MapIsMelterixComponent.SetTexture("GUI\\default_map"); // just signify that its melterix
+                    MapIsMelterixComponent.SetTexture("GUI\\default_map", true); // just signify that its melterix
                 else
                     MapIsMelterixComponent.TheTexture = null;
                 
 
-                MapWeatherComponent.SetTexture(Weather.Icon); // select correct weather icon
+                MapWeatherComponent.SetTexture(Weather.Icon, true); // select correct weather icon
 
                 if (DetourBase.Gm.TheNetworkSession == null || DetourBase.Gm.TheNetworkSession.GetLocalGamers() == null)
                 {
@@ -1302,7 +1302,7 @@ namespace Detour.Screens
         private void ShowGameTypePopup(ScreenComponent source, Player p, ScreenComponent nextScreen)
         {
             DetourBase.Gm.PlayMenuClick();
-            ChoosePlayerColor.Singelton.Popup(DetourBase.Gm.ALocalGamer, this, DetourBase.Gm.GameType != GameTypeType.FreeForAll);
+            ChoosePlayerColor.Singelton.Popup(DetourBase.Gm.ALocalGamer, this, DetourBase.Gm.GameType != GameTypeType.FreeForAll, false);
         }
 
         private static void ToggleReady(ScreenComponent source, Player p, ScreenComponent nextScreen)
@@ -1475,7 +1475,7 @@ namespace Detour.Screens
             if (!AllReady())
             {
                 if (AllReadyReason == 2)
-                    DetourBase.Gm.AnnounceRaw(Resources.lobby_no_enemies);
+                    DetourBase.Gm.AnnounceRaw(Resources.lobby_no_enemies, false);
                 DetourBase.Gm.PlayMenuError();
                 return;
             }
@@ -1539,7 +1539,7 @@ namespace Detour.Screens
                     if (p.IsLocal && !p.IsAI && p.IsPressed(KeyBinding.BindingCode.ChooseColor))
                     {
                         DetourBase.Gm.PlayMenuClick();
-                        ChoosePlayerColor.Singelton.Popup(p, this, (DetourBase.Gm.GameType != GameTypeType.FreeForAll));
+                        ChoosePlayerColor.Singelton.Popup(p, this, (DetourBase.Gm.GameType != GameTypeType.FreeForAll), false);
                     }
                 }
             }
@@ -2188,15 +2188,15 @@ namespace Detour.Screens
         public void ChangeBoardCallback(ScreenComponent source, Player p, ScreenComponent nextScreen)
         {
             CacheSuggestedAIPlayers();
-            MapChooser.Singelton.BeginChooseMap(this,p);
+            MapChooser.Singelton.BeginChooseMap(this,p,true,true);
         }
         public void ChooseColorCallback(ScreenComponent source, Player p, ScreenComponent nextScreen)
         {
-            ChoosePlayerColor.Singelton.Popup(p,this,false);
+            ChoosePlayerColor.Singelton.Popup(p,this,false,false);
         }
         public void ChooseTeamCallback(ScreenComponent source, Player p, ScreenComponent nextScreen)
         {
-            ChoosePlayerColor.Singelton.Popup(p, this, true);
+            ChoosePlayerColor.Singelton.Popup(p, this, true, false);
         }
         public void ChooseThemeCallback(ScreenComponent source, Player p, ScreenComponent nextScreen)
         {

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework.Graphics;
-using Detour.TransitionEffects;
 using Detour.ScreenComponents;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
-using Detour.TransitionEffects;
 using Detour.ScreenComponents;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;

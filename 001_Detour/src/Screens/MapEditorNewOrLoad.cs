@@ -1,5 +1,3 @@
-using PalmEngine.Controls;
-using PalmEngine.Localization;
 using Microsoft.Xna.Framework;
 using Detour.ScreenComponents;
 

@@ -102,7 +102,7 @@ namespace Detour.Screens
             {
                 // The aspect ratio comes from the current screen size, so call this again after a
                 // resolution change.
-                float aspectRatio = (float)Gm.ScreenRect.Width / (float)Gm.ScreenRect.Height;
+                float aspectRatio = (float)Detour.Gm.ScreenRect.Width / (float)Detour.Gm.ScreenRect.Height;
                 camera.View = Matrix.CreateLookAt(EyePoint, LookAt, Vector3.Up);
                 camera.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(25f), aspectRatio, 8, 150000f);
             }
@@ -136,7 +136,7 @@ namespace Detour.Screens
                 shadowCamera.DoViewCulling = false;
 
 
-                renderer.EnabledPasses = Pass.Bloom | Pass.Shadow | Pass.Normals | Pass.Habitat;
+                renderer.EnabledPasses = Pass.Bloom | Pass.Depth | Pass.Color | Pass.Transparents;
 
                 // clear the fog-of-war
                 FogOfWar.ClearFogOfWar(device);
@@ -181,13 +181,13 @@ namespace Detour.Screens
                 renderer.Draw(ref camera);
                 Weather.Current = oldWeather;
                 // Particles are forced off for the backdrop, then put back to the user setting.
-                renderer.DrawParticles = Gm.ShowParticles;
+                renderer.DrawParticles = Detour.Gm.ShowParticles;
 
                 // Bloom blur is cleared so whatever draws next with this shader does not pick up
                 // the menu value.
                 postprocessShader.BloomBlurAmount = 0;
 
-                ScreenshotUtility.SaveScreenshot(Gm.GraphicsDevice, Gm.CurrentKeyboardState.IsKeyDown(Keys.F11));
+                ScreenshotUtility.SaveScreenshot(Detour.Gm.GraphicsDevice, Detour.Gm.CurrentKeyboardState.IsKeyDown(Keys.F11));
 
             }
             catch
@@ -206,19 +206,19 @@ namespace Detour.Screens
         {
             if (cameraWobbleTimer != -1)
             {
-                cameraWobbleTimer -= (float)Gt.ElapsedGameTime.TotalSeconds;
+                cameraWobbleTimer -= (float)Detour.Gt.ElapsedGameTime.TotalSeconds;
                 if (cameraWobbleTimer <= 0)
                     cameraWobbleTimer = -1;
             }
 
             if (truckTimer != -1)
             {
-                truckTimer += (float)Gt.ElapsedGameTime.TotalSeconds;
+                truckTimer += (float)Detour.Gt.ElapsedGameTime.TotalSeconds;
                 if (truckTimer >= truckTime)
                 {
                     truckTimer = -1;
                     // The next gap is drawn uniformly from 60 to 360 seconds.
-                    truckFrequencySec = 60 * (1 + (float)Rand.NextDouble() * 5);
+                    truckFrequencySec = 60 * (1 + (float)Detour.Rand.NextDouble() * 5);
                 }
                 else if (truckTimer > 0.7 && cameraWobbleTimer == -1)
                 {
@@ -227,7 +227,7 @@ namespace Detour.Screens
             }
             else if (truckPresoundDelay != -1)
             {
-                truckPresoundDelay -= (float)Gt.ElapsedGameTime.TotalSeconds;
+                truckPresoundDelay -= (float)Detour.Gt.ElapsedGameTime.TotalSeconds;
                 if (truckPresoundDelay <= 0)
                 {
                     truckPresoundDelay = -1;
@@ -236,21 +236,21 @@ namespace Detour.Screens
             }
             else
             {
-                truckFrequencySec -= (float)Gt.ElapsedGameTime.TotalSeconds;
+                truckFrequencySec -= (float)Detour.Gt.ElapsedGameTime.TotalSeconds;
                 if (truckFrequencySec <= 0)
                 {
                     // The sound plays before the truck shows up, with a 2.5 s lead one way and 2.0
                     // s the other.
-                    truckRLDirection = Rand.NextDouble() > 0.5;
+                    truckRLDirection = Detour.Rand.NextDouble() > 0.5;
                     if (truckRLDirection)
                     {
                         truckPresoundDelay = 2.5f;
-                        Gm.PlayGlobalSfx("ambient_cardriveby");
+                        Detour.Gm.PlayGlobalSfx("ambient_cardriveby");
                     }
                     else
                     {
                         truckPresoundDelay = 2.0f;
-                        Gm.PlayGlobalSfx("ambient_cardriveby");
+                        Detour.Gm.PlayGlobalSfx("ambient_cardriveby");
                     }
 
                 }

@@ -1,6 +1,4 @@
-using PalmEngine.PalmObjects;
 using Detour.GamePlay;
-using Detour.PlayerClasses;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Net;
 using Detour.ScreenComponents;
@@ -109,7 +107,7 @@ namespace Detour.Screens
         public override void OnEnter()
         {
             // Cleared on entry so a callback left from a previous game is not run from the menu.
-            Detour.GamePlay.Truck.TruckRemovalCallback = null;
+            global::Detour.GamePlay.Truck.TruckRemovalCallback = null;
 
             base.OnEnter();  // always call the base
                              // set the button states in the about dialog

@@ -9,8 +9,6 @@ using Microsoft.Xna.Framework.Audio;
 
 
 using PalmEngine;
-using PalmEngine.Drawing;
-using PalmEngine.World;
 using Detour.Graphics;
 using Detour.Screens;
 

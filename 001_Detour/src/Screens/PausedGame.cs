@@ -1,6 +1,5 @@
 using Detour;
 using Detour.ScreenComponents;
-using Detour.Network;
 
 namespace Detour.Screens
 {
@@ -21,7 +20,7 @@ namespace Detour.Screens
         {
             base.SetupMenuItems();
 
-            SetupDefaultPopupMenuScreenComponents(Detour.Properties.Resources.pausedgame_background, "pausedgame_title");
+            SetupDefaultPopupMenuScreenComponents(global::Detour.Properties.Resources.pausedgame_background, "pausedgame_title");
 
             TextButtonComponent btn = new TextButtonComponent(MainMenuButtonsList, "pausedgame_resume", ResumeCallback);
             btn.SetToolTip("pausedgame_resume_tooltip");
@@ -102,9 +101,9 @@ namespace Detour.Screens
                 "abort_game_verify",
                 this,
                 ReasonType.LeaveGameNow,
-                Detour.Properties.Resources.abort_game_abort,
+                global::Detour.Properties.Resources.abort_game_abort,
                 ReasonType.Cancel,
-                Detour.Properties.Resources.abort_game_cancel);
+                global::Detour.Properties.Resources.abort_game_cancel);
         }
 
         public void OptionsCallback(ScreenComponent source, Player p, ScreenComponent nextScreen)
@@ -123,9 +122,9 @@ namespace Detour.Screens
                 "kill_game_verify",
                 this,
                 ReasonType.KillGame,
-                Detour.Properties.Resources.abort_game_abort,
+                global::Detour.Properties.Resources.abort_game_abort,
                 ReasonType.Cancel,
-                Detour.Properties.Resources.abort_game_cancel);
+                global::Detour.Properties.Resources.abort_game_cancel);
         }
     }
 }

@@ -1,13 +1,11 @@
 using Detour.NetFacade;
 using Microsoft.Xna.Framework.Graphics;
-using Detour.TransitionEffects;
 using Detour.ScreenComponents;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
-using Detour.Sound;
-using Detour.Music;
+using GameTypeType = Detour.Detour.GameTypeType;
 
 namespace Detour.Screens
 {

@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
-using Detour.Signs;
 using Detour.GamePlay;
-using Detour.Utils;
 using Detour.Graphics;
 using Detour.Screens;
 using Detour.ScreenComponents;

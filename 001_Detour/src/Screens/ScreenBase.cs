@@ -50,7 +50,7 @@ namespace Detour.Screens
             GameOver, GameStart, BackToLobby, LeaveEditor, PoppingUp, Join, LeaderChanged,AbortGame,LeaveGameNow, KillGame,RetryChallenge,FileChosen,
             ComputerPlayerCreated, LobbyGameOptionsChanged, KickedOut, SessionAbandoned, RefreshSessionList, KeyBindingChanged,SlotOpened, SlotClosed,
             SlotFriend, SlotInvite, DeleteCustomMap, MoveMapToCustomMaps, ChatEntered, ChatAbort, WaitForNetConnection, GotNetConnection, FailedNetConnection, ExitGame,
-            TextEntryDone, TextEntryCanceled,
+            TextEntryDone, TextEntryCanceled, InitialPopup,
         };
 
         

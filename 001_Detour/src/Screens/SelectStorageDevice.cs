@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Storage;
 using PalmEngine;
 using Detour.ScreenComponents;
 using Microsoft.Xna.Framework.GamerServices;
-using PalmEngine.Audio;
 
 namespace Detour.Screens
 {

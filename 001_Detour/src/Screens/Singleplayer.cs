@@ -85,7 +85,7 @@ namespace Detour.Screens
                 DetourBase.Gm.SetupGameServer(true, true);
             }
 
-            SetButtonState("");
+            SetButtonState("", "", null, null, null, null, null);
             // The A and B button hints are shifted 100 pixels right each time the screen is
             // entered.
             A.Position += new Vector2(100, 0);

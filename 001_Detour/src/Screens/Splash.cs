@@ -7,12 +7,10 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 using Detour.Graphics;
 using Detour.GamePlay;
 using Detour.ScreenComponents;
 using Detour.Screens.Elements;
-using Detour.Extras;
 using Detour.Properties;
 using System.Reflection;
 

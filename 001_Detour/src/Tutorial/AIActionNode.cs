@@ -1,7 +1,6 @@
+using Detour.GamePlay;
 namespace Detour.Tutorial
 {
-    using Detour;
-    using Detour.GamePlay;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using Microsoft.Xna.Framework.Input;

@@ -21,7 +21,7 @@ namespace Detour.Tutorial
         {
             // Thaw is a static helper, so code outside the script can lift a freeze that a
             // FreezeNode started.
-            Detour.DetourBase.Gm.Thaw();
+            global::Detour.DetourBase.Gm.Thaw();
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace Detour.Tutorial
 
         public override void OnEnter()
         {
-            Detour.DetourBase.Gm.Freeze();
+            global::Detour.DetourBase.Gm.Freeze();
         }
 
         public override void OnExit()

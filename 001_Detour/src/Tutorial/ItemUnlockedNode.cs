@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
-using PalmEngine.Input;
 
 namespace Detour.Tutorial
 {
@@ -31,7 +30,7 @@ namespace Detour.Tutorial
             ItemModelId = itemModelId;
             ItemMat = itemMat;
             // Null if the resource tag is missing.
-            ItemName = Detour.Properties.Resources.ResourceManager.GetString(itemNameResourceTag, Detour.Properties.Resources.Culture);
+            ItemName = global::Detour.Properties.Resources.ResourceManager.GetString(itemNameResourceTag, global::Detour.Properties.Resources.Culture);
         }
 
         public ItemUnlockedNode(string itemNameResourceTag, string itemNameResourceTagPC, int itemModelId, Matrix itemMat)
@@ -45,7 +44,7 @@ namespace Detour.Tutorial
         public ItemUnlockedNode(string itemNameResourceTag, string iconName)
         {
             IconName = iconName;
-            ItemName = Detour.Properties.Resources.ResourceManager.GetString(itemNameResourceTag, Detour.Properties.Resources.Culture);
+            ItemName = global::Detour.Properties.Resources.ResourceManager.GetString(itemNameResourceTag, global::Detour.Properties.Resources.Culture);
             
         }
 
@@ -94,7 +93,7 @@ namespace Detour.Tutorial
         {
             // Spins the model icon at 2 radians per second.
             ItemRot += 2f * DeltaT;
-            Texture2D img = Detour.Player.FactorySel;
+            Texture2D img = global::Detour.Player.FactorySel;
             Point p = new Point(Gm.ScreenRect.Width / 2, Gm.ScreenRect.Height / 2);
             Rectangle rectp = new Rectangle(p.X - img.Width / 2, p.Y - img.Height / 2, img.Width, img.Height);
             Rectangle rect = Gm.DrawContext.PixelsToVirtual(rectp);

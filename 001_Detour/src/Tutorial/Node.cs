@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
-using PalmEngine.Input;
 
 
 namespace Detour.Tutorial
@@ -25,7 +24,7 @@ namespace Detour.Tutorial
         /// <summary>
         /// convenience getter that gives a script node access to the local gamer
         /// </summary>
-        public Detour.Player p
+        public global::Detour.Player p
         {
             get { return Gm.ALocalGamer; }
         }
@@ -33,7 +32,7 @@ namespace Detour.Tutorial
         /// <summary>
         /// Assumes the computer opponent is always at index 1 in the player list.
         /// </summary>
-        public Detour.Player ai { get { return DetourBase.Gm.Players[1]; } }
+        public global::Detour.Player ai { get { return DetourBase.Gm.Players[1]; } }
 
         /// <summary>
         /// set to >0f to backup script after a few seconds

@@ -1,18 +1,14 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Detour.StrideFacade;
 using Detour.Graphics;
 using Detour;
-using Detour.GUI;
 using Detour.Screens;
 using Detour.GamePlay;
 using Detour.ScreenComponents;
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 
 using Detour.AIRules;
-using Player = Detour.GamePlay.Player;
-using Gamer = Detour.GamePlay.Gamer;
 
 #pragma warning disable 162 //Eschew paranoid unreachable code warnings
 

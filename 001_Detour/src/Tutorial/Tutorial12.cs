@@ -47,18 +47,18 @@ namespace Detour.Tutorial
             AddNode(new SetFreezeCreditNode(false));
             AddNode(new AIActiveNode(true));
             // The computer player may use only these rules in this lesson.
-            AIRuleSetNode aiFrame = new AIRuleSetNode(new Detour.AIRules.BuildRoadRule());
-            aiFrame.AddRule(new Detour.AIRules.LaunchTruckRule());
-            aiFrame.AddRule(new Detour.AIRules.NailsRule());
-            aiFrame.AddRule(new Detour.AIRules.ScannerTowerRule());
-            aiFrame.AddRule(new Detour.AIRules.GroundTurretRule());
-            aiFrame.AddRule(new Detour.AIRules.LargeBombRule());
-            aiFrame.AddRule(new Detour.AIRules.DestroyTurretRule());
-            aiFrame.AddRule(new Detour.AIRules.AirTurretRule());
-            aiFrame.AddRule(new Detour.AIRules.UpgradeTruckRule(2));
-            aiFrame.AddRule(new Detour.AIRules.DonateRule());
-            aiFrame.AddRule(new Detour.AIRules.ShieldTruckRule());
-            aiFrame.AddRule(new Detour.AIRules.BribePoliceRule());
+            AIRuleSetNode aiFrame = new AIRuleSetNode(new global::Detour.AIRules.BuildRoadRule());
+            aiFrame.AddRule(new global::Detour.AIRules.LaunchTruckRule());
+            aiFrame.AddRule(new global::Detour.AIRules.NailsRule());
+            aiFrame.AddRule(new global::Detour.AIRules.ScannerTowerRule());
+            aiFrame.AddRule(new global::Detour.AIRules.GroundTurretRule());
+            aiFrame.AddRule(new global::Detour.AIRules.LargeBombRule());
+            aiFrame.AddRule(new global::Detour.AIRules.DestroyTurretRule());
+            aiFrame.AddRule(new global::Detour.AIRules.AirTurretRule());
+            aiFrame.AddRule(new global::Detour.AIRules.UpgradeTruckRule(2));
+            aiFrame.AddRule(new global::Detour.AIRules.DonateRule());
+            aiFrame.AddRule(new global::Detour.AIRules.ShieldTruckRule());
+            aiFrame.AddRule(new global::Detour.AIRules.BribePoliceRule());
             AddNode(aiFrame);
 
             AddNode(new WaitForWinner());

@@ -1,8 +1,8 @@
+using static Detour.Graphics.DetourModel;
+using Detour.AIRules;
 namespace Detour.Tutorial {
-    using Detour.Graphics.DetourModel;
     using Microsoft.Xna.Framework;
     using System.Collections.Generic;
-    using Detour.AIRules;
 
     /// <summary>
     /// Tutorial 2

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework.Input;
 using Detour.ScreenComponents;
 using Detour.Screens;
-using Detour.PlayerClasses;
 
 namespace Detour.Tutorial
 {

@@ -1,7 +1,5 @@
 using System.Xml.Serialization;
 using PalmEngine;
-using PalmEngine.Collections;
-using PalmEngine.Input;
 using Microsoft.Xna.Framework;
 using Detour.AIRules;
 using Microsoft.Xna.Framework.Input;

@@ -3,8 +3,7 @@ using Microsoft.Xna.Framework.Input;
 using Detour.ScreenComponents;
 using Microsoft.Xna.Framework;
 using Detour.AIRules;
-using Detour.Graphics.DetourModel;
-using Detour.Music;
+using static Detour.Graphics.DetourModel;
 
 namespace Detour.Tutorial
 {

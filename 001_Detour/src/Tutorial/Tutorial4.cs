@@ -1,8 +1,8 @@
+using Detour.AIRules;
+using Detour.GamePlay;
+using static Detour.Graphics.DetourModel;
 namespace Detour.Tutorial
 {
-    using Detour.AIRules;
-    using Detour.GamePlay;
-    using Detour.Graphics.DetourModel;
 
     /// <summary>
     /// Tutorial that introduces nails and the scanner tower against an easy red AI. The opening and

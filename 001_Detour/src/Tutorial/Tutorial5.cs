@@ -35,13 +35,13 @@ namespace Detour.Tutorial
             n5.RemoveExclusion(Player.MenuItemId.BuildScannerTower);
             n5.RemoveExclusion(Player.MenuItemId.EmpBomb);
             base.AddNode(n5);
-            base.AddNode(new ItemUnlockedNode("stip_empbomb", Detour.Graphics.DetourModel.EmpBombModel.ModelId, Matrix.CreateScale(1.9f)));
+            base.AddNode(new ItemUnlockedNode("stip_empbomb", global::Detour.Graphics.DetourModel.EmpBombModel.ModelId, Matrix.CreateScale(1.9f)));
             base.AddNode(new SetFreezeCreditNode(false));
             base.AddNode(new AIActiveNode(true));
-            AIRuleSetNode n6 = new AIRuleSetNode(new Detour.AIRules.BuildRoadRule());
-            n6.AddRule(new Detour.AIRules.LaunchTruckRule());
-            n6.AddRule(new Detour.AIRules.NailsRule());
-            n6.AddRule(new Detour.AIRules.ScannerTowerRule());
+            AIRuleSetNode n6 = new AIRuleSetNode(new global::Detour.AIRules.BuildRoadRule());
+            n6.AddRule(new global::Detour.AIRules.LaunchTruckRule());
+            n6.AddRule(new global::Detour.AIRules.NailsRule());
+            n6.AddRule(new global::Detour.AIRules.ScannerTowerRule());
             base.AddNode(n6);
             base.AddNode(new WaitForWinner());
             base.AddNode(new WaitTimeNode(1.7f));

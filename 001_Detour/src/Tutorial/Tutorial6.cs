@@ -17,12 +17,12 @@ namespace Detour.Tutorial
             AddNode(new AIColorNode(1, Player.PlayerColor.Blue));
             AddNode(new ShowFocusNode(true));
             AddFreeze();
-            AddNode(new SpeechNode("crease_06_01", 100.0f, Emotion: Script.EmotionType.Nervous));
-            AddNode(new SpeechRightNode("officer_06_01", 100.0f));
+            AddNode(new SpeechNode("crease_06_01", 100.0f, Script.EmotionType.Nervous));
+            AddNode(new SpeechRightNode("officer_06_01", 100.0f, Script.Actor.Officer));
             AddNode(new SpeechNode("crease_06_02", 100.0f));
-            AddNode(new SpeechRightNode("officer_06_02", 100.0f));
-            AddNode(new SpeechNode("crease_06_03", 100.0f, Emotion: Script.EmotionType.Nervous));
-            AddNode(new SpeechRightNode("officer_06_03", 100.0f));
+            AddNode(new SpeechRightNode("officer_06_02", 100.0f, Script.Actor.Officer));
+            AddNode(new SpeechNode("crease_06_03", 100.0f, Script.EmotionType.Nervous));
+            AddNode(new SpeechRightNode("officer_06_03", 100.0f, Script.Actor.Officer));
             AddNode(new PutRightOffScreen());
             AddThaw();
             // Allows everything except the listed actions; this must be added before the AI turns

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework.Input;
 using Detour.ScreenComponents;
 using Detour.Screens;
-using Detour.PlayerClasses;
 using Detour.AIRules;
 
 namespace Detour.Tutorial
@@ -59,16 +58,16 @@ namespace Detour.Tutorial
 
             // Limits the computer opponents to these rules, roughly matching the actions left open
             // to the player.
-            AIRuleSetNode rule = new AIRuleSetNode(new Detour.AIRules.BuildRoadRule());
-            rule.AddRule(new Detour.AIRules.LaunchTruckRule());
-            rule.AddRule(new Detour.AIRules.NailsRule());
-            rule.AddRule(new Detour.AIRules.ScannerTowerRule());
-            rule.AddRule(new Detour.AIRules.GroundTurretRule());
-            rule.AddRule(new Detour.AIRules.AirTurretRule());
-            rule.AddRule(new Detour.AIRules.LargeBombRule());
-            rule.AddRule(new Detour.AIRules.DestroyTurretRule());
-            rule.AddRule(new Detour.AIRules.UpgradeTruckRule(2));
-            rule.AddRule(new Detour.AIRules.DonateRule());
+            AIRuleSetNode rule = new AIRuleSetNode(new global::Detour.AIRules.BuildRoadRule());
+            rule.AddRule(new global::Detour.AIRules.LaunchTruckRule());
+            rule.AddRule(new global::Detour.AIRules.NailsRule());
+            rule.AddRule(new global::Detour.AIRules.ScannerTowerRule());
+            rule.AddRule(new global::Detour.AIRules.GroundTurretRule());
+            rule.AddRule(new global::Detour.AIRules.AirTurretRule());
+            rule.AddRule(new global::Detour.AIRules.LargeBombRule());
+            rule.AddRule(new global::Detour.AIRules.DestroyTurretRule());
+            rule.AddRule(new global::Detour.AIRules.UpgradeTruckRule(2));
+            rule.AddRule(new global::Detour.AIRules.DonateRule());
 
             AddNode(rule);
 

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework.Input;
 using Detour.ScreenComponents;
 using Detour.Screens;
-using Detour.PlayerClasses;
 
 
 namespace Detour.Tutorial

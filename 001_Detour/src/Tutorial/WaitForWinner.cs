@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Detour.Screens;
-using Detour.Screens.Menus;
 
 namespace Detour.Tutorial
 {

@@ -2,10 +2,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Detour.Screens;
 using Detour.Graphics;
-using Detour.GUI;
 using Detour.GamePlay;
-using Detour.Graphics.DetourModel;
-using Detour.StrideFacade;
+using static Detour.Graphics.DetourModel;
 
 namespace Detour.Screens.Blueprints
 {

@@ -2,10 +2,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Detour.GamePlay;
 using Detour.Graphics;
-using Detour.Graphics.DetourModel;
-using Detour.Particles;
+using static Detour.Graphics.DetourModel;
 using Detour.Sfx;
-using Detour.Utils;
 using Detour.NetFacade;
 
 namespace Detour.Screens.Blueprints {
@@ -68,7 +66,7 @@ namespace Detour.Screens.Blueprints {
 
           var otherTile = Sc.Board[boardy][boardx + 2];
 
-          if (!Sc.IsBridgeLandingSpot(otherTile)) return false;
+          if (!Sc.IsBridgeLandingSpot(otherTile, Owner)) return false;
         } else if (rotation == Tile.ONEEIGHTY) {
           if (Sc.IsOffBoard(boardx - 2, boardy)) return false;
           if (Sc.Board[boardy][boardx - 2].IsBridge) return false;
@@ -77,7 +75,7 @@ namespace Detour.Screens.Blueprints {
           if (Sc.Board[boardy][boardx - 1].IsXBridge) return false;
 
           var otherTile = Sc.Board[boardy][boardx - 2];
-          if (!Sc.IsBridgeLandingSpot(otherTile)) return false;
+          if (!Sc.IsBridgeLandingSpot(otherTile, Owner)) return false;
         } else if (rotation == Tile.NINETY) {
           // Ninety degrees spans toward smaller board y, two hundred seventy toward larger y.
           if (Sc.IsOffBoard(boardx, boardy - 2)) return false;
@@ -87,7 +85,7 @@ namespace Detour.Screens.Blueprints {
           if (Sc.Board[boardy - 1][boardx].IsYBridge) return false;
 
           var otherTile = Sc.Board[boardy-2][boardx];
-          if (!Sc.IsBridgeLandingSpot(otherTile)) return false;
+          if (!Sc.IsBridgeLandingSpot(otherTile, Owner)) return false;
         } else if (rotation == Tile.TWOSEVENTY) {
           if (Sc.IsOffBoard(boardx, boardy + 2)) return false;
           if (Sc.Board[boardy+2][boardx].IsBridge) return false;
@@ -96,10 +94,10 @@ namespace Detour.Screens.Blueprints {
           if (Sc.Board[boardy + 1][boardx].IsYBridge) return false;
 
           var otherTile = Sc.Board[boardy + 2][boardx];
-          if (!Sc.IsBridgeLandingSpot(otherTile)) return false;
+          if (!Sc.IsBridgeLandingSpot(otherTile, Owner)) return false;
         }
 
-        if (!Sc.IsBridgeLandingSpot(lsb)) return false;
+        if (!Sc.IsBridgeLandingSpot(lsb, Owner)) return false;
 
         return true;
       } else {

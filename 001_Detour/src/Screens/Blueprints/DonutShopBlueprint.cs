@@ -1,4 +1,4 @@
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 using Microsoft.Xna.Framework;
 
 using Detour;

@@ -1,8 +1,7 @@
+using static Detour.Graphics.DetourModel;
 namespace Detour.Screens.Blueprints {
     using System;
-    using Detour.Graphics.DetourModel;
     using PalmEngine;
-    using PalmEngine.Graphics;
 
     /// <summary>
     /// The factory blueprint.

@@ -1,15 +1,11 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input.Touch;
 using Detour.GamePlay;
 using Detour.Graphics;
-using Detour.Graphics.DetourModel;
-using Detour.Particles;
+using static Detour.Graphics.DetourModel;
 using Detour.Sfx;
-using Detour.Utils;
 using Detour.NetFacade;
-using Detour.Screens.MenuItems;
 
 namespace Detour.Screens.Blueprints {
   public class NailsBlueprint : Blueprint {

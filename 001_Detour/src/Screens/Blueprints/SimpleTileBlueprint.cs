@@ -2,9 +2,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using PalmEngine;
-using PalmEngine.Graphics;
 using Detour.Constructions;
-using Detour.Graphics.DetourModel;
+using static Detour.Graphics.DetourModel;
 
 
 namespace Detour.Screens.Blueprints
@@ -84,7 +83,7 @@ namespace Detour.Screens.Blueprints
                         DetourBase.Sc.ClearTileToGrass(null, symTile.BoardX, symTile.BoardY);
                         symTile.GroundModelId = ModelId;
                         symTile.Owner = Player.PlayerPositionType.None;
-                        symTile.RotationRads = Detour.Screens.Scenario.RandomRotation();
+                        symTile.RotationRads = Scenario.RandomRotation();
                     }
                 }
                 // Neighbours are flagged on every pass, whether or not the tile changed.

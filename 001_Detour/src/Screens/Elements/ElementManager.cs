@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Detour.Graphics;
-using Detour.Extras;
 
 namespace Detour.Screens.Elements
 {
