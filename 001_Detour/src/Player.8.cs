@@ -450,7 +450,7 @@ namespace Detour
 
         public void UpdateCurrentPathToWin()
         {
-            Point start = this.PlayerPosition;
+            Point start = this.FocusCoords;
 
             if (Gm.CurrentScreen == GameWrapperEditor.Singelton && Sc.Board.Length > FocusCoords.Y &&
                 Sc.Board[FocusCoords.Y].Length > FocusCoords.X)

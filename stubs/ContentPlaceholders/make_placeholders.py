@@ -86,8 +86,9 @@ class Writer:
                    + array('PalmEngine.Particles.ParticleSettings', [settings] * count))
 
     def model(self, name, shader, particle_shader, options):
-        """ModelReader: one part (a single blank triangle), bounding sphere, model data, tag,
-        particle effects."""
+        """ModelReader: blank parts (a single triangle each; one unless "partsN"), bounding
+        sphere, model data, tag, particle effects."""
+        count = next((int(o[5:]) for o in options if o.startswith('parts')), 1)
         elements = [(0, 'Vector3', 'Position'), (12, 'Vector3', 'Normal'), (24, 'Vector2', 'TextureCoordinate')]
         declaration = obj(GRAPHICS + 'VertexDeclaration', i32(len(elements)) + b''.join(
             struct.pack('<hh', 0, offset) + string(fmt) + string('Default') + string(usage) + bytes([0])
@@ -105,7 +106,7 @@ class Writer:
         data = obj('PalmEngine.ModelData', NULL + array('PalmEngine.Marker', markers)
                    + floats(16) + floats(1, 1, 1) + floats(1, 1, 1) + floats(0.2, 0.2, 0.2))
         return obj('PalmEngine.Rendering.ModelReader',
-                   i32(1) + part
+                   i32(count) + part * count
                    + obj('Microsoft.Xna.Framework.BoundingSphere', floats(0, 0, 0, 100))
                    + data + string('')
                    + self.particle_effects(name, particle_shader, 1 if 'particles' in options else 0))

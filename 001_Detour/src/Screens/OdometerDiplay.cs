@@ -87,6 +87,15 @@ namespace Detour.Screens {
 		
 		private float Scale = 0.44f;
 		
+		/// <summary>
+		/// Digit counts for the one-argument constructor; the caller places the odometer later
+		/// through ScreenLocationRightEdge.
+		/// </summary>
+		public const int AllDigits2 = 2, AllDigits3 = 3, AllDigits4 = 4, AllDigits6 = 6;
+
+		public OdometerDiplay( int minDigits ) : this( Point.Zero, minDigits, 0, 0.44f, false ) {
+		}
+
 		public OdometerDiplay( Point ScreenLocation, int minDigits, int initialValue, float scale, bool isClockFormat ) {
 			OdometerDigit.LoadTexturesIf();
 			IsClockFormat = isClockFormat;
