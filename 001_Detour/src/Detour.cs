@@ -121,7 +121,7 @@ namespace Detour
         #region StoragePath
         public string StoragePath { get { return SteamStorageDir; } }
         public static Scenario Sc { get { return Detour.Gm.TheScenario; } }
-        public string SteamStorageDir = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\My Games\\DETOUR";
+        public string SteamStorageDir = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal), "My Games", "DETOUR");
         #endregion StoragePath
 
         public static bool IsPostGame
@@ -766,12 +766,6 @@ namespace Detour
             {
 
             }
-            if (ForcePlayerOne)
-            {
-                Player p = new Player();
-                p.AssignPositionAndTeamAndColorIf(true);
-                Players.Add(p);
-            }
             DetourModel.LoadModels(null, Gm.Content);
             Player.SetupBlueprintDefinitions();
             Tutorial.Script.SetupAllScripts();
@@ -781,6 +775,12 @@ namespace Detour
             Tile.LoadResources();
             Player.LoadResources();
             Scenario.LoadResources();
+            if (ForcePlayerOne)
+            {
+                Player p = new Player();
+                p.AssignPositionAndTeamAndColorIf(true);
+                Players.Add(p);
+            }
 
             Border bdr = new Border(this.GraphicsDevice, this.Content, "Effects/cautionstripes", "Effects/checker");
             Sc.LoadFromFile(global::Detour.Properties.Resources.default_lobby_map, Scenario.ScenarioSource.DefaultMaps, false, false);

@@ -504,20 +504,22 @@ namespace Detour
             TeamDescriptions[(int)PlayerTeamType.Green] = Resources.greenteam_desc;
             TeamDescriptions[(int)PlayerTeamType.None] = Resources.noneteam_desc;
 
-            ThemeDescriptions[(int)PlayerThemeType.Default] = Resources.theme_default_desc;            
-            ThemeDescriptions[(int)PlayerThemeType.Evil] = Resources.theme_evil_desc;
-            ThemeDescriptions[(int)PlayerThemeType.Medieval] = Resources.theme_medieval_desc;
-            ThemeDescriptions[(int)PlayerThemeType.HotRod] = Resources.theme_hotrod_desc;
-            ThemeDescriptions[(int)PlayerThemeType.Camo] = Resources.theme_camo_desc;
-            ThemeDescriptions[(int)PlayerThemeType.Brick] = Resources.theme_brick_desc;
-            ThemeDescriptions[(int)PlayerThemeType.Toxic] = Resources.theme_toxic_desc;
-            ThemeDescriptions[(int)PlayerThemeType.Carnival] = Resources.theme_carnival_desc;
-            ThemeDescriptions[(int)PlayerThemeType.DETOUR] = Resources.theme_detour_desc;
-            ThemeDescriptions[(int)PlayerThemeType.Holy] = Resources.theme_holy_desc;
-            ThemeDescriptions[(int)PlayerThemeType.Hippy] = Resources.theme_hippy_desc;
-            ThemeDescriptions[(int)PlayerThemeType.Girly] = Resources.theme_girly_desc;
-            ThemeDescriptions[(int)PlayerThemeType.Aquarium] = Resources.theme_aquarium_desc;
-            ThemeDescriptions[(int)PlayerThemeType.Skeleton] = Resources.theme_skeleton_desc;
+            // PlayerThemeType is bit flags; the table lists Default first, then the themes in bit order.
+            Func<PlayerThemeType, int> themeIndex = t => t == PlayerThemeType.Default ? 0 : (int)Math.Round(Math.Log((int)t, 2)) + 1;
+            ThemeDescriptions[themeIndex(PlayerThemeType.Default)] = Resources.theme_default_desc;            
+            ThemeDescriptions[themeIndex(PlayerThemeType.Evil)] = Resources.theme_evil_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.Medieval)] = Resources.theme_medieval_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.HotRod)] = Resources.theme_hotrod_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.Camo)] = Resources.theme_camo_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.Brick)] = Resources.theme_brick_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.Toxic)] = Resources.theme_toxic_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.Carnival)] = Resources.theme_carnival_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.DETOUR)] = Resources.theme_detour_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.Holy)] = Resources.theme_holy_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.Hippy)] = Resources.theme_hippy_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.Girly)] = Resources.theme_girly_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.Aquarium)] = Resources.theme_aquarium_desc;
+            ThemeDescriptions[themeIndex(PlayerThemeType.Skeleton)] = Resources.theme_skeleton_desc;
         }
 
         /// <summary>

@@ -1460,7 +1460,7 @@ namespace Detour
             string path = "";
             if (source == ScenarioSource.DefaultMaps)
             {
-                path = Path.Combine(StorageContainer.TitleLocation, "Content\\ScenarioFiles\\DefaultMaps");
+                path = Path.Combine(StorageContainer.TitleLocation, "Content", "ScenarioFiles", "DefaultMaps");
             }
             else if (source == ScenarioSource.RecentMaps)
             {
@@ -1517,18 +1517,18 @@ namespace Detour
 
         public string FileNameToFullBuildPath(string fileNameWithScnOnEnd, ScenarioSource source)
         {
-            string addedPath = "..\\..\\..\\";
+            string addedPath = Path.Combine("..", "..", "..");
             if (StorageContainer.TitleLocation.Contains("Stable"))
-                addedPath = "..\\Code\\Detour\\Detour\\";
+                addedPath = Path.Combine("..", "Code", "Detour", "Detour");
             if (source == ScenarioSource.DefaultMaps)
             {
-                return Path.Combine(Path.Combine(StorageContainer.TitleLocation, addedPath + "Content\\ScenarioFiles\\DefaultMaps"), fileNameWithScnOnEnd);
+                return Path.Combine(StorageContainer.TitleLocation, addedPath, "Content", "ScenarioFiles", "DefaultMaps", fileNameWithScnOnEnd);
             }
             if (source == ScenarioSource.RecentMaps)
             {
-                return Path.Combine(Path.Combine(StorageContainer.TitleLocation, addedPath + "Content\\ScenarioFiles\\RecentMaps"), fileNameWithScnOnEnd);
+                return Path.Combine(StorageContainer.TitleLocation, addedPath, "Content", "ScenarioFiles", "RecentMaps", fileNameWithScnOnEnd);
             }
-            return Path.Combine(Path.Combine(StorageContainer.TitleLocation, addedPath + "Content\\ScenarioFiles\\MyMaps"), fileNameWithScnOnEnd);
+            return Path.Combine(StorageContainer.TitleLocation, addedPath, "Content", "ScenarioFiles", "MyMaps", fileNameWithScnOnEnd);
         }
 
         /// <summary>
