@@ -93,7 +93,7 @@ namespace Detour.Screens {
 		/// </summary>
 		public const int AllDigits2 = 2, AllDigits3 = 3, AllDigits4 = 4, AllDigits6 = 6;
 
-		public OdometerDiplay( int minDigits ) : this( Point.Zero, minDigits, 0, 0.44f, false ) {
+		public OdometerDiplay( int minDigits ) : this( new Point( 0, 0 ), minDigits, 0, 0.44f, false ) {
 		}
 
 		public OdometerDiplay( Point ScreenLocation, int minDigits, int initialValue, float scale, bool isClockFormat ) {

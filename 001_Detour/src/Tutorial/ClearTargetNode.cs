@@ -18,7 +18,7 @@ namespace Detour.Tutorial
 
         public static void ClearTarget()
         {
-            if (Sc.TheCrease != null)
+            if (Sc != null && Sc.TheCrease != null)
             {
                 Sc.TheCrease.BullseyeTarget = OffScreen;
             }
