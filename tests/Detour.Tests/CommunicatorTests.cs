@@ -6,34 +6,14 @@ using Xunit;
 
 namespace Detour.Tests
 {
-    /// <summary>
-    /// Starts the game the way Program.Main does, up to the end of Initialize (communicators, the
-    /// local player), then opens the loopback session a single-player game uses, so what the local
-    /// gamer tells the host comes back to it as host and as client.
-    /// </summary>
-    public class CommunicatorGameFixture
-    {
-        public CommunicatorGameFixture()
-        {
-            if (DetourBase.Gm == null)
-            {
-                global::Detour.Detour game = new global::Detour.Detour();
-                Player.LoadResources();
-                game.Graphics.ApplyChanges();
-                typeof(Microsoft.Xna.Framework.Game).GetMethod("Initialize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
-                for (int i = 0; i < 10; i++)
-                    NetFacade.SteamLinkHook.SH.Update();
-            }
-            global::Detour.Detour.Gt = new GameTime(TimeSpan.FromSeconds(100), TimeSpan.Zero, TimeSpan.FromSeconds(100), TimeSpan.Zero, false);
-        }
-    }
-
-    public class CommunicatorTests : IClassFixture<CommunicatorGameFixture>
+    [Collection("Game")]
+    public class CommunicatorTests
     {
         readonly Player p;
 
-        public CommunicatorTests(CommunicatorGameFixture fixture)
+        public CommunicatorTests(GameFixture fixture)
         {
+            global::Detour.Detour.Gt = new GameTime(TimeSpan.FromSeconds(100), TimeSpan.Zero, TimeSpan.FromSeconds(100), TimeSpan.Zero, false);
             p = DetourBase.Gm.ALocalGamer;
             p.IsPartyLeader = true;
             DetourBase.Gm.SetupGameServer(true, true);

@@ -8,36 +8,12 @@ using Xunit;
 
 namespace Detour.Tests
 {
-    /// <summary>
-    /// Starts the game once the way Program.Main does, up to the end of Initialize (content,
-    /// communicators, the local player), without running the frame loop.
-    /// </summary>
-    public class ScreenGameFixture
-    {
-        public readonly global::Detour.Detour Game;
-
-        public ScreenGameFixture()
-        {
-            Game = new global::Detour.Detour();
-            Player.LoadResources();
-            Game.Graphics.ApplyChanges();
-            typeof(Microsoft.Xna.Framework.Game).GetMethod("Initialize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, null);
-            SteamLinkPump();
-        }
-
-        /// <summary>Lets the Steam hook deliver the local user's arrival.</summary>
-        public void SteamLinkPump()
-        {
-            for (int i = 0; i < 10; i++)
-                NetFacade.SteamLinkHook.SH.Update();
-        }
-    }
-
-    public class ScreenTests : IClassFixture<ScreenGameFixture>
+    [Collection("Game")]
+    public class ScreenTests
     {
         readonly Player p;
 
-        public ScreenTests(ScreenGameFixture fixture)
+        public ScreenTests(GameFixture fixture)
         {
             p = DetourBase.Gm.ALocalGamer;
             ScreenBase.TheReason = ScreenBase.ReasonType.None;

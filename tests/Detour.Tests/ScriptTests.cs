@@ -6,28 +6,10 @@ using Xunit;
 
 namespace Detour.Tests
 {
-    /// <summary>
-    /// Starts the game the way Program.Main does, up to the end of Initialize (content, the
-    /// challenge scripts, the local player).
-    /// </summary>
-    public class ScriptGameFixture
+    [Collection("Game")]
+    public class ScriptTests
     {
-        public ScriptGameFixture()
-        {
-            if (DetourBase.Gm != null)
-                return;
-            global::Detour.Detour game = new global::Detour.Detour();
-            Player.LoadResources();
-            game.Graphics.ApplyChanges();
-            typeof(Microsoft.Xna.Framework.Game).GetMethod("Initialize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
-            for (int i = 0; i < 10; i++)
-                NetFacade.SteamLinkHook.SH.Update();
-        }
-    }
-
-    public class ScriptTests : IClassFixture<ScriptGameFixture>
-    {
-        public ScriptTests(ScriptGameFixture fixture)
+        public ScriptTests(GameFixture fixture)
         {
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Runtime.Serialization;
 using System.Threading;
 using Detour.NetFacade;
 using Microsoft.Xna.Framework.Net;
@@ -10,6 +9,7 @@ using Xunit;
 
 namespace Detour.Tests
 {
+    [Collection("Game")]
     public class SteamLinkTests
     {
         // Polls until the condition holds, for at most 5 seconds.
@@ -27,9 +27,7 @@ namespace Detour.Tests
         [Fact]
         public void LobbyOfAnotherUserIsListedAndJoinedAndPacketsArrive()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "SteamLinkTests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("STEAMLINK_DIR", dir);
-            Environment.SetEnvironmentVariable("STEAMLINK_USER_ID", "7001");
+            string dir = Environment.GetEnvironmentVariable("STEAMLINK_DIR");
 
             // The other user, as another game process on this machine would be, hosts a lobby.
             SteamClient host = new SteamClient(SteamClient.IndividualID(7002), "Hostess", dir);
@@ -38,9 +36,9 @@ namespace Detour.Tests
             host.SetLobbyData(lobby, "name", "Hostess");
 
             // This process joins it the way AvailableSessions does.
+            SteamLinkHook game = SteamLinkHook.SH;
             SteamLinkHook.SH = new SteamLinkHook();
-            global::Detour.Detour gm = (global::Detour.Detour)FormatterServices.GetUninitializedObject(typeof(global::Detour.Detour));
-            global::Detour.Detour.Gm = gm;
+            global::Detour.Detour gm = global::Detour.Detour.Gm;
             ulong me = SteamLinkHook.SteamLink_User_GetLocalUserSteamID();
             try
             {
@@ -75,7 +73,8 @@ namespace Detour.Tests
             {
                 SteamLinkHook.SH.LeaveLobby();
                 host.LeaveLobby(lobby);
-                Directory.Delete(dir, true);
+                gm.TheNetworkSession = null;
+                SteamLinkHook.SH = game;
             }
         }
     }

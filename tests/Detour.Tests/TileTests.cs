@@ -8,31 +8,13 @@ using Xunit;
 
 namespace Detour.Tests
 {
-    /// <summary>
-    /// Starts the game the way Program.Main does, up to the end of Initialize (content, models,
-    /// the local player), so the board rules run through the game's own Scenario and Tile.
-    /// </summary>
-    public class TileGameFixture
-    {
-        public TileGameFixture()
-        {
-            if (DetourBase.Gm != null)
-                return;
-            global::Detour.Detour game = new global::Detour.Detour();
-            Player.LoadResources();
-            game.Graphics.ApplyChanges();
-            typeof(Microsoft.Xna.Framework.Game).GetMethod("Initialize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(game, null);
-            for (int i = 0; i < 10; i++)
-                NetFacade.SteamLinkHook.SH.Update();
-        }
-    }
-
-    public class TileTests : IClassFixture<TileGameFixture>
+    [Collection("Game")]
+    public class TileTests
     {
         readonly Player p;
         readonly Scenario sc;
 
-        public TileTests(TileGameFixture fixture)
+        public TileTests(GameFixture fixture)
         {
             p = DetourBase.Gm.ALocalGamer;
             p.PlayerPosition = Player.PlayerPositionType.One;

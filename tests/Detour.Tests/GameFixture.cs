@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Xunit;
+
+namespace Detour.Tests
+{
+    /// <summary>
+    /// Starts the game once the way Program.Main does, up to the end of Initialize (content,
+    /// communicators, the local player), without running the frame loop. The game's state is
+    /// static, so every class that uses it runs in this one collection, one test at a time.
+    /// </summary>
+    public class GameFixture
+    {
+        public readonly global::Detour.Detour Game;
+
+        public GameFixture()
+        {
+            // The Steam stand-in keeps its lobbies in a folder of this run's own.
+            Environment.SetEnvironmentVariable("STEAMLINK_DIR", Path.Combine(Path.GetTempPath(), "DetourTests-" + Guid.NewGuid().ToString("N")));
+            Game = new global::Detour.Detour();
+            Player.LoadResources();
+            Game.Graphics.ApplyChanges();
+            typeof(Microsoft.Xna.Framework.Game).GetMethod("Initialize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, null);
+            SteamLinkPump();
+            // Update keeps the frame's time here; the tests drive the game without the loop.
+            global::Detour.Detour.Gt = new Microsoft.Xna.Framework.GameTime();
+        }
+
+        /// <summary>Lets the Steam hook deliver the local user's arrival.</summary>
+        public void SteamLinkPump()
+        {
+            for (int i = 0; i < 10; i++)
+                NetFacade.SteamLinkHook.SH.Update();
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+}

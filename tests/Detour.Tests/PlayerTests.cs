@@ -1,0 +1,215 @@
+using Detour.Screens;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+using static Detour.Graphics.DetourModel;
+
+namespace Detour.Tests
+{
+    /// <summary>
+    /// The game's state is static, so these run alone, after the other classes.
+    /// </summary>
+    [CollectionDefinition("Player turn", DisableParallelization = true)]
+    /// <summary>
+    /// A local player's key presses go through Player.Update, over the loopback session to the
+    /// host and back, into the board.
+    /// </summary>
+    [Collection("Game")]
+    public class PlayerTests
+    {
+        readonly Player p;
+
+        public PlayerTests(GameFixture fixture)
+        {
+            if (global::Detour.Detour.Gt == null)
+                global::Detour.Detour.Gt = new GameTime();
+            global::Detour.Detour.DeltaT = 0.1f;
+            p = DetourBase.Gm.ALocalGamer;
+            p.IsPartyLeader = true;
+            // The cone follows the look-at point, not the window's mouse.
+            p.IgnoreMouse = true;
+        }
+
+        /// <summary>
+        /// A one-player game on the lobby map, with every tile already seen.
+        /// </summary>
+        void StartGame()
+        {
+            DetourBase.Gm.EndGame();
+            DetourBase.Gm.IsEditing = false;
+            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+            DetourBase.Sc.LoadFromFile("DefaultLobby", Scenario.ScenarioSource.DefaultMaps, true, true);
+            DetourBase.Sc.PostLoadPlayerSetup();
+            DetourBase.Gm.SetupGameServer(true, true);
+            DetourBase.Gm.StartGame();
+            Assert.True(DetourBase.Gm.IsPlaying);
+            Assert.Same(GameWrapperClient.Singelton, DetourBase.Gm.CurrentScreen);
+            GameWrapper.countdownTimer = 10;
+            for (int i = 0; i < DetourBase.Sc.HeightInTiles; i++)
+                p.Update(true);
+            p.AutoMoveToViewPoint = false;
+            p.Coins = 100;
+        }
+
+        /// <summary>
+        /// One frame with the keys down that were up the frame before, then the host's handling
+        /// and its broadcast.
+        /// </summary>
+        void Press(params Keys[] keys)
+        {
+            DetourBase.Gm.LastKeyboardState = new KeyboardState();
+            DetourBase.Gm.CurrentKeyboardState = new KeyboardState(keys);
+            p.UpdateBegin();
+            p.Update(false);
+            p.UpdateEnd();
+            DetourBase.Gm.LastKeyboardState = DetourBase.Gm.CurrentKeyboardState;
+            DetourBase.Gm.CurrentKeyboardState = new KeyboardState();
+            for (int i = 0; i < 4; i++)
+                DetourBase.Gm.ProcessNetworkEvents();
+        }
+
+        void Select(Player.MenuItemId id)
+        {
+            Assert.NotNull(p.SetSelectedIconButtonItemById(id));
+        }
+
+        Tile FrontOfFactory()
+        {
+            Tile front = p.FactoryInFrontTile;
+            Assert.True(front.IsGrass);
+            return front;
+        }
+
+        [Fact]
+        public void MainActionBuildsTheSelectedRoad()
+        {
+            StartGame();
+            Tile front = FrontOfFactory();
+            p.FocusCoords = front.LocationBoard;
+
+            Select(Player.MenuItemId.BuildRoad);
+            Press(Keys.LeftControl);
+
+            Assert.True(front.IsRoadway);
+            Assert.Equal(p.PlayerPosition, front.Owner);
+            Assert.Equal(Player.MenuItemId.BuildRoad, p.LastClickedOnAction);
+
+            // Bulldoze (the right mouse button, here bound to a key as well) takes it away again.
+            p.KeyBindingMap[KeyBinding.BindingCode.Bulldoze].Add(new KeyBinding(p, KeyBinding.BindingCode.Bulldoze, Keys.B));
+            Press(Keys.B);
+            Assert.False(front.IsRoadway);
+        }
+
+        [Fact]
+        public void MainActionLaunchesATruck()
+        {
+            StartGame();
+            p.FocusCoords = FrontOfFactory().LocationBoard;
+            Select(Player.MenuItemId.BuildRoad);
+            Press(Keys.LeftControl);
+
+            Select(Player.MenuItemId.LaunchTruck);
+            float coins = p.Coins;
+            Press(Keys.LeftControl);
+
+            Assert.Equal(1, p.TruckCount());
+            Assert.True(p.Coins < coins);
+        }
+
+        [Fact]
+        public void MainActionFiresTheLargeBombAtTheCone()
+        {
+            StartGame();
+            Point target = new Point(DetourBase.Sc.WidthInTiles / 2, DetourBase.Sc.HeightInTiles / 2);
+            p.FocusCoords = target;
+
+            Select(Player.MenuItemId.LargeBomb);
+            Press(Keys.LeftControl);
+
+            Assert.True(p.FactoryIsTargeted);
+            Assert.Equal(DetourBase.Sc.Board[target.Y][target.X].LocationWorld, p.FactoryTargetWorld);
+            Assert.Equal(1, p.Stats.BombsLaunched);
+            Assert.Equal(92f, p.Coins);
+        }
+
+        [Fact]
+        public void MainActionBuildsADonutShopBesideTheRoad()
+        {
+            StartGame();
+            Tile front = FrontOfFactory();
+            p.FocusCoords = front.LocationBoard;
+            Select(Player.MenuItemId.BuildRoad);
+            Press(Keys.LeftControl);
+
+            Tile beside = null;
+            foreach (Point d in Scenario.AdjacentDeltas)
+            {
+                Point pt = new Point(front.BoardX + d.X, front.BoardY + d.Y);
+                if (DetourBase.Sc.IsOnBoard(pt.X, pt.Y) && DetourBase.Sc.Board[pt.Y][pt.X].IsGrass)
+                    beside = DetourBase.Sc.Board[pt.Y][pt.X];
+            }
+            Assert.NotNull(beside);
+            p.FocusCoords = beside.LocationBoard;
+
+            Select(Player.MenuItemId.BuildDonutShop);
+            Press(Keys.LeftControl);
+
+            Assert.True(beside.IsDonutShop);
+        }
+
+        [Fact]
+        public void EditorPlacesTheToolWithSymmetryAndRotatesIt()
+        {
+            DetourBase.Gm.EndGame();
+            Assert.False(DetourBase.Gm.IsPlaying);
+            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+            MapEditorNewOrLoad.Singelton.NewMapAction(null, p, null);
+            Assert.Same(GameWrapperEditor.Singelton, DetourBase.Gm.CurrentScreen);
+
+            // Left Alt turns on the two-fold symmetry: a placed tile is copied point-mirrored.
+            Press(Keys.LeftAlt);
+            Assert.Equal(2, p.SymmetryLevel);
+            p.FocusCoords = new Point(2, 3);
+            Select(Player.MenuItemId.EditorMountain);
+            Press(Keys.LeftControl);
+            Assert.True(DetourBase.Sc.Board[3][2].IsMountain);
+            Assert.True(DetourBase.Sc.Board[DetourBase.Sc.HeightInTiles - 4][DetourBase.Sc.WidthInTiles - 3].IsMountain);
+
+            // Q turns the tool a quarter.
+            Select(Player.MenuItemId.BuildBridge);
+            float rotation = p.TheBlueprint.Rotation;
+            Press(Keys.Q);
+            Assert.Equal(Tile.FixRotation(rotation + Tile.NINETY), p.TheBlueprint.Rotation, 3);
+        }
+
+        [Fact]
+        public void ViewKeysPanZoomAndShowTheMinimap()
+        {
+            StartGame();
+            p.FocusCoords = new Point(DetourBase.Sc.WidthInTiles / 2, DetourBase.Sc.HeightInTiles / 2);
+            Vector3 start = p.LookAtPoint;
+            p.ViewDistance = (Player.MinViewDistance + Player.MaxViewDistance) / 2;
+            float distance = p.ViewDistance;
+
+            // W pans toward the player's target side, here one tenth of a second's scroll.
+            Press(Keys.W);
+            Vector3 moved = p.LookAtPoint - start;
+            Assert.Equal(p.MapScrollSpeed * 0.1f, Vector3.Dot(moved, p.PlayerTargetProcessor.ForewardVector()), 1);
+            // The cone follows the view when the mouse is not used.
+            Assert.Equal(p.LookAtPoint.X, p.ConePoint.X, 1);
+
+            Press(Keys.OemMinus);
+            Assert.True(p.ViewDistance > distance);
+
+            Assert.False(p.ShowMinimap);
+            Press(Keys.Tab);
+            Assert.True(p.ShowMinimap);
+
+            // Space goes to the newest announcement that has a place on the board.
+            Vector3 there = DetourBase.BoardToWorld(new Point(2, 3));
+            DetourBase.Gm.Announce("too_close_to_factory", p.GamerTagSanitized, ref Player.PlayerColorValues[(int)p.PositionColor], ref there);
+            Press(Keys.Space);
+            Assert.Equal(new Point(2, 3), p.FocusCoords);
+        }
+    }
+}
