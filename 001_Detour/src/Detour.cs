@@ -79,7 +79,7 @@ namespace Detour
         public static bool AllSinglePlayer = false;
         public static bool AutoPlayFlag = false;
         public static bool AntiAliasingFlag = false;
-        public static GameTime Gt;
+        public static GameTime Gt = new GameTime();
         public static GameTime GameStartTime;
         public static float DeltaT;
         public static float TurretRadiusRotation = 0f;

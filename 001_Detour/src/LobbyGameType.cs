@@ -76,6 +76,8 @@ namespace Detour
 
             ChooserItem.Add((float)Detour.GameTypeType.FreeForAll, "GUI\\gametype_ffa_small", "game_type_freeforall_tooltip", "game_type_freeforall");
             ChooserItem.Add((float)Detour.GameTypeType.Conglomerate, "GUI\\gametype_team_small", "game_type_team_tooltip", "game_type_team");
+            ChooserItem.Add((float)Detour.GameTypeType.Merge, "GUI\\gametype_merge_small", "game_type_shared_tooltip", "game_type_shared");
+            ChooserItem.Add((float)Detour.GameTypeType.SurvivalCompete, "GUI\\gametype_survival_compete_small", "game_type_survival_compete_tooltip", "game_type_survival_compete");
             ChooserItem.Add((float)Detour.GameTypeType.SurvivalEndless, "GUI\\gametype_survival_endless_small", "game_type_survival_endless_tooltip", "game_type_survival_endless");
             ChooserItem.Add((float)Detour.GameTypeType.TurretDefense, "GUI\\gametype_defense_small", "game_type_turret_tooltip", "game_type_turret_defense");
 

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using PalmEngine.Particles;
 using Detour.GamePlay;
-using Detour.Graphics;
 using Detour.Screens;
 using Detour.Screens.Blueprints;
 using Detour.ScreenComponents;
@@ -22,6 +21,20 @@ namespace Detour
         /// </summary>
         private void UpdateInGame(bool idle)
         {
+            // Coins flow in at the game's rate from the end of the countdown until there is a winner;
+            // the player's vehicles drive on their paths, and the leader box names the winner.
+            if (!Gm.IsInStartupCountdown && !Gm.HasWinner && !Gm.IsGameHardPaused)
+            {
+                Coins += CoinsPerSecond * DeltaT;
+                Stats.CreditsAcquired += CoinsPerSecond * DeltaT;
+                Tile.UpdatePathCosts(this);
+                UpdateVehicles();
+            }
+            if (Gm.IsLeaderBox)
+            {
+                Sc.CheckForWinner(this);
+                GameWrapperClient.Singelton.AnnounceWinnerIf(this);
+            }
             if (IsAI)
             {
                 if (Gm.IsLeaderBox)
@@ -63,6 +76,23 @@ namespace Detour
                 ActionBulldoze();
             else if (mainAction)
                 MainActionPressed();
+        }
+
+        /// <summary>
+        /// Each vehicle moves; one that is done is taken off the board (PreRemoval keeps it among
+        /// the defunct ones).
+        /// </summary>
+        private void UpdateVehicles()
+        {
+            for (int i = 0; i < Vehicles.Count; i++)
+            {
+                Vehicles[i].Update();
+                if (Vehicles[i].NeedsRemoval)
+                {
+                    Vehicles[i].PreRemoval();
+                    Vehicles.RemoveAt(i--);
+                }
+            }
         }
 
         /// <summary>

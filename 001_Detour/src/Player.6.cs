@@ -1002,7 +1002,7 @@ namespace Detour
 		public void GameStarted()
         {
 
-			ClearHotKeyBindings(KeyBindingMap);
+			SetupDefaultHotKeyBindingMap(KeyBindingMap);
             ShowPostGameStats = false;
             Stats.Clear();
             Stats.TruckWinCount = 0;

@@ -969,7 +969,11 @@ namespace Detour
 			// Only non-AI players hold scene instances, so only they clear them before the
 			// trackers are rebuilt.
 			if (IsAI == false)
+			{
 				scene.RemoveAllInstances();
+				// The tool preview's model went with them, so the preview is made again.
+				TheBlueprint = null;
+			}
 			CreateTileTrackers();
 		}
 

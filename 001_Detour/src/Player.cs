@@ -122,7 +122,7 @@ namespace Detour
         #region Blueprint & Ratings stuff
 
         public int SinglePlayerMaxCompletedNumber = 0;
-        string lastScenarioName = ""; 
+        string lastScenarioName = null; 
 
         public bool IsEditorOwner = false;  // This tells if this player owns the current editor
         

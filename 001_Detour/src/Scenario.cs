@@ -1364,7 +1364,7 @@ namespace Detour
                 {
                     if (!MapUidToName.ContainsKey(inf.TheUid))
                     {
-                        string fileName = fpath.Substring(fpath.LastIndexOf("\\") + 1);
+                        string fileName = Path.GetFileName(fpath);
                         fileName = fileName.Substring(0, fileName.Length - 4);
                         MapUidToName[inf.TheUid] = fileName;
                     }

@@ -178,7 +178,8 @@ namespace SteamLink
             return known.TryGetValue(id, out l) ? l.Owner : 0;
         }
 
-        // Re-reads the lobbies this user is in and queues a chat update for each member who came or went.
+        // Re-reads the lobbies this user is in and queues a chat update for each member who came or went, and a
+        // data update when the lobby data was changed (by its owner).
         void RefreshJoinedLobbies()
         {
             if (sinceRefresh.ElapsedMilliseconds < 250)
@@ -189,6 +190,8 @@ namespace SteamLink
                 Lobby l = ReadLobby(id);
                 if (l == null)
                     continue;
+                if (!SameData(known[id].Data, l.Data))
+                    events.Enqueue(new SteamEvent { Type = SteamEventType.LobbyDataUpdate, Lobby = id, Result = 1 });
                 known[id] = l;
                 HashSet<ulong> before = joined[id];
                 HashSet<ulong> now = AliveIDs(l);
@@ -207,6 +210,19 @@ namespace SteamLink
                 }
                 joined[id] = now;
             }
+        }
+
+        static bool SameData(Dictionary<string, string> a, Dictionary<string, string> b)
+        {
+            string v;
+            if (a.Count != b.Count)
+                return false;
+            foreach (KeyValuePair<string, string> kv in a)
+            {
+                if (!b.TryGetValue(kv.Key, out v) || v != kv.Value)
+                    return false;
+            }
+            return true;
         }
 
         static HashSet<ulong> AliveIDs(Lobby l)

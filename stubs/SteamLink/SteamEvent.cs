@@ -6,6 +6,7 @@ namespace SteamLink
         LobbyCreated,
         LobbyEntered,
         LobbyChatUpdate,
+        LobbyDataUpdate,
         P2PSessionConnected,
         P2PSessionConnectFail,
         P2PPacket,
@@ -14,7 +15,7 @@ namespace SteamLink
     public class SteamEvent
     {
         public SteamEventType Type;
-        // The lobby of a lobby event.
+        // The lobby of a lobby event (LobbyDataUpdate: the lobby whose data another member changed).
         public ulong Lobby;
         // The member who entered or left (LobbyChatUpdate), or the remote user of a P2P event.
         public ulong User;

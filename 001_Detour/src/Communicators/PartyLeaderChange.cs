@@ -58,6 +58,8 @@ namespace Detour.Communicators
                  return;
 
             NewPartyLeader.IsPartyLeader = true;
+            // Messages for the host go to the new leader from now on.
+            NetFacade.SteamLinkHook.SteamGameHostID = (NewPartyLeader.TheGamer as NetFacade.SteamGamer).SteamID;
 
 
             if (NewPartyLeader.IsLocal)

@@ -122,6 +122,17 @@ namespace Detour.NetFacade
                     SteamMessageQueue.AddFirst("Lobby member " + e.User + " change " + e.Result);
                     Detour.Gm.UserStateChange(e.Lobby, e.User, e.User, e.Result);
                     break;
+                case SteamEventType.LobbyDataUpdate:
+                    // The host marks the lobby when its game starts (SteamNetworkSession.StartGame);
+                    // the other members take the start and follow it into the game.
+                    if (!Detour.Gm.IsLobbyHost && !Detour.Gm.IsPlaying &&
+                        Detour.StringFromIntPtr(SteamLink_Matchmaking_GetLobbyData(e.Lobby, "gamestarted")) == "true")
+                    {
+                        SteamMessageQueue.AddFirst("Game started in lobby " + e.Lobby);
+                        ((SteamNetworkSession)Detour.Gm.TheNetworkSession).TakeGameStart();
+                        Detour.Gm.GameStarted();
+                    }
+                    break;
                 case SteamEventType.P2PSessionConnected:
                     SteamMessageQueue.AddFirst("P2P connected " + e.User);
                     IsConnectedP2P = true;

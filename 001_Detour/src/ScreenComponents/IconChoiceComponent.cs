@@ -165,6 +165,10 @@ namespace Detour.ScreenComponents
 
         public void SetupActiveOnly(List<int> activeIconClientIds)
         {
+            // The choices are values, not children: the first active value is shown, and the
+            // arrows and the accept button are active while the shown value is.
+            if (activeIconClientIds.Count > 0)
+                CurrentValue = activeIconClientIds[0];
             for(int i=0;i<this.Children.Count;i++)
             {
                 if(Children[i] is ClickableComponent)
@@ -173,7 +177,7 @@ namespace Detour.ScreenComponents
             for (int i = 0; i < this.Children.Count; i++)
             {
                 if (Children[i] is ClickableComponent)
-                    if(activeIconClientIds.Contains(Children[i].ClientInt))
+                    if(activeIconClientIds.Contains((int)CurrentValue))
                         (Children[i] as ClickableComponent).Active = true;   
             }
         }

@@ -341,6 +341,9 @@ namespace Detour.Screens
                             map = Detour.StringFromIntPtr(SteamLinkHook.SteamLink_Matchmaking_GetLobbyData(steamID, "map"));
                             // A map value of "9999" is shown as "(unknown)".
                             if (map == "9999") map = "(unknown)";
+                            // A default map's uid is shown by its name, from the cache OnEnter fills.
+                            int uid;
+                            if (int.TryParse(map, out uid) && Scenario.MapUidToName.ContainsKey(uid)) map = Scenario.MapUidToName[uid];
                         }
                         catch { }
 

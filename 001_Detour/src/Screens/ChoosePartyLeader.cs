@@ -114,14 +114,12 @@ public class ChoosePartyLeader : ScreenBase {
 
 	public void ChangeLeader( ScreenComponent source, Player p, ScreenComponent nextScreen ) {
 
-		foreach ( Player q in Gm.Players ) {
-			// All flags are cleared first so exactly one player is leader locally.
-			q.IsPartyLeader = false;
-		}
-
 		Player leader = source.ClientObject as Player;
-		leader.IsPartyLeader = true;
 
+		// The flags change on every machine, this one too, when the leader's broadcast arrives (a
+		// leader that cleared its own flag first could no longer broadcast). This box stops hosting
+		// now, so no lobby positions naming it leader follow the change.
+		Gm.IsLobbyHost = false;
 		//Inform all listeners of the party leader change
 		Communicator.Communicators[PartyLeaderChange.Id].TellHost(p, leader );
 

@@ -244,7 +244,7 @@ namespace Detour.Screens
 		}
 
 		/// <summary>
-		/// Compares the part of each .scn file name between the last backslash and the last dot to
+		/// Compares the part of each .scn file name between the last separator and the last dot to
 		/// the name exactly, so the match is case-sensitive. The folder is created first so
 		/// GetFiles cannot fail on a missing path.
 		/// </summary>
@@ -255,7 +255,7 @@ namespace Detour.Screens
 			string[] files = System.IO.Directory.GetFiles(path, "*.scn");
 			foreach (String f in files)
 			{
-				int start = f.LastIndexOf("\\") + 1;
+				int start = f.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1;
 				int end = f.LastIndexOf(".");
 				string entry = f.Substring(start, end - start);
 				if (entry == name)

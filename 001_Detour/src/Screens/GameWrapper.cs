@@ -367,6 +367,12 @@ namespace Detour.Screens
                 p.DrawHUD();
             }
 
+            // A challenge's talking heads are drawn over the boards, each in its own batch.
+            if (DetourBase.Sc.TheCrease != null)
+                DetourBase.Sc.TheCrease.Draw();
+            if (DetourBase.Sc.TheRightActor != null)
+                DetourBase.Sc.TheRightActor.Draw();
+
             DetourBase.Gm.BeginDrawDefault("GameWrapper");
             base.Draw(idle);
         }

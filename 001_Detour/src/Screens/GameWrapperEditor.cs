@@ -145,6 +145,14 @@ namespace Detour.Screens
 
             // The prompt layout is set before base.OnEnter runs.
             base.OnEnter();
+
+            // The factory colour popup comes back here once the team is chosen.
+            if (TheReason == ReasonType.ColorChosen)
+                PlaceFactory(ThePlayer, FactoryPoint);
+
+            // A board loaded, made or resized from a popup took the tool's preview with it.
+            if (ThePlayer.TheBlueprint == null)
+                ThePlayer.MenuItemChanged(null, null);
         }
 
         public override bool OnLeave()
@@ -152,6 +160,9 @@ namespace Detour.Screens
             RightTrigger.Visible = false;
             LeftThumbstick.Visible = false;
             Back.Visible = false;
+            // Leaving for a popup stays in the editor; leaving for any other screen ends it.
+            if (!NextIsPopupScreen)
+                DetourBase.Gm.IsEditing = false;
             return base.OnLeave();
         }
 

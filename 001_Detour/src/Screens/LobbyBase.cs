@@ -306,6 +306,13 @@ namespace Detour.Screens
                 ChangeBoardMenuItem.SetToolTip("change_board_tooltip");
                 ChangeBoardMenuItem.TheFont = DetourBase.Gm.Font18;
             }
+            if (DetourBase.Gm.IsLeaderBox)
+            {
+                // The leader hands the leadership on through ChoosePartyLeader (PartyLeaderSwitch).
+                TextButtonComponent partyLeaderItem = new TextButtonComponent(MainMenuButtonsList, "partyleader_title", new ClickHandler(PartyLeaderSwitch));
+                partyLeaderItem.SetToolTip("party_leader_tooltip");
+                partyLeaderItem.TheFont = DetourBase.Gm.Font18;
+            }
 
             MapNameComponent = new LabelComponent(MinimapArea, "blank_text");
             MapNameComponent.LocationMethod = LocationMethodEnum.UpperLeft;
@@ -1372,6 +1379,9 @@ namespace Detour.Screens
                         {
                             if (!DetourBase.Gm.Players[i].IsAI)
                             {
+                                // Every box elects the same player; only a box whose own player is
+                                // leader may broadcast it.
+                                DetourBase.Gm.Players[i].IsPartyLeader = true;
                                 Ic.Communicators[(int)PartyLeaderChange.Id].Broadcast(DetourBase.Gm.Players[i]);
                                 break;
                             }

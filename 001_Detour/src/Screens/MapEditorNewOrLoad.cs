@@ -78,7 +78,9 @@ namespace Detour.Screens
                     ThePlayer.IsEditorOwner = true;
                     ThePlayer.AssignPositionAndTeamAndColorIf(true);
                     // Editing always uses north as the target side and symmetry level 1, the same
-                    // as for a new map.
+                    // as for a new map. As on a new map the editor holds no factory, whose front
+                    // would lie off the board for a north target.
+                    ThePlayer.FactoryTile = null;
                     ThePlayer.PlayerTarget = Player.BoardSideType.North;
 
                     ThePlayer.SetupGameStartViewPosition(false);

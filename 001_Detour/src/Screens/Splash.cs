@@ -243,7 +243,11 @@ namespace Detour.Screens
         {
             // Together with the click in Update this plays the menu click twice on leaving.
             Gm.PlayMenuClick();
-            SwitchTo(MainMenu.Singelton, null);                    
+            // Started with "+connect_lobby <id>" (a Steam invite): that lobby is joined instead.
+            if (SteamConnectWaiting.Singelton.CombineArgs().Contains("+connect"))
+                SwitchTo(SteamConnectWaiting.Singelton, null);
+            else
+                SwitchTo(MainMenu.Singelton, null);
         }
 
         public bool AnyPlayerStartPressed()

@@ -1,5 +1,5 @@
 // Stand-in for XNA 3.1: effects with no shader code. They keep the parameter values set on them;
-// any parameter name is answered (made on first use); every effect has one technique with one pass.
+// any parameter name, technique or pass asked for is answered (made on first use).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -212,7 +212,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		}
 	}
 
-	/// <summary>Techniques by position (null past the end) or by name (made on first use).</summary>
+	/// <summary>Techniques by position or by name; one asked for that is not there yet is made.</summary>
 	public class EffectTechniqueCollection : IEnumerable<EffectTechnique>
 	{
 		readonly List<EffectTechnique> list = new List<EffectTechnique>();
@@ -230,7 +230,12 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public EffectTechnique this[int index]
 		{
-			get { return index >= 0 && index < list.Count ? list[index] : null; }
+			get
+			{
+				while (list.Count <= index)
+					list.Add(new EffectTechnique(list.Count.ToString()));
+				return list[index];
+			}
 		}
 
 		public EffectTechnique this[string name]
@@ -266,7 +271,15 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public int Count { get { return list.Count; } }
 
-		public EffectPass this[int index] { get { return list[index]; } }
+		public EffectPass this[int index]
+		{
+			get
+			{
+				while (list.Count <= index)
+					list.Add(new EffectPass());
+				return list[index];
+			}
+		}
 
 		public IEnumerator<EffectPass> GetEnumerator() { return list.GetEnumerator(); }
 		IEnumerator IEnumerable.GetEnumerator() { return list.GetEnumerator(); }

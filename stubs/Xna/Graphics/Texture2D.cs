@@ -11,6 +11,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public enum TextureUsage { None = 0 }
 
+	public enum ImageFileFormat { Png = 3 }
+
 	public abstract class Texture : GraphicsResource
 	{
 	}
@@ -69,6 +71,13 @@ namespace Microsoft.Xna.Framework.Graphics
 				}
 			}
 			finally { Pixels.UnlockBits(locked); }
+		}
+
+		/// <summary>Writes the pixels (a blank texture as transparent) to an image file.</summary>
+		public void Save(string filename, ImageFileFormat format)
+		{
+			using (Bitmap image = Pixels != null ? new Bitmap(Pixels) : new Bitmap(Width, Height, PixelFormat.Format32bppArgb))
+				image.Save(filename, ImageFormat.Png);
 		}
 
 		public override void Dispose()

@@ -1,0 +1,236 @@
+using System.Collections.Generic;
+using Detour.Screens;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Detour.Tests
+{
+    /// <summary>
+    /// Playing a game to its end (jobs rows 4, 5 and 7): trucks drive the road to the target
+    /// edge, the winner is named and the post-game follows; each game mode runs its own rule.
+    /// </summary>
+    [Collection("Game")]
+    public class PlayJobsTests
+    {
+        readonly Player p;
+
+        public PlayJobsTests(GameFixture fixture)
+        {
+            global::Detour.Detour.DeltaT = 0.1f;
+            p = DetourBase.Gm.ALocalGamer;
+            p.IsPartyLeader = true;
+            p.IgnoreMouse = true;
+        }
+
+        /// <summary>
+        /// A one-player loopback game of the given type on the lobby map, past its countdown.
+        /// </summary>
+        void StartGame(global::Detour.Detour.GameTypeType type)
+        {
+            DetourBase.Gm.EndGame();
+            DetourBase.Gm.IsEditing = false;
+            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+            DetourBase.Gm.GameType = global::Detour.Detour.GameTypeType.FreeForAll;
+            DetourBase.Sc.LoadFromFile("DefaultLobby", Scenario.ScenarioSource.DefaultMaps, true, true);
+            DetourBase.Gm.GameType = type;
+            DetourBase.Sc.PostLoadPlayerSetup();
+            DetourBase.Gm.SetupGameServer(true, true);
+            DetourBase.Gm.StartGame();
+            Assert.Same(GameWrapperClient.Singelton, DetourBase.Gm.CurrentScreen);
+            GameWrapper.countdownTimer = 10;
+            global::Detour.Detour.TotalSecondsSinceGameStart = 0;
+        }
+
+        /// <summary>Leaves the shared game as the other classes expect it.</summary>
+        void EndGame()
+        {
+            DetourBase.Gm.EndGame();
+            DetourBase.Gm.GameType = global::Detour.Detour.GameTypeType.FreeForAll;
+            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+        }
+
+        /// <summary>One frame of the game loop for the local player, the network and the time.</summary>
+        void Frame()
+        {
+            global::Detour.Detour.TotalSecondsSinceGameStart += global::Detour.Detour.DeltaT;
+            p.Update(false);
+            DetourBase.Gm.ProcessNetworkEvents();
+        }
+
+        void Press(Keys key)
+        {
+            DetourBase.Gm.LastKeyboardState = new KeyboardState();
+            DetourBase.Gm.CurrentKeyboardState = new KeyboardState(key);
+            GameWrapperClient.Singelton.Update(false);
+            p.Update(false);
+            DetourBase.Gm.LastKeyboardState = DetourBase.Gm.CurrentKeyboardState;
+            DetourBase.Gm.CurrentKeyboardState = new KeyboardState();
+            for (int i = 0; i < 4; i++)
+                DetourBase.Gm.ProcessNetworkEvents();
+        }
+
+        /// <summary>The menu buttons' cooldowns run down with the screen.</summary>
+        void CoolDown()
+        {
+            for (int i = 0; i < 3; i++)
+                GameWrapperClient.Singelton.Update(false);
+        }
+
+        /// <summary>
+        /// The shortest line of grass from the front of the factory to the player's target edge
+        /// that a road may take.
+        /// </summary>
+        List<Point> GrassPathToTargetEdge()
+        {
+            Point start = p.FactoryInFrontTile.LocationBoard;
+            Dictionary<Point, Point> from = new Dictionary<Point, Point> { { start, start } };
+            Queue<Point> open = new Queue<Point>();
+            open.Enqueue(start);
+            while (open.Count > 0)
+            {
+                Point at = open.Dequeue();
+                if (p.PlayerTargetProcessor.IsOnTargetEdge(at.X, at.Y))
+                {
+                    List<Point> path = new List<Point>();
+                    for (; at != start; at = from[at])
+                        path.Insert(0, at);
+                    path.Insert(0, start);
+                    return path;
+                }
+                foreach (Point d in Scenario.AdjacentDeltas)
+                {
+                    Point next = new Point(at.X + d.X, at.Y + d.Y);
+                    if (from.ContainsKey(next) || !DetourBase.Sc.IsOnBoard(next.X, next.Y))
+                        continue;
+                    Tile t = DetourBase.Sc.Board[next.Y][next.X];
+                    if (!t.IsGrass || t.IsTooNearEnemyFactory(p))
+                        continue;
+                    from[next] = at;
+                    open.Enqueue(next);
+                }
+            }
+            return null;
+        }
+
+        [Fact]
+        public void ATruckOnTheRoadToTheEdgeWinsAndThePostGameFollows()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.FreeForAll);
+            DetourBase.Sc.TrucksToWin = 1;
+            p.Coins = 100;
+            foreach (Point pt in GrassPathToTargetEdge())
+            {
+                p.FocusCoords = pt;
+                CoolDown();
+                Press(Keys.D1);
+                Assert.True(DetourBase.Sc.Board[pt.Y][pt.X].IsRoadway);
+            }
+            Press(Keys.D4);
+            Assert.Equal(1, p.TruckCount());
+
+            for (int i = 0; i < 3000 && !DetourBase.Gm.HasWinner; i++)
+                Frame();
+
+            Assert.Equal(p.GamerTag, DetourBase.Gm.WinnerGamertag);
+            Assert.Equal(1, p.Stats.TruckWinCount);
+            Assert.Equal(GameWrapper.GamesSubStateType.ShowingWinner, GameWrapperClient.Singelton.SubState);
+            Assert.True(p.ShowPostGameStats);
+
+            // The win is shown for three seconds, then the post-game takes the keys: R hides the
+            // stats table and D pages it on.
+            for (int i = 0; i < 40; i++)
+                GameWrapperClient.Singelton.Update(false);
+            Assert.True(global::Detour.Detour.IsPostGame);
+            p.ButtonLockoutTimer = 0;
+            Press(Keys.R);
+            Assert.False(p.ShowPostGameStats);
+            Press(Keys.R);
+            Player.PostGameCategoryType category = p.PostGameCategory;
+            Press(Keys.D);
+            Assert.NotEqual(category, p.PostGameCategory);
+            EndGame();
+        }
+
+        [Fact]
+        public void CoinsFlowInAfterTheCountdownAndStopAtTheWinner()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.FreeForAll);
+            float coins = p.Coins;
+            GameWrapper.countdownTimer = 1;
+            Frame();
+            Assert.Equal(coins, p.Coins);
+
+            GameWrapper.countdownTimer = 10;
+            Frame();
+            Assert.Equal(coins + Player.CoinsPerSecond * 0.1f, p.Coins, 3);
+
+            DetourBase.Gm.WinnerGamertag = p.GamerTag;
+            coins = p.Coins;
+            Frame();
+            Assert.Equal(coins, p.Coins);
+            DetourBase.Gm.WinnerGamertag = null;
+            EndGame();
+        }
+
+        [Fact]
+        public void ActionsAreRefusedWithoutCreditsAndWhileCoolingDown()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.FreeForAll);
+            p.FocusCoords = p.FactoryInFrontTile.LocationBoard;
+            Press(Keys.D1);
+            Assert.True(p.FactoryInFrontTile.IsRoadway);
+
+            // No credits: the truck is refused and nothing is paid.
+            p.Coins = 0;
+            Press(Keys.D4);
+            Assert.Equal(0, p.TruckCount());
+            Assert.InRange(p.Coins, 0f, 1f);
+
+            // The hot key launches once; at once again, the button is still cooling down.
+            p.Coins = 100;
+            p.SetSelectedIconButtonItemById(Player.MenuItemId.BuildRoad);
+            Press(Keys.D4);
+            Assert.Equal(1, p.TruckCount());
+            float coins = p.Coins;
+            Press(Keys.D4);
+            Assert.Equal(1, p.TruckCount());
+            Assert.True(p.Coins >= coins);
+            EndGame();
+        }
+
+        [Fact]
+        public void TurretDefenseSendsTruckWaves()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.TurretDefense);
+            Assert.Equal("turrets", DetourBase.Sc.Name);
+            Assert.Empty(DetourBase.Gm.TowerAI.Trucks);
+            for (int i = 0; i < 600 && DetourBase.Gm.TowerAI.Trucks.Count == 0; i++)
+            {
+                DetourBase.Gm.TowerAI.Update();
+                Frame();
+            }
+            Assert.NotEmpty(DetourBase.Gm.TowerAI.Trucks);
+            // The first wave (counted from 0) after the opening pause.
+            Assert.Equal(0, DetourBase.Gm.TowerAI.Wave);
+            Assert.Equal(DetourBase.Gm.TowerAI.Trucks.Count, DetourBase.Gm.TowerAI.TrucksLaunchedThisRound);
+            EndGame();
+        }
+
+        [Fact]
+        public void SurvivalScrollsTheBoardOfSegments()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.SurvivalEndless);
+            Assert.True(DetourBase.Sc.IsSegmentMode);
+            Assert.NotEmpty(DetourBase.Sc.Segments);
+            int rows = DetourBase.Sc.TotalRowsScrolled;
+            for (int i = 0; i < 200 && DetourBase.Sc.TotalRowsScrolled == rows; i++)
+            {
+                DetourBase.Sc.Update();
+                Frame();
+            }
+            Assert.True(DetourBase.Sc.TotalRowsScrolled > rows);
+            EndGame();
+        }
+    }
+}
