@@ -127,6 +127,11 @@ namespace Detour
 				}
 				return NOPATH;
 			}
+			// No road can be built in another side's factory zone (Scenario.IsRoadable).
+			if (IsTooNearEnemyFactory(vpos))
+			{
+				return NOPATH;
+			}
 			if (IsGrass || IsTrees || IsWetlands || IsFarm)
 			{
 				return BUILD_COST;

@@ -1,3 +1,4 @@
+using Detour.GamePlay;
 using Detour.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -204,6 +205,80 @@ namespace Detour.Tests
             DetourBase.Gm.Announce("too_close_to_factory", p.GamerTagSanitized, ref Player.PlayerColorValues[(int)p.PositionColor], ref there);
             Press(Keys.Space);
             Assert.Equal(new Point(2, 3), p.FocusCoords);
+        }
+            /// <summary>A grass tile beside the player's road at the front of the factory.</summary>
+        Tile BesideTheFirstRoad()
+        {
+            Tile front = FrontOfFactory();
+            p.FocusCoords = front.LocationBoard;
+            Select(Player.MenuItemId.BuildRoad);
+            Press(Keys.LeftControl);
+            foreach (Point d in Scenario.AdjacentDeltas)
+            {
+                Point pt = new Point(front.BoardX + d.X, front.BoardY + d.Y);
+                if (DetourBase.Sc.IsOnBoard(pt.X, pt.Y) && DetourBase.Sc.Board[pt.Y][pt.X].IsGrass)
+                    return DetourBase.Sc.Board[pt.Y][pt.X];
+            }
+            return null;
+        }
+
+        [Fact]
+        public void TowersAreBuiltBesideTheRoad()
+        {
+            StartGame();
+            Tile beside = BesideTheFirstRoad();
+            p.FocusCoords = beside.LocationBoard;
+
+            // F8, the hot key, selects the tower and fires it at once (the screen dispatches it).
+            DetourBase.Gm.LastKeyboardState = new KeyboardState();
+            DetourBase.Gm.CurrentKeyboardState = new KeyboardState(Keys.F8);
+            GameWrapperClient.Singelton.Update(false);
+            Press();
+            Assert.Equal((int)Player.MenuItemId.BuildScannerTower, p.GetSelectedItemId());
+
+            Assert.True(beside.IsScannerTower);
+            Assert.Contains(beside, p.ScannerTowers);
+        }
+
+        [Fact]
+        public void BrakesHoldTheTruckAndThePumpMendsAFlatTyre()
+        {
+            StartGame();
+            p.FocusCoords = FrontOfFactory().LocationBoard;
+            Select(Player.MenuItemId.BuildRoad);
+            Press(Keys.LeftControl);
+            Select(Player.MenuItemId.LaunchTruck);
+            Press(Keys.LeftControl);
+            Truck truck = (Truck)p.Vehicles[0];
+
+            // E held: the brakes go on over the network and the truck stands.
+            Press(Keys.E);
+            Assert.True(p.TruckBreaksFlag);
+            Vector3 at = truck.LocationWorld;
+            Press(Keys.E);
+            Assert.Equal(at, truck.LocationWorld);
+            // Let go: off again, and a second's delay before they may go on again.
+            Press();
+            Assert.False(p.TruckBreaksFlag);
+            Assert.True(p.TruckBreaksDelayCountdown > 0);
+
+            // A flat tyre is pumped by Z and X in turn, one stroke each.
+            truck.MakeFlat();
+            Press();
+            Assert.Same(truck, p.FocusedFlatTireTruck);
+            Press(Keys.X);
+            Press(Keys.X);
+            Assert.Equal(19f, truck.FlatTirePumpCountdown);
+            for (int i = 0; i < 9; i++)
+            {
+                Press(Keys.Z);
+                Press(Keys.X);
+            }
+            Assert.Equal(1f, truck.FlatTirePumpCountdown);
+            Press();
+            Press();
+            Assert.Equal(0f, truck.FlatTirePumpCountdown);
+            Assert.Equal(Vehicle.VehicleState.Moving, truck.TheState);
         }
     }
 }

@@ -195,11 +195,11 @@ namespace Detour.ScreenComponents
                 }
                 if (DetourBase.Gm.IsAnyPlayerButtonPressed(Buttons.LeftThumbstickRight) || DetourBase.Gm.IsAnyPlayerButtonPressed(Buttons.DPadRight))
                 {
-                    this.PrevValue();
+                    this.NextValue();
                 }
                 else if (DetourBase.Gm.IsAnyPlayerButtonPressed(Buttons.LeftThumbstickLeft) ||  DetourBase.Gm.IsAnyPlayerButtonPressed(Buttons.DPadLeft))
                 {
-                    this.NextValue();
+                    this.PrevValue();
                 }
 
                 else if (DetourBase.Gm.IsAnyPlayerButtonPressed(Buttons.A))
