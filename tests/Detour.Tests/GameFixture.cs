@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Detour.Screens;
 using Xunit;
 
 namespace Detour.Tests
@@ -25,6 +26,24 @@ namespace Detour.Tests
             SteamLinkPump();
             // Update keeps the frame's time here; the tests drive the game without the loop.
             global::Detour.Detour.Gt = new Microsoft.Xna.Framework.GameTime();
+        }
+
+        /// <summary>
+        /// A one-player loopback game of the given type on the lobby map, past its countdown.
+        /// </summary>
+        public void StartLobbyGame(global::Detour.Detour.GameTypeType type)
+        {
+            DetourBase.Gm.EndGame();
+            DetourBase.Gm.IsEditing = false;
+            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+            DetourBase.Gm.GameType = global::Detour.Detour.GameTypeType.FreeForAll;
+            DetourBase.Sc.LoadFromFile("DefaultLobby", Scenario.ScenarioSource.DefaultMaps, true, true);
+            DetourBase.Gm.GameType = type;
+            DetourBase.Sc.PostLoadPlayerSetup();
+            DetourBase.Gm.SetupGameServer(true, true);
+            DetourBase.Gm.StartGame();
+            Assert.Same(GameWrapperClient.Singelton, DetourBase.Gm.CurrentScreen);
+            GameWrapper.countdownTimer = 10;
         }
 
         /// <summary>Lets the Steam hook deliver the local user's arrival.</summary>

@@ -14,9 +14,11 @@ namespace Detour.Tests
     public class PlayJobsTests
     {
         readonly Player p;
+        readonly GameFixture fixture;
 
         public PlayJobsTests(GameFixture fixture)
         {
+            this.fixture = fixture;
             global::Detour.Detour.DeltaT = 0.1f;
             p = DetourBase.Gm.ALocalGamer;
             p.IsPartyLeader = true;
@@ -28,17 +30,7 @@ namespace Detour.Tests
         /// </summary>
         void StartGame(global::Detour.Detour.GameTypeType type)
         {
-            DetourBase.Gm.EndGame();
-            DetourBase.Gm.IsEditing = false;
-            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
-            DetourBase.Gm.GameType = global::Detour.Detour.GameTypeType.FreeForAll;
-            DetourBase.Sc.LoadFromFile("DefaultLobby", Scenario.ScenarioSource.DefaultMaps, true, true);
-            DetourBase.Gm.GameType = type;
-            DetourBase.Sc.PostLoadPlayerSetup();
-            DetourBase.Gm.SetupGameServer(true, true);
-            DetourBase.Gm.StartGame();
-            Assert.Same(GameWrapperClient.Singelton, DetourBase.Gm.CurrentScreen);
-            GameWrapper.countdownTimer = 10;
+            fixture.StartLobbyGame(type);
             global::Detour.Detour.TotalSecondsSinceGameStart = 0;
         }
 

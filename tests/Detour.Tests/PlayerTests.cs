@@ -14,9 +14,11 @@ namespace Detour.Tests
     public class PlayerTests
     {
         readonly Player p;
+        readonly GameFixture fixture;
 
         public PlayerTests(GameFixture fixture)
         {
+            this.fixture = fixture;
             global::Detour.Detour.DeltaT = 0.1f;
             p = DetourBase.Gm.ALocalGamer;
             p.IsPartyLeader = true;
@@ -29,16 +31,8 @@ namespace Detour.Tests
         /// </summary>
         void StartGame()
         {
-            DetourBase.Gm.EndGame();
-            DetourBase.Gm.IsEditing = false;
-            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
-            DetourBase.Sc.LoadFromFile("DefaultLobby", Scenario.ScenarioSource.DefaultMaps, true, true);
-            DetourBase.Sc.PostLoadPlayerSetup();
-            DetourBase.Gm.SetupGameServer(true, true);
-            DetourBase.Gm.StartGame();
+            fixture.StartLobbyGame(global::Detour.Detour.GameTypeType.FreeForAll);
             Assert.True(DetourBase.Gm.IsPlaying);
-            Assert.Same(GameWrapperClient.Singelton, DetourBase.Gm.CurrentScreen);
-            GameWrapper.countdownTimer = 10;
             for (int i = 0; i < DetourBase.Sc.HeightInTiles; i++)
                 p.Update(true);
             p.AutoMoveToViewPoint = false;
