@@ -450,7 +450,7 @@ namespace Detour
                 else if (Gm.IsSurvival)
                 {
                     // A lone player gets a score-only message; with more players the highest score
-                    // among all players is shown next to the local gamer's tag.
+                    // among all players is shown with its holder's tag.
                     if (Gm.Players.Count == 1)
                     {
                         winMsg = String.Format(Properties.Resources.game_over_single_player_turret_defense, Gm.ALocalGamer.Stats.Score.ToString());
@@ -458,6 +458,7 @@ namespace Detour
                     else
                     {
                         int highScore = 0;
+                        string name = Gm.ALocalGamer.GamerTag;
                         // highScore starts at 0, so if every score is zero or negative the message
                         // shows 0.
                         for (int i = 0; i < Gm.Players.Count; i++)
@@ -465,10 +466,10 @@ namespace Detour
                             if (highScore < Gm.Players[i].Stats.Score)
                             {
                                 highScore = Gm.Players[i].Stats.Score;
-                                string name = Gm.Players[i].GamerTag;
+                                name = Gm.Players[i].GamerTag;
                             }
                         }
-                        winMsg = String.Format(Properties.Resources.game_over_multi_player_turret_defense, Gm.ALocalGamer.GamerTag, highScore.ToString());
+                        winMsg = String.Format(Properties.Resources.game_over_multi_player_turret_defense, name, highScore.ToString());
                     }
                 }
                 else if (Gm.GameType == Detour.GameTypeType.FreeForAll || Gm.IsTurretDefense)

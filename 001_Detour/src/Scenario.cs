@@ -2842,6 +2842,7 @@ namespace Detour
             secondsSinceLastSegment = 0;
             secondsSinceLastSpeedup = 0;
             segmentsSinceLastSpeedup = 0;
+            Vehicle.HasAnnouncedChallengeWinLoose = false;
             for (int r = 0; r < HeightInTiles; r++)
             {
                 for (int c = 0; c < WidthInTiles; c++)

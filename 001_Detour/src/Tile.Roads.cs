@@ -44,6 +44,7 @@ namespace Detour
 		public const int BUILD_COST = 20;
 		public const int DIG_COST = 40;
 		public const int BOMB_COST = 60;
+		public const int BRIDGE_COST = 50;
 
 		private static readonly int PositionCount = Enum.GetValues(typeof(Player.PlayerPositionType)).Length;
 
@@ -273,6 +274,7 @@ namespace Detour
 			if (Sc.IsDamaged[i])
 			{
 				Sc.IsDamaged[i] = false;
+				Sc.IsDamagedPredictive[i] = true;
 				CalcPathCosts(p, false);
 			}
 			if (Sc.IsDamagedPredictive[i])
@@ -285,7 +287,8 @@ namespace Detour
 		/// <summary>
 		/// Cheapest cost from every tile to p's target edge, worked back from the edge (cost 0
 		/// there). Actual paths follow p's own connected road and bridges; predictive paths cross
-		/// any tile MovementCost allows, marking mountains as tunnels to dig.
+		/// any tile MovementCost allows, marking mountains as tunnels to dig, and span water with
+		/// bridges to build.
 		/// </summary>
 		public static void CalcPathCosts(Player p, bool predictive)
 		{
@@ -324,6 +327,15 @@ namespace Detour
 						continue;
 					}
 					Tile a = Sc.Board[ay][ax];
+					// A bridge still to be built over water: its near end two tiles back, not yet road,
+					// carries the BRIDGE flag BuildRoadRule builds from.
+					int nx = b.BoardX - 2 * d.X;
+					int ny = b.BoardY - 2 * d.Y;
+					if (predictive && a.IsWater && Sc.IsOnBoard(nx, ny) && !Sc.Board[ny][nx].IsPassableRoadway() &&
+						Sc.IsBridgeable(p, nx, ny, FixRotation((float)Math.Atan2(-d.Y, d.X))))
+					{
+						Relax(p, pos, predictive, cost, open, Sc.Board[ny][nx], cost[bi] + BRIDGE_COST, StepFlag(d.X, d.Y, true));
+					}
 					if (predictive ? !a.CanStepPredicted(p, b) : !Sc.IsOwnerRoadConnected(p, ax, ay, b.BoardX, b.BoardY, false))
 					{
 						continue;

@@ -146,6 +146,19 @@ namespace SteamLink
             return true;
         }
 
+        /// <summary>
+        /// Only the owner may hand the lobby to another member, as on Steam; for anyone else this does nothing.
+        /// </summary>
+        public bool SetLobbyOwner(ulong id, ulong newOwner)
+        {
+            Lobby l;
+            if (!joined.ContainsKey(id) || !known.TryGetValue(id, out l) || l.Owner != SteamID)
+                return false;
+            l.Owner = newOwner;
+            WriteLobby(id, l);
+            return true;
+        }
+
         public string GetLobbyMemberData(ulong id, ulong member, string key)
         {
             Lobby l;

@@ -259,6 +259,28 @@ namespace Detour.Tests
         }
 
         [Fact]
+        public void TheConnectFailurePopupsOkLeavesTheGame()
+        {
+            GlobalArgs = new[] { "+connect_lobby", "5" };
+            ClosingMessageBoxes(() => DetourBase.Gm.CurrentScreen.SwitchTo(SteamConnectWaiting.Singelton, me));
+            SteamConnectWaiting.Singelton.ElapsedTime = 10.5f;
+            SteamConnectWaiting.Singelton.Update(false);
+            Assert.Same(OkPopup.Singelton, DetourBase.Gm.CurrentScreen);
+
+            // OK (Enter or a click) fires the popup's OK button: back to the waiting screen with Ok, which exits.
+            OkPopup.Singelton.OkButton.Fire(me);
+            Assert.True(Exiting);
+            Exiting = false;
+        }
+
+        static bool Exiting
+        {
+            get { return (bool)GameExiting.GetValue(DetourBase.Gm); }
+            set { GameExiting.SetValue(DetourBase.Gm, value); }
+        }
+        static readonly FieldInfo GameExiting = typeof(Microsoft.Xna.Framework.Game).GetField("exiting", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        [Fact]
         public void AFullLobbyOrOneThatIsGoneIsRefusedAndLeadsToTheMainMenu()
         {
             SteamClient host = Other("Crowded");
@@ -346,6 +368,26 @@ namespace Detour.Tests
             Assert.False(DetourBase.Gm.IsLobbyHost);
             Assert.True(heir.IsPartyLeader);
             Assert.Equal(bob.SteamID, SteamLinkHook.SteamGameHostID);
+        }
+
+        [Fact]
+        public void AfterTheHandOverTheNewLeadersStartTakesTheLobbyOwnerAlong()
+        {
+            HostFromTheMenus();
+            ulong lobby = SteamLinkHook.SteamLobbyID;
+            SteamClient bob = Other("Successor");
+            bob.JoinLobby(lobby);
+            othersLobbies.Add(new KeyValuePair<SteamClient, ulong>(bob, lobby));
+            Assert.True(Until(() => DetourBase.Gm.FindPlayerByGamerTag("Successor") != null, bob));
+            Press(LobbySystemLink.Singelton, 5, me);
+            Press(ChoosePartyLeader.Singelton, 0, me);
+            Assert.True(Until(() => DetourBase.Gm.FindPlayerByGamerTag("Successor").IsPartyLeader, bob));
+
+            // Q on the new leader's box: when its countdown runs out its game starts and marks the
+            // lobby (SteamNetworkSession.StartGame); this box, the lobby's first owner, follows.
+            Assert.True(Until(() => bob.SetLobbyData(lobby, "gamestarted", "true"), bob));
+            Assert.True(Until(() => DetourBase.Gm.IsPlaying, bob));
+            Assert.Same(GameWrapperClient.Singelton, DetourBase.Gm.CurrentScreen);
         }
 
         [Fact]

@@ -58,6 +58,9 @@ namespace Detour.Communicators
                  return;
 
             NewPartyLeader.IsPartyLeader = true;
+            // The Steam lobby goes with the leadership (only its owner's call takes), so the new leader
+            // may set the lobby data: the name below, and gamestarted that starts the others.
+            NetFacade.SteamLinkHook.SteamLink_Matchmaking_SetLobbyOwner(NetFacade.SteamLinkHook.SteamLobbyID, (NewPartyLeader.TheGamer as NetFacade.SteamGamer).SteamID);
             // Messages for the host go to the new leader from now on.
             NetFacade.SteamLinkHook.SteamGameHostID = (NewPartyLeader.TheGamer as NetFacade.SteamGamer).SteamID;
 

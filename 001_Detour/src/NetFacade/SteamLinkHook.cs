@@ -264,6 +264,11 @@ namespace Detour.NetFacade
             SteamClient.Local.SetLobbyMemberData(lobbyId, key, value);
         }
 
+        public static void SteamLink_Matchmaking_SetLobbyOwner(ulong lobbyId, ulong newOwner)
+        {
+            SteamClient.Local.SetLobbyOwner(lobbyId, newOwner);
+        }
+
         public static ulong SteamLink_Matchmaking_GetLobbyOwner(ulong lobbyId)
         {
             return SteamClient.Local.GetLobbyOwner(lobbyId);

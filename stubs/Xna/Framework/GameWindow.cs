@@ -78,6 +78,10 @@ namespace Microsoft.Xna.Framework
 
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
+			// A click gives the window the keyboard back, as a window manager does after a
+			// message box has closed.
+			if (!ContainsFocus)
+				Focus();
 			Mouse.Moved(e.X, e.Y);
 			Mouse.Pressed(e.Button);
 		}

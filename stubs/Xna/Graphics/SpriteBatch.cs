@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Drawing.Text;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace Microsoft.Xna.Framework.Graphics
@@ -159,11 +160,14 @@ namespace Microsoft.Xna.Framework.Graphics
 			});
 		}
 
-		/// <summary>Draws what was collected into the device's current target.</summary>
+		/// <summary>Draws what was collected into the device's current target; additive sprites go into a clear
+		/// layer that is then added onto the target.</summary>
 		public void End()
 		{
 			Viewport viewport = GraphicsDevice.Viewport;
-			using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(GraphicsDevice.CurrentTarget))
+			Bitmap target = GraphicsDevice.CurrentTarget;
+			Bitmap layer = blendMode == SpriteBlendMode.Additive ? new Bitmap(target.Width, target.Height, PixelFormat.Format32bppArgb) : target;
+			using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(layer))
 			{
 				g.SetClip(new System.Drawing.Rectangle(viewport.X, viewport.Y, viewport.Width, viewport.Height));
 				g.TranslateTransform(viewport.X, viewport.Y);
@@ -175,7 +179,35 @@ namespace Microsoft.Xna.Framework.Graphics
 				foreach (Action<System.Drawing.Graphics> draw in queued)
 					draw(g);
 			}
+			if (layer != target)
+			{
+				AddOnto(target, layer);
+				layer.Dispose();
+			}
 			queued.Clear();
+		}
+
+		/// <summary>3.1's additive blend (source alpha, one): the target gains the layer's channels times its alpha.</summary>
+		static void AddOnto(Bitmap target, Bitmap layer)
+		{
+			System.Drawing.Rectangle all = new System.Drawing.Rectangle(0, 0, target.Width, target.Height);
+			BitmapData to = target.LockBits(all, ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+			BitmapData from = layer.LockBits(all, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+			try
+			{
+				byte[] sum = new byte[to.Stride * to.Height], add = new byte[from.Stride * from.Height];
+				Marshal.Copy(to.Scan0, sum, 0, sum.Length);
+				Marshal.Copy(from.Scan0, add, 0, add.Length);
+				for (int i = 0; i < sum.Length; i += 4)
+					for (int c = 0; c < 4; c++)
+						sum[i + c] = (byte)Math.Min(255, sum[i + c] + add[i + c] * add[i + 3] / 255);
+				Marshal.Copy(sum, 0, to.Scan0, sum.Length);
+			}
+			finally
+			{
+				target.UnlockBits(to);
+				layer.UnlockBits(from);
+			}
 		}
 
 		/// <summary>Sprite space to batch space: origin to (0,0), then scale, rotate and move to the position.</summary>

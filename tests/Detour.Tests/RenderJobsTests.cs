@@ -1,0 +1,45 @@
+using System.IO;
+using Detour.Screens;
+using Xunit;
+
+namespace Detour.Tests
+{
+    /// <summary>
+    /// The menus' 3D background after a game (jobs rows 5 and 11): it comes out as before any game,
+    /// not black.
+    /// </summary>
+    [Collection("Game")]
+    public class RenderJobsTests
+    {
+        readonly GameFixture fixture;
+
+        public RenderJobsTests(GameFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        // A game frame goes through the refraction path (bloom added onto the framebuffer); the
+        // menu frame drawn after leaving the game keeps the colour pass's dark blue.
+        [Fact]
+        public void MenuBackgroundAfterAGameKeepsItsColour()
+        {
+            fixture.StartLobbyGame(global::Detour.Detour.GameTypeType.FreeForAll);
+            DetourBase.Gm.ALocalGamer.DrawGameBoardPerspectiveView();
+            DetourBase.Gm.EndGame();
+            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+
+            MenuBackground.Singleton.DrawMenu3DBackgroundScreen();
+
+            var device = DetourBase.Gm.GraphicsDevice;
+            foreach (string f in Directory.GetFiles(DetourBase.Gm.StoragePath, "screenshot-*.png"))
+                File.Delete(f);
+            ScreenshotUtility.SaveScreenshot(device, false);
+            ScreenshotUtility.SaveScreenshot(device, true);
+            string shot = Assert.Single(Directory.GetFiles(DetourBase.Gm.StoragePath, "screenshot-*.png"));
+            using (var image = new System.Drawing.Bitmap(shot))
+                Assert.Equal(System.Drawing.Color.DarkBlue.ToArgb(), image.GetPixel(image.Width / 2, image.Height / 2).ToArgb());
+            File.Delete(shot);
+            ScreenshotUtility.SaveScreenshot(device, false);
+        }
+    }
+}
