@@ -229,8 +229,9 @@ namespace Detour
 		}
 
 		/// <summary>
-		/// Keeps derived ownership true: a bridge's far end belongs to its near end's owner, and a
-		/// tile holding nothing ownable belongs to nobody. Returns true when the owner changed.
+		/// Keeps derived ownership true: a bridge's far end belongs to its near end's owner, an
+		/// unowned garage or mine to the road joined to it, and a tile holding nothing ownable
+		/// belongs to nobody. Returns true when the owner changed.
 		/// </summary>
 		public bool CalcTileOwnership()
 		{
@@ -247,6 +248,16 @@ namespace Detour
 			else if (!CanChangeOwnership && !IsFactoryGarage)
 			{
 				owner = Player.PlayerPositionType.None;
+			}
+			else if ((IsAddonGarage || IsAddonMine) && IsUnOwned)
+			{
+				foreach (Point d in Scenario.AdjacentDeltas)
+				{
+					if (Sc.IsOnBoard(BoardX + d.X, BoardY + d.Y) && Sc.Board[BoardY + d.Y][BoardX + d.X].IsRoadway)
+					{
+						owner = Sc.Board[BoardY + d.Y][BoardX + d.X].Owner;
+					}
+				}
 			}
 			if (owner == Owner)
 			{

@@ -86,5 +86,23 @@ namespace Detour.Tests
             Assert.True(ai.Stats.TrucksLaunched > 0, "trucks " + ai.Stats.TrucksLaunched);
             Assert.Equal(ai.GamerTag, DetourBase.Gm.WinnerGamertag);
         }
+
+        [Fact]
+        public void ARoadJoinedToAGoldMineTakesItSoTheRouteThroughItOpens()
+        {
+            // Challenge 27: the computer on the right plans its road through the mine at (15,10).
+            DetourBase.Sc.LoadFromFile("Challenge 27 The Final Race", Scenario.ScenarioSource.DefaultMaps, true, true);
+            Tile mine = DetourBase.Sc.Board[10][15];
+            Tile road = DetourBase.Sc.Board[10][16];
+            Assert.True(mine.IsAddonMine && mine.IsUnOwned);
+            road.GroundModelId = Graphics.DetourModel.RoadStraightModel.ModelId;
+            road.Owner = p.PlayerPosition;
+            road.FlagCheckForNeighborsNearAndFar();
+            while (DetourBase.Sc.EnsureConnectedOwnership()) { }
+            DetourBase.Sc.ValidateGaragesAndMines();
+
+            Assert.True(mine.IsPassableRoadwayVirtual(p));
+            Assert.Equal(1, p.MineCount());
+        }
     }
 }

@@ -256,18 +256,8 @@ namespace Detour.Tests
             SteamConnectWaiting.Singelton.ElapsedTime = 10.5f;
             SteamConnectWaiting.Singelton.Update(false);
             Assert.Same(OkPopup.Singelton, DetourBase.Gm.CurrentScreen);
-        }
 
-        [Fact]
-        public void TheConnectFailurePopupsOkLeavesTheGame()
-        {
-            GlobalArgs = new[] { "+connect_lobby", "5" };
-            ClosingMessageBoxes(() => DetourBase.Gm.CurrentScreen.SwitchTo(SteamConnectWaiting.Singelton, me));
-            SteamConnectWaiting.Singelton.ElapsedTime = 10.5f;
-            SteamConnectWaiting.Singelton.Update(false);
-            Assert.Same(OkPopup.Singelton, DetourBase.Gm.CurrentScreen);
-
-            // OK (Enter or a click) fires the popup's OK button: back to the waiting screen with Ok, which exits.
+            // Its OK (Enter or a click) goes back to the waiting screen with Ok, which exits.
             OkPopup.Singelton.OkButton.Fire(me);
             Assert.True(Exiting);
             Exiting = false;
@@ -388,6 +378,38 @@ namespace Detour.Tests
             Assert.True(Until(() => bob.SetLobbyData(lobby, "gamestarted", "true"), bob));
             Assert.True(Until(() => DetourBase.Gm.IsPlaying, bob));
             Assert.Same(GameWrapperClient.Singelton, DetourBase.Gm.CurrentScreen);
+        }
+
+        [Fact]
+        public void AComputerKeepsItsDifficultyOnABoxThatJoinsLater()
+        {
+            // The leader's lobby with a Medium computer (listed first) sends its positions to a member.
+            HostFromTheMenus();
+            SteamClient late = Other("Late");
+            late.JoinLobby(SteamLinkHook.SteamLobbyID);
+            othersLobbies.Add(new KeyValuePair<SteamClient, ulong>(late, SteamLinkHook.SteamLobbyID));
+            Assert.True(Until(() => DetourBase.Gm.FindPlayerByGamerTag("Late") != null, late));
+            Player ai = new Player();
+            ai.IsAI = true;
+            ai.AISkillLevel = Player.AIDifficultyFlags.Medium;
+            DetourBase.Gm.Players.Insert(0, ai);
+            received.Clear();
+            Communicator.Communicators[LobbyPosition.Id].Broadcast(me);
+            ushort id = (ushort)(LobbyPosition.Id + Communicator.ServerToClientMin);
+            Assert.True(Until(() => GotMessage(id), late));
+            byte[] positions = received.Last(e => e.Type == SteamEventType.P2PPacket && BitConverter.ToUInt16(e.Data, 0) == id).Data;
+
+            // This box joins later, as a member that has never seen the computer added.
+            SteamLinkHook.SH.LeaveLobby();
+            DetourBase.Gm.Players.RemoveAll(p => !p.IsLocal || p.IsAI);
+            DetourBase.Gm.TheNetworkSession = null;
+            me.IsPartyLeader = false;
+            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+            ulong lobby = HostLobby(late, 4);
+            JoinFromTheMenus(lobby, late);
+            late.SendP2PPacket(SteamLinkHook.SteamLink_User_GetLocalUserSteamID(), positions, positions.Length);
+            Assert.True(Until(() => DetourBase.Gm.Players.Exists(p => p.IsAI), late));
+            Assert.Equal(Player.AIDifficultyFlags.Medium, DetourBase.Gm.Players.Find(p => p.IsAI).AISkillLevel);
         }
 
         [Fact]

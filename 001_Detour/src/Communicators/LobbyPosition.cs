@@ -77,6 +77,7 @@ namespace Detour.Communicators
 
                     ThePacketWriter.Write((byte)(player.IsPartyLeader ? 1 : 0));
                     ThePacketWriter.Write((byte)(player.IsAI ? 1 : 0));
+                    ThePacketWriter.Write((byte)player.AISkillLevel);
                     ThePacketWriter.Write((uint)player.Coins);
                 }
             }
@@ -107,6 +108,7 @@ namespace Detour.Communicators
                 int y = (int)ThePacketReader.ReadByte();
                 bool isPartyLeader = ThePacketReader.ReadByte() == 1;
                 bool isAI = ThePacketReader.ReadByte() == 1;
+                Player.AIDifficultyFlags skill = (Player.AIDifficultyFlags)ThePacketReader.ReadByte();
                 int coins = (int)ThePacketReader.ReadUInt32();
 
                 if (!Gm.TheNetworkSession.IsHost)
@@ -149,6 +151,8 @@ namespace Detour.Communicators
                     if (r != null)
                     {
                         r.IsAI = isAI;
+                        if (isAI)
+                            r.AISkillLevel = skill;
 
                         r.IsJoiningFlag &= isJoiningFlag;
                         r.PlayerLobbyIndex = i;
