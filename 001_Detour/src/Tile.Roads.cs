@@ -230,7 +230,7 @@ namespace Detour
 
 		/// <summary>
 		/// Keeps derived ownership true: a bridge's far end belongs to its near end's owner, an
-		/// unowned garage or mine to the road joined to it, and a tile holding nothing ownable
+		/// unowned garage or mine to the road joined to it (its taker's stats and script hear of it), and a tile holding nothing ownable
 		/// belongs to nobody. Returns true when the owner changed.
 		/// </summary>
 		public bool CalcTileOwnership()
@@ -257,6 +257,15 @@ namespace Detour
 					{
 						owner = Sc.Board[BoardY + d.Y][BoardX + d.X].Owner;
 					}
+				}
+				// The taker counts a mine among those acquired; a player's connection moves a challenge's script on.
+				Player taker = Gm.FindPlayerByPosition(owner);
+				if (taker != null)
+				{
+					if (IsAddonMine)
+						taker.Stats.GoldminesAcquired.Add(this);
+					if (!taker.IsAI)
+						Tutorial.Script.FireTrigger(IsAddonMine ? Tutorial.Script.TriggerId.PlayerConnectToGoldMine : Tutorial.Script.TriggerId.PlayerConnectToGarage);
 				}
 			}
 			if (owner == Owner)

@@ -103,6 +103,7 @@ namespace Detour.Tests
 
             Assert.True(mine.IsPassableRoadwayVirtual(p));
             Assert.Equal(1, p.MineCount());
+            Assert.Equal(new[] { mine }, p.Stats.GoldminesAcquired);
         }
     }
 }
