@@ -64,11 +64,11 @@ namespace Detour.Communicators
 
             DetourBase.Gm.WinnerGamertag = GamerTag;
             DetourBase.Gm.WonTimer = 3.0f;
+            CalcFinalStats();
             DetourBase.AMgr.GameEnded();
 
             GameWrapperClient.Singelton.SubState = GameWrapper.GamesSubStateType.ShowingWinner;
             AIRules.AIRule.LogAIStatusMessage(null, "Winner is " + DetourBase.Gm.WinnerGamertag);
-            CalcFinalStats();
 
             bool IsLocalWinner = false;
             Player Winner = DetourBase.Gm.FindPlayerByGamerTag(DetourBase.Gm.WinnerGamertag);
