@@ -208,6 +208,35 @@ namespace Detour.Tests
         // ---- Row 6: computer opponents ----
 
         [Fact]
+        public void JoiningARoadToAGoldMineInChallengeThreeBringsItsLine()
+        {
+            Play(3);
+            Script s = DetourBase.Sc.TheScript;
+            // Enter closes the unlocked item's card.
+            TalkThrough(s, typeof(ItemUnlockedNode));
+            p.ButtonLockoutTimer = 0;
+            DetourBase.Gm.LastKeyboardState = new KeyboardState();
+            DetourBase.Gm.CurrentKeyboardState = new KeyboardState(Keys.Enter);
+            s.Update();
+            DetourBase.Gm.CurrentKeyboardState = new KeyboardState();
+            TalkThrough(s, typeof(WaitForWinner));
+            Assert.IsType<WaitForWinner>(((IList)typeof(Script).GetField("Sequence", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(s))[Idx(s)]);
+            Tile mine = DetourBase.Sc.Board.SelectMany(row => row).First(t => t.IsAddonMine && t.IsUnOwned);
+            Microsoft.Xna.Framework.Point next = Scenario.AdjacentDeltas.Select(d => new Microsoft.Xna.Framework.Point(mine.BoardX + d.X, mine.BoardY + d.Y))
+                .First(at => DetourBase.Sc.IsOnBoard(at.X, at.Y) && DetourBase.Sc.Board[at.Y][at.X].IsGrass);
+            Tile road = DetourBase.Sc.Board[next.Y][next.X];
+            road.GroundModelId = Graphics.DetourModel.RoadStraightModel.ModelId;
+            road.Owner = p.PlayerPosition;
+            road.FlagCheckForNeighborsNearAndFar();
+            while (DetourBase.Sc.EnsureConnectedOwnership()) { }
+
+            const string line = "You connected a gold mine. More coins for you!";
+            for (int i = 0; i < 20 && DetourBase.Sc.TheCrease.SpeechText != line; i++)
+                s.Update();
+            Assert.Equal(line, DetourBase.Sc.TheCrease.SpeechText);
+        }
+
+        [Fact]
         public void AComputerOpponentBuildsItsRoadLaunchesTrucksAndWins()
         {
             Play(7);
