@@ -256,7 +256,7 @@ namespace Detour
                     if (!teams.Contains(p.VirtualPosition) && !Players[i].isLeftGame)
                     {
                         count++;
-                        teams.Add(p.PlayerPosition);
+                        teams.Add(p.VirtualPosition);
                     }
                 }
                 teams.Clear();

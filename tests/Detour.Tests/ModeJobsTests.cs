@@ -121,6 +121,7 @@ namespace Detour.Tests
                 Assert.Equal(1, mate.Stats.TruckWinCount);
                 Assert.Equal(1, mate.Stats.Score);
                 Assert.Equal(mate.VirtualPosition, p.VirtualPosition);
+                Assert.Equal(1, DetourBase.Gm.TeamCount);
                 Assert.True(p.ShowPostGameStats);
             }
             finally
