@@ -153,10 +153,10 @@ namespace Detour
                 Gm.EndGame();
             }
 
-            // When no garage is left, the winner is set to the no-winner text.
+            // When no garage is left, the host names no winner; the Winner message ends the game.
             if (GarageCount == 0)
             {
-                Gm.WinnerGamertag = Resources.no_winner;
+                Gm.WinnerGamertagHost = Resources.no_winner;
             }
 
             if (InterRoundPauseTimer > 0)

@@ -8,7 +8,8 @@ namespace Detour.Tests
 {
     /// <summary>
     /// Game modes played to their own end (jobs row 7): a team's truck wins for the whole team,
-    /// and a survival race ends when a truck is lost, game after game.
+    /// a survival game ends when a truck is lost, game after game, and turret defense when every
+    /// garage is taken.
     /// </summary>
     [Collection("Game")]
     public class ModeJobsTests
@@ -132,11 +133,34 @@ namespace Detour.Tests
         }
 
         [Fact]
-        public void ASurvivalRaceEndsWhenTheTruckIsLostEveryGame()
+        public void TurretDefenseEndsWithItsScoreOnceTheTrucksHaveTakenEveryGarage()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.TurretDefense);
+            try
+            {
+                for (int i = 0; i < 3000 && !p.ShowPostGameStats; i++)
+                {
+                    DetourBase.Gm.TowerAI.Update();
+                    Frame();
+                }
+                Assert.Equal(0, DetourBase.Gm.TowerAI.GarageCount);
+                Assert.True(p.ShowWinLosePopup);
+                Assert.Equal(GameWrapper.GamesSubStateType.ShowingWinner, GameWrapperClient.Singelton.SubState);
+            }
+            finally
+            {
+                EndGame();
+            }
+        }
+
+        [Theory]
+        [InlineData(global::Detour.Detour.GameTypeType.SurvivalCompete)]
+        [InlineData(global::Detour.Detour.GameTypeType.SurvivalEndless)]
+        public void ASurvivalGameEndsWhenTheTruckIsLostEveryGame(global::Detour.Detour.GameTypeType type)
         {
             for (int game = 0; game < 2; game++)
             {
-                StartGame(global::Detour.Detour.GameTypeType.SurvivalCompete);
+                StartGame(type);
                 Assert.True(DetourBase.Sc.IsSegmentMode);
                 for (int i = 0; i < 6000 && !DetourBase.Gm.HasWinner; i++)
                 {
