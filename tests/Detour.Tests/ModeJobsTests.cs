@@ -37,6 +37,7 @@ namespace Detour.Tests
             DetourBase.Gm.EndGame();
             DetourBase.Gm.GameType = global::Detour.Detour.GameTypeType.FreeForAll;
             DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+            DetourBase.Sc.LoadFromFile("DefaultLobby", Scenario.ScenarioSource.DefaultMaps, true, true);
         }
 
         void Frame()
