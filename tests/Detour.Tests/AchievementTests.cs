@@ -161,16 +161,8 @@ namespace Detour.Tests
         {
             // Roads joined to the lobby map's four gold mines take them.
             Start();
-            foreach (Tile mine in DetourBase.Sc.Mines)
-            {
-                Point next = Scenario.AdjacentDeltas.Select(d => new Point(mine.BoardX + d.X, mine.BoardY + d.Y))
-                    .First(at => DetourBase.Sc.IsOnBoard(at.X, at.Y) && DetourBase.Sc.Board[at.Y][at.X].IsGrass);
-                Tile road = DetourBase.Sc.Board[next.Y][next.X];
-                road.GroundModelId = Graphics.DetourModel.RoadStraightModel.ModelId;
-                road.Owner = p.PlayerPosition;
-                road.FlagCheckForNeighborsNearAndFar();
-            }
-            while (DetourBase.Sc.EnsureConnectedOwnership()) { }
+            foreach (Tile mine in DetourBase.Sc.Mines.ToList())
+                GameFixture.JoinRoadTo(mine, p);
             Assert.Equal(4, p.Stats.GoldminesAcquired.Count);
             End(p.GamerTag);
             Assert.True(Active<KaChingAchievement>().alreadyAchieved);

@@ -221,19 +221,35 @@ namespace Detour.Tests
             DetourBase.Gm.CurrentKeyboardState = new KeyboardState();
             TalkThrough(s, typeof(WaitForWinner));
             Assert.IsType<WaitForWinner>(((IList)typeof(Script).GetField("Sequence", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(s))[Idx(s)]);
-            Tile mine = DetourBase.Sc.Board.SelectMany(row => row).First(t => t.IsAddonMine && t.IsUnOwned);
-            Microsoft.Xna.Framework.Point next = Scenario.AdjacentDeltas.Select(d => new Microsoft.Xna.Framework.Point(mine.BoardX + d.X, mine.BoardY + d.Y))
-                .First(at => DetourBase.Sc.IsOnBoard(at.X, at.Y) && DetourBase.Sc.Board[at.Y][at.X].IsGrass);
-            Tile road = DetourBase.Sc.Board[next.Y][next.X];
-            road.GroundModelId = Graphics.DetourModel.RoadStraightModel.ModelId;
-            road.Owner = p.PlayerPosition;
-            road.FlagCheckForNeighborsNearAndFar();
-            while (DetourBase.Sc.EnsureConnectedOwnership()) { }
+            GameFixture.JoinRoadTo(DetourBase.Sc.Board.SelectMany(row => row).First(t => t.IsAddonMine && t.IsUnOwned), p);
 
             const string line = "You connected a gold mine. More coins for you!";
             for (int i = 0; i < 20 && DetourBase.Sc.TheCrease.SpeechText != line; i++)
                 s.Update();
             Assert.Equal(line, DetourBase.Sc.TheCrease.SpeechText);
+        }
+
+        /// <summary>
+        /// Frames of the game loop (the board, each player's turn, the screen and the network)
+        /// until a winner is named; every five seconds the local gamer's link ping, which also
+        /// carries what the computer wrote for the host, and the given check.
+        /// </summary>
+        void RunToTheWinner(Action everyFiveSeconds)
+        {
+            for (int i = 0; i < 6000 && !DetourBase.Gm.HasWinner; i++)
+            {
+                global::Detour.Detour.TotalSecondsSinceGameStart += 0.1f;
+                DetourBase.Sc.Update();
+                foreach (Player q in DetourBase.Gm.Players.ToList())
+                    q.Update(false);
+                GameWrapperClient.Singelton.Update(false);
+                DetourBase.Gm.ProcessNetworkEvents();
+                if (i % 50 == 0)
+                {
+                    Communicators.Communicator.Communicators[(int)Communicators.Ping.Id].TellHost(p);
+                    everyFiveSeconds();
+                }
+            }
         }
 
         [Fact]
@@ -247,30 +263,50 @@ namespace Detour.Tests
             Assert.NotEmpty(ai.Rules);
 
             int roads = 0;
-            for (int i = 0; i < 6000 && !DetourBase.Gm.HasWinner; i++)
+            RunToTheWinner(() =>
             {
-                // One frame of the game loop: the board, each player's turn, the screen and the network.
-                global::Detour.Detour.TotalSecondsSinceGameStart += 0.1f;
-                DetourBase.Sc.Update();
-                foreach (Player q in DetourBase.Gm.Players.ToList())
-                    q.Update(false);
-                GameWrapperClient.Singelton.Update(false);
-                DetourBase.Gm.ProcessNetworkEvents();
-                if (i % 50 == 0)
-                {
-                    // The loop's link ping from the local gamer every five seconds, which also
-                    // carries what the computer wrote for the host.
-                    Communicators.Communicator.Communicators[(int)Communicators.Ping.Id].TellHost(p);
-                    // The computer's road never runs into another side's factory zone, where no
-                    // road may be built.
-                    Assert.All(ai.CurrentBestPathPredictive, pt => Assert.False(DetourBase.Sc.Board[pt.Y][pt.X].IsTooNearEnemyFactory(ai)));
-                    roads = Math.Max(roads, DetourBase.Sc.Board.Sum(row => row.Count(t => t.IsRoadway && t.IsVirtualOwnedBy(ai))));
-                }
-            }
+                // The computer's road never runs into another side's factory zone, where no
+                // road may be built.
+                Assert.All(ai.CurrentBestPathPredictive, pt => Assert.False(DetourBase.Sc.Board[pt.Y][pt.X].IsTooNearEnemyFactory(ai)));
+                roads = Math.Max(roads, DetourBase.Sc.Board.Sum(row => row.Count(t => t.IsRoadway && t.IsVirtualOwnedBy(ai))));
+            });
 
             Assert.True(roads >= 12, "roads " + roads);
             Assert.True(ai.Stats.TrucksLaunched > 0, "trucks " + ai.Stats.TrucksLaunched);
             Assert.Equal(ai.GamerTag, DetourBase.Gm.WinnerGamertag);
+        }
+
+        [Fact]
+        public void OnTheRiverChallengeTheComputerBridgesTheRiversAndWins()
+        {
+            Play(16);
+            Assert.IsType<Tutorial16>(DetourBase.Sc.TheScript);
+            Player ai = DetourBase.Gm.Players.Single(x => x.IsAI);
+            TalkThrough(DetourBase.Sc.TheScript, typeof(WaitForWinner));
+
+            int bridges = 0;
+            RunToTheWinner(() => bridges = Math.Max(bridges, DetourBase.Sc.Board.Sum(row => row.Count(t => t.IsBridgeRaw && t.IsVirtualOwnedBy(ai)))));
+
+            // Three rivers lie between the computer's factory and its target edge; once bridged,
+            // its trucks cross them and win.
+            Assert.Equal(3, bridges);
+            Assert.True(ai.Stats.TrucksLaunched > 0, "trucks " + ai.Stats.TrucksLaunched);
+            Assert.Equal(ai.GamerTag, DetourBase.Gm.WinnerGamertag);
+        }
+
+        [Fact]
+        public void ARoadJoinedToAGoldMineTakesItSoTheRouteThroughItOpens()
+        {
+            // Challenge 27: the computer on the right plans its road through the mine at (15,10).
+            DetourBase.Sc.LoadFromFile("Challenge 27 The Final Race", Scenario.ScenarioSource.DefaultMaps, true, true);
+            Tile mine = DetourBase.Sc.Board[10][15];
+            Assert.True(mine.IsAddonMine && mine.IsUnOwned);
+            GameFixture.JoinRoadTo(mine, p);
+            DetourBase.Sc.ValidateGaragesAndMines();
+
+            Assert.True(mine.IsPassableRoadwayVirtual(p));
+            Assert.Equal(1, p.MineCount());
+            Assert.Equal(new[] { mine }, p.Stats.GoldminesAcquired);
         }
 
         [Fact]

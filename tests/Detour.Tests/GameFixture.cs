@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Detour.Screens;
 using Xunit;
@@ -44,6 +45,18 @@ namespace Detour.Tests
             DetourBase.Gm.StartGame();
             Assert.Same(GameWrapperClient.Singelton, DetourBase.Gm.CurrentScreen);
             GameWrapper.countdownTimer = 10;
+        }
+
+        /// <summary>Lays the owner's road on a grass tile beside the building and settles ownership, as a turn does.</summary>
+        public static void JoinRoadTo(Tile building, Player owner)
+        {
+            Microsoft.Xna.Framework.Point next = Scenario.AdjacentDeltas.Select(d => new Microsoft.Xna.Framework.Point(building.BoardX + d.X, building.BoardY + d.Y))
+                .First(at => DetourBase.Sc.IsOnBoard(at.X, at.Y) && DetourBase.Sc.Board[at.Y][at.X].IsGrass);
+            Tile road = DetourBase.Sc.Board[next.Y][next.X];
+            road.GroundModelId = Graphics.DetourModel.RoadStraightModel.ModelId;
+            road.Owner = owner.PlayerPosition;
+            road.FlagCheckForNeighborsNearAndFar();
+            while (DetourBase.Sc.EnsureConnectedOwnership()) { }
         }
 
         /// <summary>Lets the Steam hook deliver the local user's arrival.</summary>

@@ -126,6 +126,17 @@ namespace Detour.Tests
             WaitForLobby();
         }
 
+        /// <summary>Hosts from the menus; another user joins and shows up in the lobby.</summary>
+        SteamClient HostWithAMember(string name)
+        {
+            HostFromTheMenus();
+            SteamClient member = Other(name);
+            member.JoinLobby(SteamLinkHook.SteamLobbyID);
+            othersLobbies.Add(new KeyValuePair<SteamClient, ulong>(member, SteamLinkHook.SteamLobbyID));
+            Assert.True(Until(() => DetourBase.Gm.FindPlayerByGamerTag(name) != null, member));
+            return member;
+        }
+
         void JoinFromTheMenus(ulong lobby, SteamClient host)
         {
             Press(MainMenu.Singelton, 1, me);
@@ -332,12 +343,7 @@ namespace Detour.Tests
         [Fact]
         public void LeadershipIsHandedOverAndChatReachesTheOthers()
         {
-            HostFromTheMenus();
-            ulong lobby = SteamLinkHook.SteamLobbyID;
-            SteamClient bob = Other("Heir");
-            bob.JoinLobby(lobby);
-            othersLobbies.Add(new KeyValuePair<SteamClient, ulong>(bob, lobby));
-            Assert.True(Until(() => DetourBase.Gm.FindPlayerByGamerTag("Heir") != null, bob));
+            SteamClient bob = HostWithAMember("Heir");
 
             // T, a line, Enter: the host relays it to every box.
             ChatInput.Singelton.Popup(true, LobbySystemLink.Singelton, me, false);
@@ -366,12 +372,8 @@ namespace Detour.Tests
         [Fact]
         public void AfterTheHandOverTheNewLeadersStartTakesTheLobbyOwnerAlong()
         {
-            HostFromTheMenus();
+            SteamClient bob = HostWithAMember("Successor");
             ulong lobby = SteamLinkHook.SteamLobbyID;
-            SteamClient bob = Other("Successor");
-            bob.JoinLobby(lobby);
-            othersLobbies.Add(new KeyValuePair<SteamClient, ulong>(bob, lobby));
-            Assert.True(Until(() => DetourBase.Gm.FindPlayerByGamerTag("Successor") != null, bob));
             Press(LobbySystemLink.Singelton, 5, me);
             Press(ChoosePartyLeader.Singelton, 0, me);
             Assert.True(Until(() => DetourBase.Gm.FindPlayerByGamerTag("Successor").IsPartyLeader, bob));
@@ -387,11 +389,7 @@ namespace Detour.Tests
         public void AComputerKeepsItsDifficultyOnABoxThatJoinsLater()
         {
             // The leader's lobby with a Medium computer (listed first) sends its positions to a member.
-            HostFromTheMenus();
-            SteamClient late = Other("Late");
-            late.JoinLobby(SteamLinkHook.SteamLobbyID);
-            othersLobbies.Add(new KeyValuePair<SteamClient, ulong>(late, SteamLinkHook.SteamLobbyID));
-            Assert.True(Until(() => DetourBase.Gm.FindPlayerByGamerTag("Late") != null, late));
+            SteamClient late = HostWithAMember("Late");
             Player ai = new Player();
             ai.IsAI = true;
             ai.AISkillLevel = Player.AIDifficultyFlags.Medium;

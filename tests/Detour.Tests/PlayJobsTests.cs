@@ -8,7 +8,8 @@ namespace Detour.Tests
 {
     /// <summary>
     /// Playing a game to its end (jobs rows 4, 5 and 7): trucks drive the road to the target
-    /// edge, the winner is named and the post-game follows; each game mode runs its own rule.
+    /// edge, the winner is named and the post-game follows; each game mode runs its own rule to
+    /// its own end (a team's win, a lost survival truck, every garage taken in turret defense).
     /// </summary>
     [Collection("Game")]
     public class PlayJobsTests
@@ -40,6 +41,7 @@ namespace Detour.Tests
             DetourBase.Gm.EndGame();
             DetourBase.Gm.GameType = global::Detour.Detour.GameTypeType.FreeForAll;
             DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+            DetourBase.Sc.LoadFromFile("DefaultLobby", Scenario.ScenarioSource.DefaultMaps, true, true);
         }
 
         /// <summary>One frame of the game loop for the local player, the network and the time.</summary>
@@ -105,12 +107,9 @@ namespace Detour.Tests
             return null;
         }
 
-        [Fact]
-        public void ATruckOnTheRoadToTheEdgeWinsAndThePostGameFollows()
+        /// <summary>Key 1 on each tile of that line, one at a time, as the cooldown allows.</summary>
+        void BuildRoadToTargetEdge()
         {
-            StartGame(global::Detour.Detour.GameTypeType.FreeForAll);
-            DetourBase.Sc.TrucksToWin = 1;
-            p.Coins = 100;
             foreach (Point pt in GrassPathToTargetEdge())
             {
                 p.FocusCoords = pt;
@@ -118,6 +117,15 @@ namespace Detour.Tests
                 Press(Keys.D1);
                 Assert.True(DetourBase.Sc.Board[pt.Y][pt.X].IsRoadway);
             }
+        }
+
+        [Fact]
+        public void ATruckOnTheRoadToTheEdgeWinsAndThePostGameFollows()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.FreeForAll);
+            DetourBase.Sc.TrucksToWin = 1;
+            p.Coins = 100;
+            BuildRoadToTargetEdge();
             Press(Keys.D4);
             Assert.Equal(1, p.TruckCount());
 
@@ -142,6 +150,43 @@ namespace Detour.Tests
             Press(Keys.D);
             Assert.NotEqual(category, p.PostGameCategory);
             EndGame();
+        }
+
+        [Theory]
+        [InlineData(global::Detour.Detour.GameTypeType.Conglomerate)]
+        [InlineData(global::Detour.Detour.GameTypeType.Merge)]
+        public void ATeamTruckWinsTheGameForTheWholeTeam(global::Detour.Detour.GameTypeType type)
+        {
+            StartGame(type);
+            // A teammate on the local player's team.
+            Player mate = new Player();
+            mate.IsAI = true;
+            mate.PlayerTeam = p.PlayerTeam;
+            mate.PlayerPosition = Player.PlayerPositionType.Three;
+            mate.CreateTileTrackers();
+            DetourBase.Gm.Players.Add(mate);
+            try
+            {
+                DetourBase.Sc.TrucksToWin = 1;
+                p.Coins = 100;
+                BuildRoadToTargetEdge();
+                CoolDown();
+                Press(Keys.D4);
+                for (int i = 0; i < 3000 && !DetourBase.Gm.HasWinner; i++)
+                    Frame();
+                // The truck's win is the team's: the teammate's count goes up with it.
+                Assert.Equal(p.GamerTag, DetourBase.Gm.WinnerGamertag);
+                Assert.Equal(1, mate.Stats.TruckWinCount);
+                Assert.Equal(1, mate.Stats.Score);
+                Assert.Equal(mate.VirtualPosition, p.VirtualPosition);
+                Assert.Equal(1, DetourBase.Gm.TeamCount);
+                Assert.True(p.ShowPostGameStats);
+            }
+            finally
+            {
+                DetourBase.Gm.Players.Remove(mate);
+                EndGame();
+            }
         }
 
         [Fact]
@@ -192,7 +237,7 @@ namespace Detour.Tests
         }
 
         [Fact]
-        public void TurretDefenseSendsTruckWaves()
+        public void TurretDefenseSendsTruckWavesUntilEveryGarageIsTaken()
         {
             StartGame(global::Detour.Detour.GameTypeType.TurretDefense);
             Assert.Equal("turrets", DetourBase.Sc.Name);
@@ -206,23 +251,41 @@ namespace Detour.Tests
             // The first wave (counted from 0) after the opening pause.
             Assert.Equal(0, DetourBase.Gm.TowerAI.Wave);
             Assert.Equal(DetourBase.Gm.TowerAI.Trucks.Count, DetourBase.Gm.TowerAI.TrucksLaunchedThisRound);
+
+            // With no turrets the trucks take every garage, and the game ends with its score.
+            for (int i = 0; i < 3000 && !p.ShowPostGameStats; i++)
+            {
+                DetourBase.Gm.TowerAI.Update();
+                Frame();
+            }
+            Assert.Equal(0, DetourBase.Gm.TowerAI.GarageCount);
+            Assert.True(p.ShowWinLosePopup);
+            Assert.Equal(GameWrapper.GamesSubStateType.ShowingWinner, GameWrapperClient.Singelton.SubState);
             EndGame();
         }
 
-        [Fact]
-        public void SurvivalScrollsTheBoardOfSegments()
+        [Theory]
+        [InlineData(global::Detour.Detour.GameTypeType.SurvivalEndless)]
+        [InlineData(global::Detour.Detour.GameTypeType.SurvivalCompete)]
+        public void SurvivalScrollsTheBoardUntilTheTruckIsLostEveryGame(global::Detour.Detour.GameTypeType type)
         {
-            StartGame(global::Detour.Detour.GameTypeType.SurvivalEndless);
-            Assert.True(DetourBase.Sc.IsSegmentMode);
-            Assert.NotEmpty(DetourBase.Sc.Segments);
-            int rows = DetourBase.Sc.TotalRowsScrolled;
-            for (int i = 0; i < 200 && DetourBase.Sc.TotalRowsScrolled == rows; i++)
+            for (int game = 0; game < 2; game++)
             {
-                DetourBase.Sc.Update();
-                Frame();
+                StartGame(type);
+                Assert.True(DetourBase.Sc.IsSegmentMode);
+                Assert.NotEmpty(DetourBase.Sc.Segments);
+                int rows = DetourBase.Sc.TotalRowsScrolled;
+                for (int i = 0; i < 6000 && !DetourBase.Gm.HasWinner; i++)
+                {
+                    DetourBase.Sc.Update();
+                    Frame();
+                }
+                Assert.True(DetourBase.Sc.TotalRowsScrolled > rows);
+                Assert.True(DetourBase.Gm.HasWinner, "game " + game);
+                Assert.True(p.isLostChallenge);
+                Assert.Equal(GameWrapper.GamesSubStateType.ShowingWinner, GameWrapperClient.Singelton.SubState);
+                EndGame();
             }
-            Assert.True(DetourBase.Sc.TotalRowsScrolled > rows);
-            EndGame();
         }
     }
 }
