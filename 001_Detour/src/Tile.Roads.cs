@@ -258,19 +258,20 @@ namespace Detour
 						owner = Sc.Board[BoardY + d.Y][BoardX + d.X].Owner;
 					}
 				}
-				// The taker counts a mine among those acquired; a player's connection moves a challenge's script on.
-				Player taker = Gm.FindPlayerByPosition(owner);
-				if (taker != null)
-				{
-					if (IsAddonMine)
-						taker.Stats.GoldminesAcquired.Add(this);
-					if (!taker.IsAI)
-						Tutorial.Script.FireTrigger(IsAddonMine ? Tutorial.Script.TriggerId.PlayerConnectToGoldMine : Tutorial.Script.TriggerId.PlayerConnectToGarage);
-				}
 			}
 			if (owner == Owner)
 			{
 				return false;
+			}
+			// The taker of a garage or mine counts a mine among those acquired; a player's
+			// connection moves a challenge's script on.
+			Player taker = IsUnOwned && (IsAddonGarage || IsAddonMine) ? Gm.FindPlayerByPosition(owner) : null;
+			if (taker != null)
+			{
+				if (IsAddonMine)
+					taker.Stats.GoldminesAcquired.Add(this);
+				if (!taker.IsAI)
+					Tutorial.Script.FireTrigger(IsAddonMine ? Tutorial.Script.TriggerId.PlayerConnectToGoldMine : Tutorial.Script.TriggerId.PlayerConnectToGarage);
 			}
 			Owner = owner;
 			FlagCheckForNeighborsNearAndFar();
