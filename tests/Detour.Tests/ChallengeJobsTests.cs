@@ -180,6 +180,21 @@ namespace Detour.Tests
         }
 
         [Fact]
+        public void LeavingAChallengeFromThePauseMenuLetsTheNextOneStart()
+        {
+            Play(1);
+            GameWrapperClient.Singelton.SwitchTo(PausedGame.Singelton, p);
+            PausedGame.Singelton.LeaveCallback(null, p, null);
+            OkCancelPopup.Singelton.OkCallback(null, p, null);
+            Communicators.Communicator.ProcessNetworkTraffic(p.TheGamer);
+            Assert.Same(MainMenu.Singelton, DetourBase.Gm.CurrentScreen);
+
+            Play(2);
+            Assert.Equal(2, DetourBase.Sc.SingleplayerIdx);
+            Assert.IsType<Tutorial2>(DetourBase.Sc.TheScript);
+        }
+
+        [Fact]
         public void TheRestartKeyAfterAChallengePlaysItAgainFromTheStart()
         {
             Play(1);

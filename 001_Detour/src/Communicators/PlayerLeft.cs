@@ -84,7 +84,8 @@ namespace Detour.Communicators
                     NetFacade.SteamLinkHook.SH = new NetFacade.SteamLinkHook();
                     if (Gm.IsTutorial)
                     {
-                        Gm.CurrentScreen.SwitchTo(Screens.MainMenu.Singelton, Screens.ScreenBase.ReasonType.None, p);
+                        // Left as a leave, so the game screen reloads the map and drops the challenge's script.
+                        Gm.CurrentScreen.SwitchTo(Screens.MainMenu.Singelton, Screens.ScreenBase.ReasonType.LeaveGameNow, p);
                     }
                     else
                     {

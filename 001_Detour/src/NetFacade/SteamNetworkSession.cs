@@ -30,7 +30,7 @@ namespace Detour.NetFacade
             _isRanked = nstype == NetworkSessionType.Ranked;
         }
 
-        public bool IsAlive { get { return Detour.Gm.IsLoopback || SteamLinkHook.SteamLink_IsLocalServerStarted(); } }
+        public bool IsAlive { get { return !_isDisposed && (Detour.Gm.IsLoopback || SteamLinkHook.SteamLink_IsLocalServerStarted()); } }
 
         public bool IsHost { get { return Detour.Gm.IsLoopback || Detour.Gm.IsLobbyHost; } }
 
