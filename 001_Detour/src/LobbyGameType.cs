@@ -592,7 +592,11 @@ namespace Detour
             // Prefs are stored only for a real player. AI players, and the no-player mode, save
             // nothing.
             if (ThePlayer != null && !ThePlayer.IsAI)
+            {
+                // The chosen theme is stored with them.
+                ThePlayer.Theme = ChosenTheme;
                 ThePlayer.StoreGamerPrefs();
+            }
             
             SwitchTo(Caller, ReasonType.ThemeChosen, ThePlayer);
         }

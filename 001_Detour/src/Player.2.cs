@@ -612,6 +612,9 @@ namespace Detour
             }
             set
             {
+                // What goes out in play after the countdown is spent (the post-game Coins spent).
+                if (value < _coins && Gm.IsPlaying && !Gm.IsInStartupCountdown)
+                    Stats.CreditsUsed += _coins - value;
                 _coins = value;
             }
         }

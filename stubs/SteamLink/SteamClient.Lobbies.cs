@@ -139,7 +139,12 @@ namespace SteamLink
         public bool SetLobbyData(ulong id, string key, string value)
         {
             Lobby l;
-            if (!joined.ContainsKey(id) || !known.TryGetValue(id, out l) || l.Owner != SteamID)
+            if (!joined.ContainsKey(id) || !known.TryGetValue(id, out l))
+                return false;
+            // What was last read may not know yet that the lobby was handed to this user: the file does.
+            if (l.Owner != SteamID)
+                l = ReadLobby(id);
+            if (l == null || l.Owner != SteamID)
                 return false;
             l.Data[key] = value;
             WriteLobby(id, l);

@@ -312,6 +312,25 @@ namespace Detour.Tests
             Assert.True(Bound(p.KeyBindingMap, KeyBinding.BindingCode.PanDown, Keys.K));
         }
 
+        // The theme picked in the lobby's theme popup is in the profile written as it is picked.
+        [Fact]
+        public void AThemeChosenInTheLobbyIsStoredAsItIsChosen()
+        {
+            p.Theme = Player.PlayerThemeType.Default;
+            p.EnabledThemesBits = (int)(Player.PlayerThemeType.Default | Player.PlayerThemeType.HotRod);
+            DetourBase.Gm.CurrentScreen = LobbySystemLink.Singelton;
+            ChoosePlayerTheme.Singelton.Popup(p, LobbySystemLink.Singelton);
+            ChoosePlayerTheme.Singelton.SetupMenuItems();
+            // The right arrow steps from Default to HotRod; the pick is accepted.
+            object chooser = typeof(ChoosePlayerTheme).GetField("ThemeChooser", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ChoosePlayerTheme.Singelton);
+            ((ClickableComponent)typeof(IconChoiceComponent).GetField("RightArrow", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(chooser)).Fire(p);
+            ChoosePlayerTheme.Singelton.ThemeCallback(null, p, null);
+
+            p.Theme = Player.PlayerThemeType.Default;
+            p.LoadGamerPrefsIf();
+            Assert.Equal(Player.PlayerThemeType.HotRod, p.Theme);
+        }
+
         // With no profile on disk nothing changes and the default map is written as the last
         // board; a keymap that cannot be read does not stop the rest of the profile from loading.
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -383,6 +384,25 @@ namespace Detour.Tests
             Assert.True(Until(() => bob.SetLobbyData(lobby, "gamestarted", "true"), bob));
             Assert.True(Until(() => DetourBase.Gm.IsPlaying, bob));
             Assert.Same(GameWrapperClient.Singelton, DetourBase.Gm.CurrentScreen);
+        }
+
+        [Fact]
+        public void ANewLeaderNamesTheLobbyAfterItIsHandedOver()
+        {
+            SteamClient owner = Other("Owner");
+            ulong lobby = HostLobby(owner, 4);
+            JoinFromTheMenus(lobby, owner);
+
+            // The old leader's box hands the lobby over and tells this box it leads now.
+            ulong meId = SteamLinkHook.SteamLink_User_GetLocalUserSteamID();
+            owner.SetLobbyOwner(lobby, meId);
+            MemoryStream packet = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(packet);
+            w.Write((ushort)(PartyLeaderChange.Id + Communicator.ServerToClientMin));
+            w.Write(me.GamerTag);
+            owner.SendP2PPacket(meId, packet.ToArray(), (int)packet.Length);
+            Assert.True(Until(() => me.IsPartyLeader && DetourBase.Gm.IsLobbyHost, owner));
+            Assert.True(Until(() => owner.GetLobbyData(lobby, "name") == SteamLinkHook.SH.GetLocalUserGamertag(), owner));
         }
 
         [Fact]

@@ -105,6 +105,22 @@ namespace Detour.Tests
         }
 
         [Fact]
+        public void CoinsSpentInPlayAreCountedForThePostGamePage()
+        {
+            StartGame();
+            Player.CoinsPerSecond = 0;
+            float used = p.Stats.CreditsUsed;
+            p.FocusCoords = FrontOfFactory().LocationBoard;
+            Select(Player.MenuItemId.BuildRoad);
+            Press(Keys.LeftControl);
+            Select(Player.MenuItemId.LaunchTruck);
+            Press(Keys.LeftControl);
+
+            Assert.Equal(1, p.TruckCount());
+            Assert.Equal(100 - p.Coins, p.Stats.CreditsUsed - used, 3);
+        }
+
+        [Fact]
         public void MainActionFiresTheLargeBombAtTheCone()
         {
             StartGame();
