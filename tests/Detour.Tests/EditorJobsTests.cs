@@ -1,11 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Detour.Screens;
 using Detour.ScreenComponents;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using WinForms = System.Windows.Forms;
 
 namespace Detour.Tests
 {
@@ -311,6 +313,36 @@ namespace Detour.Tests
             OkPopup.Singelton.OkCallback(null, p, null);
             SaveAs("first");
             Assert.Equal("name_taken", OkPopup.Singelton.MessageResourceTag);
+        }
+
+        // Issue 17: a name tapped in faster than the frames come reaches the name box one press a
+        // frame, in the order typed and with the Shift it was typed with.
+        [Fact]
+        public void ANameTypedFasterThanTheFramesIsSavedAsTyped()
+        {
+            NewBoard();
+            PlaceFactory(9, 0);
+            PlaceFactory(9, 18);
+            KeyFrame(GameWrapperEditor.Singelton, Keys.Escape);
+            Press(EditorSaveOptions.Singelton, 2, p);
+            object form = typeof(GameWindow).GetField("Form", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(DetourBase.Gm.Window);
+            Action<WinForms.Keys, string> key = (k, e) => form.GetType().GetMethod(e, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { new WinForms.KeyEventArgs(k) });
+            foreach (char c in "Hello World 42\r")
+            {
+                if (char.IsUpper(c))
+                    key(WinForms.Keys.ShiftKey, "OnKeyDown");
+                key((WinForms.Keys)char.ToUpper(c), "OnKeyDown");
+                key((WinForms.Keys)char.ToUpper(c), "OnKeyUp");
+                if (char.IsUpper(c))
+                    key(WinForms.Keys.ShiftKey, "OnKeyUp");
+            }
+            for (int frame = 0; frame < 40 && DetourBase.Gm.CurrentScreen == ChatInput.Singelton; frame++)
+            {
+                DetourBase.Gm.CurrentKeyboardState = Keyboard.GetState();
+                ChatInput.Singelton.Update(false);
+                DetourBase.Gm.LastKeyboardState = DetourBase.Gm.CurrentKeyboardState;
+            }
+            Assert.True(File.Exists(MyMap("Hello World 42")));
         }
 
         // Exit, Load and New board ask before dropping unsaved changes; a saved map leaves at once.

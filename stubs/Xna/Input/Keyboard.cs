@@ -31,43 +31,60 @@ namespace Microsoft.Xna.Framework.Input
 	public static class Keyboard
 	{
 		static readonly List<Keys> down = new List<Keys>();
-		static readonly List<Keys> pressedSincePoll = new List<Keys>();
+		static readonly List<Keys> held = new List<Keys>();
+		static readonly Queue<KeyValuePair<Keys, bool>> events = new Queue<KeyValuePair<Keys, bool>>();
 
-		/// <summary>A key pressed and let go again since the last poll still reads as down once.</summary>
+		/// <summary>
+		/// Each poll takes the window's key events up to and including the next press, so every press
+		/// reads as down in a poll of its own, in the order pressed, with the keys held with it. A key
+		/// let go in this poll is pressed again no sooner than the next.
+		/// </summary>
 		public static KeyboardState GetState()
 		{
 			lock (down)
 			{
-				List<Keys> keys = new List<Keys>(down);
-				foreach (Keys key in pressedSincePoll)
-					if (!keys.Contains(key))
-						keys.Add(key);
-				pressedSincePoll.Clear();
-				return new KeyboardState(keys.ToArray());
+				List<Keys> before = new List<Keys>(down);
+				while (events.Count > 0 && !(events.Peek().Value && before.Contains(events.Peek().Key)))
+				{
+					KeyValuePair<Keys, bool> e = events.Dequeue();
+					if (!e.Value)
+						down.Remove(e.Key);
+					else
+					{
+						down.Add(e.Key);
+						break;
+					}
+				}
+				return new KeyboardState(down.ToArray());
 			}
 		}
 
+		/// <summary>The window repeats a held key's press; only the first counts.</summary>
 		internal static void Press(Keys key)
 		{
 			lock (down)
 			{
-				if (!down.Contains(key))
-					down.Add(key);
-				if (!pressedSincePoll.Contains(key))
-					pressedSincePoll.Add(key);
+				if (held.Contains(key))
+					return;
+				held.Add(key);
+				events.Enqueue(new KeyValuePair<Keys, bool>(key, true));
 			}
 		}
 
 		internal static void Release(Keys key)
 		{
 			lock (down)
-				down.Remove(key);
+			{
+				held.Remove(key);
+				events.Enqueue(new KeyValuePair<Keys, bool>(key, false));
+			}
 		}
 
 		internal static void ReleaseAll()
 		{
 			lock (down)
-				down.Clear();
+				while (held.Count > 0)
+					Release(held[0]);
 		}
 
 		/// <summary>
