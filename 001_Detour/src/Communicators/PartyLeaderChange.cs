@@ -37,6 +37,10 @@ namespace Detour.Communicators
                 return;
             }
 
+            // The Steam lobby goes with the leadership, handed over by its owner (this box) before the
+            // others hear of it, so the new leader may set the lobby data: the name, and gamestarted
+            // that starts the others.
+            NetFacade.SteamLinkHook.SteamLink_Matchmaking_SetLobbyOwner(NetFacade.SteamLinkHook.SteamLobbyID, (NewPartyLeadersPlayer.TheGamer as NetFacade.SteamGamer).SteamID);
             Broadcast(NewPartyLeadersPlayer);
         }
 
@@ -58,9 +62,6 @@ namespace Detour.Communicators
                  return;
 
             NewPartyLeader.IsPartyLeader = true;
-            // The Steam lobby goes with the leadership (only its owner's call takes), so the new leader
-            // may set the lobby data: the name below, and gamestarted that starts the others.
-            NetFacade.SteamLinkHook.SteamLink_Matchmaking_SetLobbyOwner(NetFacade.SteamLinkHook.SteamLobbyID, (NewPartyLeader.TheGamer as NetFacade.SteamGamer).SteamID);
             // Messages for the host go to the new leader from now on.
             NetFacade.SteamLinkHook.SteamGameHostID = (NewPartyLeader.TheGamer as NetFacade.SteamGamer).SteamID;
 
