@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using WinForms = System.Windows.Forms;
@@ -8,6 +9,7 @@ using Detour.Communicators;
 using Detour.NetFacade;
 using Detour.ScreenComponents;
 using Detour.Screens;
+using Microsoft.Xna.Framework.Net;
 using SteamLink;
 using Xunit;
 using GameTypeType = Detour.Detour.GameTypeType;
@@ -453,6 +455,31 @@ namespace Detour.Tests
             Assert.Same(MainMenu.Singelton, DetourBase.Gm.CurrentScreen);
             ulong meId = SteamLinkHook.SteamLink_User_GetLocalUserSteamID();
             Assert.True(Until(() => received.Exists(e => e.Type == SteamEventType.LobbyChatUpdate && e.User == meId && e.Result == 2), host));
+        }
+
+        [Fact]
+        public void AKickedMemberLeavesForHostOrJoinAndTheHostKeepsItsLobby()
+        {
+            // The leader's kick names this box's own player: it leaves the lobby for Host or Join.
+            SteamClient host = Other("Kicker");
+            JoinFromTheMenus(HostLobby(host, 4), host);
+            ushort kick = (ushort)(KickPlayer.Id + Communicator.ServerToClientMin);
+            PacketWriter w = new PacketWriter();
+            w.Write(kick);
+            w.Write(me.GamerTag);
+            host.SendP2PPacket(SteamLinkHook.SteamLink_User_GetLocalUserSteamID(), ((MemoryStream)w.BaseStream).ToArray(), (int)w.Length);
+            Assert.True(Until(() => DetourBase.Gm.CurrentScreen == HostOrJoin.Singelton, host));
+            Assert.Equal(ScreenBase.ReasonType.KickedOut, ScreenBase.TheReason);
+            Assert.Equal(0ul, SteamLinkHook.SteamLobbyID);
+
+            // This box as the leader kicks a member: it keeps its lobby, less the member.
+            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+            SteamClient bob = HostWithAMember("Kicked");
+            ulong lobby = SteamLinkHook.SteamLobbyID;
+            Communicator.Communicators[KickPlayer.Id].Broadcast(DetourBase.Gm.FindPlayerByGamerTag("Kicked"));
+            Assert.True(Until(() => GotMessage(kick) && DetourBase.Gm.FindPlayerByGamerTag("Kicked") == null, bob));
+            Assert.Equal(lobby, SteamLinkHook.SteamLobbyID);
+            Assert.Equal(SteamLinkHook.SteamLink_User_GetLocalUserSteamID(), bob.GetLobbyOwner(lobby));
         }
 
         [Fact]

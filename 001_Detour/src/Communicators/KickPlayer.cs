@@ -32,7 +32,8 @@ namespace Detour.Communicators
                 // do not kick a party leader
                 else if (!p.IsPartyLeader)
                 {
-                    if (Gm.TheNetworkSession.IsHost)
+                    // on Steam the kicked copy leaves by itself: no one else can put it out
+                    if (Gm.TheNetworkSession.IsHost || p.IsLocal)
                         p.TheGamer.RemoveFromSession();
 
                     if (p.IsRemote)

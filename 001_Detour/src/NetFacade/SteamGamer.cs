@@ -225,9 +225,11 @@ namespace Detour.NetFacade
 
         public void RemoveFromSession()
         {
-
+            // Steam lets no one put another member out of a lobby: only the gamer's own copy leaves.
+            if (!IsLocal)
+                return;
             SteamLinkHook.SH.LeaveLobby();
-
+            ((SteamNetworkSession)Detour.Gm.TheNetworkSession).TakeSessionEnded();
         }
 
         public void EnableSendVoice(IGamer iGamer, bool p)

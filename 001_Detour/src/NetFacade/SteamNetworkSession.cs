@@ -84,6 +84,12 @@ namespace Detour.NetFacade
             CurrentGameState = GameState.EndedState;
         }
 
+        public void TakeSessionEnded()
+        {
+            if (SessionEnded != null)
+                SessionEnded(null, null);
+        }
+
         #region Gm.StartGame support bits on the Back of Steam Link, for info
 
         public void StartGame()
