@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using System.Threading;
+using Detour.NetFacade;
+using Detour.ScreenComponents;
 using Detour.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -9,7 +12,8 @@ namespace Detour.Tests
     /// <summary>
     /// Playing a game to its end (jobs rows 4, 5 and 7): trucks drive the road to the target
     /// edge, the winner is named and the post-game follows; each game mode runs its own rule to
-    /// its own end (a team's win, a lost survival truck, every garage taken in turret defense).
+    /// its own end (a team's win, a lost survival truck, every garage taken in turret defense);
+    /// a hosted lobby starts each type on its own board, and starts the next game after one ends.
     /// </summary>
     [Collection("Game")]
     public class PlayJobsTests
@@ -39,6 +43,7 @@ namespace Detour.Tests
         void EndGame()
         {
             DetourBase.Gm.EndGame();
+            DetourBase.Gm.Players.RemoveAll(x => x.IsAI);
             DetourBase.Gm.GameType = global::Detour.Detour.GameTypeType.FreeForAll;
             DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
             DetourBase.Sc.LoadFromFile("DefaultLobby", Scenario.ScenarioSource.DefaultMaps, true, true);
@@ -117,6 +122,170 @@ namespace Detour.Tests
                 Press(Keys.D1);
                 Assert.True(DetourBase.Sc.Board[pt.Y][pt.X].IsRoadway);
             }
+        }
+
+        /// <summary>Multiplayer, Host Game: the lobby opens once the host's own link is up.</summary>
+        void HostFromTheMenus()
+        {
+            p.LastScenarioName = "DefaultLobby";
+            p.LastScenarioLocation = Scenario.ScenarioSource.DefaultMaps;
+            ScreenBase.TheReason = ScreenBase.ReasonType.None;
+            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+            MainMenu.Singelton.OnEnter();
+            ((ClickableComponent)MainMenu.Singelton.MainMenuButtonsList.Children[1]).Fire(p);
+            ((ClickableComponent)HostOrJoin.Singelton.MainMenuButtonsList.Children[1]).Fire(p);
+            WaitForLobby();
+        }
+
+        /// <summary>The lobby's net-wait popup closes once the link is up.</summary>
+        void WaitForLobby()
+        {
+            for (int i = 0; i < 250 && !SteamLinkHook.IsConnectedP2P; i++, Thread.Sleep(20))
+                SteamLinkHook.SH.Update();
+            LoadingPopup.Singelton.Update(false);
+            Assert.Same(LobbySystemLink.Singelton, DetourBase.Gm.CurrentScreen);
+        }
+
+        /// <summary>The game type popup, the type chosen with the arrows, Select.</summary>
+        void ChooseGameType(global::Detour.Detour.GameTypeType type)
+        {
+            LobbyGameType.Singelton.Popup(p, LobbySystemLink.Singelton);
+            LobbyGameType.Singelton.ChooserItem.CurrentValue = (float)type;
+            LobbyGameType.Singelton.GameTypeCallback(null, p, null);
+        }
+
+        /// <summary>The slot popup's Computer Player, a blue computer of medium skill, to play against.</summary>
+        void AddComputer()
+        {
+            PlayerSlotOptions.Singleton.Popup(p, LobbySystemLink.Singelton);
+            PlayerSlotOptions.Singleton.ComputerCallback(null, p, null);
+            ChoosePlayerColor.Singelton.ChosenColor = Player.PlayerColor.Blue;
+            ChoosePlayerColor.Singelton.MoveToPlayersItem();
+            ChoosePlayerColor.Singelton.ColorCallback(null, p, null);
+            ChooseAIDifficulty.Singelton.AIDifficultyCallback(null, p, null);
+            for (int i = 0; i < 50 && !DetourBase.Gm.Players.Exists(x => x.IsAI); i++, Thread.Sleep(20))
+            {
+                SteamLinkHook.SH.Update();
+                DetourBase.Gm.ProcessNetworkEvents();
+            }
+            Assert.Contains(DetourBase.Gm.Players, x => x.IsAI);
+        }
+
+        /// <summary>The key held over lobby frames (it reads its keys every two seconds) until the condition holds.</summary>
+        void LobbyKey(Keys key, System.Func<bool> until)
+        {
+            DetourBase.Gm.LastKeyboardState = new KeyboardState();
+            DetourBase.Gm.CurrentKeyboardState = new KeyboardState(key);
+            for (int i = 0; i < 100 && !until(); i++)
+            {
+                DetourBase.Gm.CurrentScreen.Update(false);
+                SteamLinkHook.SH.Update();
+                DetourBase.Gm.ProcessNetworkEvents();
+            }
+            DetourBase.Gm.CurrentKeyboardState = new KeyboardState();
+            Assert.True(until(), key.ToString());
+        }
+
+        /// <summary>F, then Q and the countdown, into the game.</summary>
+        void StartFromTheLobby()
+        {
+            LobbyKey(Keys.F, () => LobbyBase.IsReady);
+            LobbyKey(Keys.Q, () => DetourBase.Gm.CurrentScreen == GameWrapperClient.Singelton);
+            GameWrapper.countdownTimer = 10;
+        }
+
+        /// <summary>The board the game runs on: the scrolling board or the named map.</summary>
+        static string Board()
+        {
+            return DetourBase.Sc.IsSegmentMode ? DetourBase.Sc.WidthInTiles + "x" + DetourBase.Sc.HeightInTiles + " scrolling" : DetourBase.Sc.Name;
+        }
+
+        /// <summary>The leader ends the game, everyone goes back to the lobby, and Esc, OK leaves it.</summary>
+        void EndAndLeaveTheLobby()
+        {
+            DetourBase.Gm.EndGame();
+            WaitForLobby();
+            LobbySystemLink.Singelton.SwitchTo(MainMenu.Singelton, ScreenBase.ReasonType.None, p);
+            OkCancelPopup.Singelton.OkCallback(null, p, null);
+            Assert.Same(MainMenu.Singelton, DetourBase.Gm.CurrentScreen);
+            // No link or packet is left over for the loopback games.
+            SteamLinkHook.SH.DestroyGameServer();
+            SteamLinkHook.SH.IncomingClientData.Clear();
+        }
+
+        [Fact]
+        public void EachGameTypeStartsOnItsOwnBoardInAFreshLobbyAndInOneHostedAgain()
+        {
+            var boards = new Dictionary<global::Detour.Detour.GameTypeType, string>
+            {
+                { global::Detour.Detour.GameTypeType.FreeForAll, "DefaultLobby" },
+                { global::Detour.Detour.GameTypeType.Conglomerate, "DefaultLobby" },
+                { global::Detour.Detour.GameTypeType.Merge, "DefaultLobby" },
+                { global::Detour.Detour.GameTypeType.SurvivalCompete, "16x20 scrolling" },
+                { global::Detour.Detour.GameTypeType.SurvivalEndless, "16x20 scrolling" },
+                { global::Detour.Detour.GameTypeType.TurretDefense, "turrets" },
+            };
+            foreach (var type in boards)
+            {
+                bool alone = type.Value != "DefaultLobby";
+                HostFromTheMenus();
+                ChooseGameType(type.Key);
+                if (!alone)
+                    AddComputer();
+                StartFromTheLobby();
+                Assert.Equal(type.Value, Board());
+                EndAndLeaveTheLobby();
+
+                // The lobby hosted again shows the type chosen last, and runs it on its board.
+                HostFromTheMenus();
+                Assert.Equal(type.Key, DetourBase.Gm.GameType);
+                if (!alone)
+                    AddComputer();
+                StartFromTheLobby();
+                Assert.Equal(type.Value, Board());
+                EndAndLeaveTheLobby();
+            }
+            EndGame();
+        }
+
+        [Theory]
+        [InlineData(global::Detour.Detour.GameTypeType.SurvivalCompete)]
+        [InlineData(global::Detour.Detour.GameTypeType.FreeForAll)]
+        public void AfterAGameEndsFAndQInTheLobbyStartAnother(global::Detour.Detour.GameTypeType type)
+        {
+            HostFromTheMenus();
+            ChooseGameType(type);
+            if (type == global::Detour.Detour.GameTypeType.FreeForAll)
+                AddComputer();
+            StartFromTheLobby();
+            // The board scrolls until the truck is lost, or the computer's first truck wins.
+            DetourBase.Sc.TrucksToWin = 1;
+            for (int i = 0; i < 6000 && !DetourBase.Gm.HasWinner; i++)
+            {
+                global::Detour.Detour.TotalSecondsSinceGameStart += 0.1f;
+                DetourBase.Sc.Update();
+                foreach (Player q in DetourBase.Gm.Players.ToArray())
+                    q.Update(false);
+                // The link ping carries what the computer wrote for the host; the link takes a moment.
+                if (i % 50 == 0)
+                {
+                    Communicators.Communicator.Communicators[(int)Communicators.Ping.Id].TellHost(p);
+                    Thread.Sleep(20);
+                }
+                SteamLinkHook.SH.Update();
+                DetourBase.Gm.ProcessNetworkEvents();
+            }
+            Assert.True(DetourBase.Gm.HasWinner);
+
+            // Past the win, Enter goes back to the lobby, where F and Q start the next game.
+            for (int i = 0; i < 40; i++)
+                GameWrapperClient.Singelton.Update(false);
+            p.ButtonLockoutTimer = 0;
+            Press(Keys.Enter);
+            WaitForLobby();
+            StartFromTheLobby();
+            EndAndLeaveTheLobby();
+            EndGame();
         }
 
         [Fact]

@@ -499,6 +499,13 @@ namespace Detour.Screens
             {
                 {
                     TimeTillStart = -999;
+                    // The game that ended left its Steam lobby (GameWrapperClient), which keeps
+                    // the ready flags, so the host opens a new one, as HostOrJoin does.
+                    if (TheReason == ReasonType.GameOver && DetourBase.Gm.IsLobbyHost)
+                    {
+                        SteamLinkHook.SH.StartCreateLobby();
+                        HasValidLobbyId = false;
+                    }
                     InitializeNetworkSession();
                     // Single-player-only scenarios cannot be used in a lobby, so the default lobby
                     // map is loaded instead.
@@ -509,6 +516,11 @@ namespace Detour.Screens
                     else
                     {
                         DetourBase.Sc.LoadFromFile(DetourBase.Gm.ALocalGamer.LastScenarioName, DetourBase.Gm.ALocalGamer.LastScenarioLocation, true, true);
+                        // GameType sets a survival or turret-defense board up only when the type
+                        // changes, so the type is set afresh over the map just loaded.
+                        GameTypeType chosenType = DetourBase.Gm.GameType;
+                        DetourBase.Gm._gameType = GameTypeType.FreeForAll;
+                        DetourBase.Gm.GameType = chosenType;
                         GameTypeChosen(); 
                     }
                     LoadingPopup.Singelton.PopupNetWait(this, DetourBase.Gm.ALocalGamer);
@@ -768,13 +780,13 @@ namespace Detour.Screens
 
         /// <summary>
         /// AI players are dropped before the game server is set up, so a fresh lobby starts with
-        /// humans only.
+        /// humans only; the lobby a game ends in keeps its computers for the next game.
         /// </summary>
         private void InitializeNetworkSession()
         {
             for (int i = 0; i < DetourBase.Gm.Players.Count; i++)
             {
-                if (DetourBase.Gm.Players[i].IsAI)
+                if (DetourBase.Gm.Players[i].IsAI && TheReason != ReasonType.GameOver)
                 {
                     DetourBase.Gm.Players.RemoveAt(i);
                     i--;
