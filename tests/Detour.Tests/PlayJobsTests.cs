@@ -213,6 +213,16 @@ namespace Detour.Tests
             SteamLinkHook.SH.IncomingClientData.Clear();
         }
 
+        /// <summary>A computer where the lobby map needs an opponent, F and Q, the board checked, then out of the lobby.</summary>
+        void StartOnItsBoard(string board)
+        {
+            if (board == "DefaultLobby")
+                AddComputer();
+            StartFromTheLobby();
+            Assert.Equal(board, Board());
+            EndAndLeaveTheLobby();
+        }
+
         [Fact]
         public void EachGameTypeStartsOnItsOwnBoardInAFreshLobbyAndInOneHostedAgain()
         {
@@ -227,23 +237,14 @@ namespace Detour.Tests
             };
             foreach (var type in boards)
             {
-                bool alone = type.Value != "DefaultLobby";
                 HostFromTheMenus();
                 ChooseGameType(type.Key);
-                if (!alone)
-                    AddComputer();
-                StartFromTheLobby();
-                Assert.Equal(type.Value, Board());
-                EndAndLeaveTheLobby();
+                StartOnItsBoard(type.Value);
 
                 // The lobby hosted again shows the type chosen last, and runs it on its board.
                 HostFromTheMenus();
                 Assert.Equal(type.Key, DetourBase.Gm.GameType);
-                if (!alone)
-                    AddComputer();
-                StartFromTheLobby();
-                Assert.Equal(type.Value, Board());
-                EndAndLeaveTheLobby();
+                StartOnItsBoard(type.Value);
             }
             EndGame();
         }
