@@ -20,11 +20,13 @@ namespace Detour.Tests
     public class EditorJobsTests : IDisposable
     {
         readonly Player p;
+        readonly GameFixture fixture;
         readonly string storage, savedStorage, savedMap;
         readonly Scenario.ScenarioSource savedSource;
 
         public EditorJobsTests(GameFixture fixture)
         {
+            this.fixture = fixture;
             p = DetourBase.Gm.ALocalGamer;
             savedStorage = DetourBase.Gm.SteamStorageDir;
             storage = Path.Combine(Path.GetTempPath(), "DetourEditorTests-" + Guid.NewGuid().ToString("N"));
@@ -376,6 +378,30 @@ namespace Detour.Tests
             Press(EditorSaveOptions.Singelton, 6, p);
             OkCancelPopup.Singelton.OkCallback(null, p, null);
             Assert.Same(MainMenu.Singelton, DetourBase.Gm.CurrentScreen);
+        }
+
+        // Exit Editor, at once or through the unsaved-changes warning, ends the editing: a game
+        // started after it pauses on Esc instead of opening the editor's menu.
+        [Fact]
+        public void AGameStartedAfterExitEditorIsPlayedAsAGame()
+        {
+            foreach (bool unsaved in new[] { false, true })
+            {
+                NewBoard();
+                if (unsaved)
+                    Place(Player.MenuItemId.EditorMine, 5, 5);
+                KeyFrame(GameWrapperEditor.Singelton, Keys.Escape);
+                Press(EditorSaveOptions.Singelton, 6, p);
+                if (unsaved)
+                    OkCancelPopup.Singelton.OkCallback(null, p, null);
+                Assert.Same(MainMenu.Singelton, DetourBase.Gm.CurrentScreen);
+
+                fixture.StartLobbyGame(global::Detour.Detour.GameTypeType.FreeForAll);
+                KeyFrame(GameWrapperClient.Singelton, Keys.Escape);
+                Assert.Same(PausedGame.Singelton, DetourBase.Gm.CurrentScreen);
+                DetourBase.Gm.EndGame();
+                DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+            }
         }
 
         // Symmetry cycles through its five modes (the quarter-turn one only on a square board),

@@ -35,7 +35,6 @@ namespace Detour.Tests
         public void StartLobbyGame(global::Detour.Detour.GameTypeType type)
         {
             DetourBase.Gm.EndGame();
-            DetourBase.Gm.IsEditing = false;
             DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
             DetourBase.Gm.GameType = global::Detour.Detour.GameTypeType.FreeForAll;
             DetourBase.Sc.LoadFromFile("DefaultLobby", Scenario.ScenarioSource.DefaultMaps, true, true);

@@ -185,6 +185,7 @@ namespace Detour.Tests
             float rotation = p.TheBlueprint.Rotation;
             Press(Keys.Q);
             Assert.Equal(Tile.FixRotation(rotation + Tile.NINETY), p.TheBlueprint.Rotation, 3);
+            DetourBase.Gm.IsEditing = false;
         }
 
         [Fact]

@@ -105,6 +105,7 @@ namespace Detour.Tests
             string saved = File.ReadAllText(Path.Combine(DetourBase.Gm.StoragePath, "MyMaps", "screentests_board.scn"));
             Assert.Contains("board 20 19", saved);
             Assert.Contains("segment", saved);
+            DetourBase.Gm.IsEditing = false;
         }
 
         [Fact]

@@ -96,6 +96,8 @@ namespace Detour.Screens
 			else if (TheReason == ReasonType.DiscardMap)
 			{
 				DetourBase.Gm.StopMusic();
+				// Left from this popup, the editor screen's own OnLeave has already run for it.
+				DetourBase.Gm.IsEditing = false;
 				SwitchTo(MainMenu.Singelton, ThePlayer);
 			}
 			else if (TheReason == ReasonType.DiscardAndLoadMap)
@@ -368,6 +370,7 @@ namespace Detour.Screens
 			else
 			{
 				DetourBase.Gm.StopMusic();
+				DetourBase.Gm.IsEditing = false;
 				SwitchTo(MainMenu.Singelton, p);
 				// Leaving the editor resets mirror placement so the next session starts with none.
 				DetourBase.Gm.ALocalGamer.SymmetryLevel = 0;
