@@ -503,6 +503,41 @@ namespace Detour.Tests
         }
 
         [Fact]
+        public void BackFromAGameAMemberJoinsTheLobbyItsHostOpensAndFollowsItsNextStart()
+        {
+            SteamClient host = Other("Rematch");
+            ulong lobby = HostLobby(host, 4);
+            JoinFromTheMenus(lobby, host);
+            me.IsPartyLeader = false;
+            host.SetLobbyData(lobby, "gamestarted", "true");
+            Assert.True(Until(() => DetourBase.Gm.IsPlaying, host));
+
+            // The game over, Return on the post-game page takes this box back to its lobby screen,
+            // which joins the lobby the host opens anew.
+            GameWrapperClient.Singelton.SubState = GameWrapper.GamesSubStateType.PostGame;
+            me.ButtonLockoutTimer = 0;
+            DetourBase.Gm.LastKeyboardState = new Microsoft.Xna.Framework.Input.KeyboardState();
+            DetourBase.Gm.CurrentKeyboardState = new Microsoft.Xna.Framework.Input.KeyboardState(Microsoft.Xna.Framework.Input.Keys.Enter);
+            GameWrapperClient.Singelton.Update(false);
+            DetourBase.Gm.CurrentKeyboardState = new Microsoft.Xna.Framework.Input.KeyboardState();
+            Assert.Same(LobbySystemLink.Singelton, DetourBase.Gm.CurrentScreen);
+            // The host's own game, which would name its player the leader, is not run here.
+            LobbyBase.PlayerArrivedOrLeft = false;
+            host.LeaveLobby(lobby);
+            ulong next = HostLobby(host, 4);
+            ulong meId = SteamLinkHook.SteamLink_User_GetLocalUserSteamID();
+            Assert.True(Until(() =>
+            {
+                LobbySystemLink.Singelton.Update(false);
+                return received.Exists(e => e.Type == SteamEventType.LobbyChatUpdate && e.Lobby == next && e.User == meId && e.Result == 1);
+            }, host));
+
+            // The host's next start takes this box into the game again.
+            host.SetLobbyData(next, "gamestarted", "true");
+            Assert.True(Until(() => DetourBase.Gm.CurrentScreen == GameWrapperClient.Singelton, host));
+        }
+
+        [Fact]
         public void InGamePauseLeaveTellsTheHostAndChatStillGoes()
         {
             SteamClient host = Other("Gamer");

@@ -552,6 +552,11 @@ namespace Detour.Screens
                 if (!DetourBase.Gm.IsLobbyHost)
                 {
                     SetHasRecievedMap(false);
+                    // The host ends the game in the Steam lobby that every box left during play,
+                    // so a member ends it in its own session, to follow the host's next start.
+                    SteamNetworkSession session = DetourBase.Gm.TheNetworkSession as SteamNetworkSession;
+                    if (TheReason == ReasonType.GameOver && session != null)
+                        session.TakeGameEnded();
                 }
                 for (int i = 0; i < DetourBase.Gm.Players.Count; i++)
                 {
@@ -945,6 +950,7 @@ namespace Detour.Screens
         public override void Update(bool idle)
         {
             CheckMapLoadActivity();
+            CheckHostLobby();
             if (DetourBase.Gm.GameType == GameTypeType.FreeForAll || DetourBase.Gm.IsTurretDefense || DetourBase.Gm.IsSurvival)
             {
                 if (ChooseColorItem.EventHandler != new ClickHandler(ChooseColorCallback))
@@ -2289,6 +2295,29 @@ namespace Detour.Screens
                 {
                     Ic.Communicators[(int)XmitMap.Id].TellHost(DetourBase.Gm.ALocalGamer);
                     NextAskForMapTime = Detour.Gt.TotalRealTime.TotalSeconds+5;
+                }
+            }
+        }
+
+        private static double NextLobbyListTime = 0;
+        /// <summary>
+        /// A game leaves its Steam lobby (GameWrapperClient) and the host opens a new one after it,
+        /// so a member back in the lobby screen without a Steam lobby joins the one its host owns,
+        /// asking for the lobby list every 2 seconds of real time until it is there.
+        /// </summary>
+        void CheckHostLobby()
+        {
+            if (DetourBase.Gm.IsLobbyHost || SteamLinkHook.SteamLobbyID != 0 || Detour.Gt.TotalRealTime.TotalSeconds < NextLobbyListTime)
+                return;
+            NextLobbyListTime = Detour.Gt.TotalRealTime.TotalSeconds + 2;
+            SteamLinkHook.SteamLink_Matchmaking_RequestLobbyList(3);
+            for (int i = 0; i < SteamLinkHook.SteamLink_Matchmaking_GetLobbyListCount(); i++)
+            {
+                ulong id = SteamLinkHook.SteamLink_Matchmaking_GetLobbyIDByIndex(i);
+                if (SteamLinkHook.SteamLink_Matchmaking_GetLobbyOwner(id) == SteamLinkHook.SteamGameHostID)
+                {
+                    SteamLinkHook.SteamLink_Matchmaking_JoinLobby(id);
+                    return;
                 }
             }
         }
