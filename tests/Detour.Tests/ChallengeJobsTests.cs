@@ -21,10 +21,12 @@ namespace Detour.Tests
     public class ChallengeJobsTests : IDisposable
     {
         readonly Player p;
+        readonly GameFixture fixture;
         readonly int completed, unlocked;
 
         public ChallengeJobsTests(GameFixture fixture)
         {
+            this.fixture = fixture;
             global::Detour.Detour.DeltaT = global::Detour.Detour.FreezeDeltaT = 0.1f;
             p = DetourBase.Gm.ALocalGamer;
             p.IgnoreMouse = true;
@@ -192,6 +194,20 @@ namespace Detour.Tests
             Play(2);
             Assert.Equal(2, DetourBase.Sc.SingleplayerIdx);
             Assert.IsType<Tutorial2>(DetourBase.Sc.TheScript);
+        }
+
+        [Fact]
+        public void AChallengePickedAfterASurvivalGameIsPlayedAsAChallenge()
+        {
+            p.IsPartyLeader = true;
+            fixture.StartLobbyGame(global::Detour.Detour.GameTypeType.SurvivalEndless);
+            DetourBase.Gm.EndGame();
+            DetourBase.Gm.CurrentScreen = MainMenu.Singelton;
+
+            Play(1);
+            Assert.Same(GameWrapperClient.Singelton, DetourBase.Gm.CurrentScreen);
+            Assert.False(DetourBase.Gm.IsSurvival);
+            Assert.IsType<Tutorial1>(DetourBase.Sc.TheScript);
         }
 
         [Fact]

@@ -593,6 +593,8 @@ namespace Detour.Screens
             // its players are set up, then the server is created, then the tutorial script is
             // attached before the game starts.
             string name = (string)clickedSource.ClientObject;
+            // A challenge is played as a free-for-all, whatever type the last lobby game had.
+            DetourBase.Gm.GameType = Detour.GameTypeType.FreeForAll;
             DetourBase.Sc.LoadFromFile(name, Scenario.ScenarioSource.DefaultMaps, false, true);
             DetourBase.Sc.PostLoadPlayerSetup();
             DetourBase.Gm.SetupGameServer(true, true);
