@@ -347,12 +347,14 @@ namespace Detour.Tests
             Assert.True(File.Exists(MyMap("Hello World 42")));
         }
 
-        // Exit, Load and New board ask before dropping unsaved changes; a saved map leaves at once.
+        // Exit, Load and New board ask before dropping unsaved changes (factories among them); a
+        // saved map leaves at once.
         [Fact]
         public void UnsavedChangesAreAskedAboutBeforeTheyAreDropped()
         {
             NewBoard();
-            Place(Player.MenuItemId.EditorMine, 5, 5);
+            PlaceFactory(9, 0);
+            PlaceFactory(9, 18);
             Assert.True(DetourBase.Sc.IsDamagedInEditor);
 
             KeyFrame(GameWrapperEditor.Singelton, Keys.Escape);
@@ -361,14 +363,14 @@ namespace Detour.Tests
             Assert.Equal("unsaved_warning", OkCancelPopup.Singelton.MessageResourceTag);
             OkCancelPopup.Singelton.CancelCallback(null, p, null);
             Assert.Same(EditorSaveOptions.Singelton, DetourBase.Gm.CurrentScreen);
-            Assert.True(DetourBase.Sc.Board[5][5].IsAddonMine);
+            Assert.Equal(2, DetourBase.Sc.GetDefinedFactoriesCount());
 
-            // New board: confirming drops the mine for an empty 20 by 20 board.
+            // New board: confirming drops the factories for an empty 20 by 20 board.
             Press(EditorSaveOptions.Singelton, 4, p);
             Assert.Same(OkCancelPopup.Singelton, DetourBase.Gm.CurrentScreen);
             OkCancelPopup.Singelton.OkCallback(null, p, null);
             Assert.Equal(20, DetourBase.Sc.WidthInTiles);
-            Assert.False(DetourBase.Sc.Board[5][5].IsAddonMine);
+            Assert.Equal(0, DetourBase.Sc.GetDefinedFactoriesCount());
             OkPopup.Singelton.OkCallback(null, p, null);
             Assert.Same(GameWrapperEditor.Singelton, DetourBase.Gm.CurrentScreen);
 

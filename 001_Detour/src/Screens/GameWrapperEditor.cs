@@ -244,6 +244,7 @@ namespace Detour.Screens
             otherGarage.GroundModelId = DetourModel.WaterModel.ModelId;
             otherGarage.Artifact = null;
             otherGarage.Owner = Player.PlayerPositionType.None;
+            DetourBase.Sc.IsDamagedInEditor = true;
 
             // Counts are revalidated only after every tile change above, so they see the final
             // board.
