@@ -491,6 +491,13 @@ namespace Detour.Tests
             Assert.True(Until(() => DetourBase.Gm.CurrentScreen == HostOrJoin.Singelton, host));
             Assert.Equal(ScreenBase.ReasonType.KickedOut, ScreenBase.TheReason);
             Assert.Equal(0ul, SteamLinkHook.SteamLobbyID);
+            // Its lobby screen, still updated as it animates out, does not join the host again.
+            Microsoft.Xna.Framework.GameTime gt = global::Detour.Detour.Gt;
+            global::Detour.Detour.Gt = new Microsoft.Xna.Framework.GameTime(TimeSpan.FromDays(1), TimeSpan.Zero, TimeSpan.FromDays(1), TimeSpan.Zero, false);
+            LobbySystemLink.Singelton.Update(true);
+            global::Detour.Detour.Gt = gt;
+            SteamLinkHook.SH.Update();
+            Assert.Equal(0ul, SteamLinkHook.SteamLobbyID);
 
             // This box as the leader kicks a member: it keeps its lobby, less the member.
             DetourBase.Gm.CurrentScreen = MainMenu.Singelton;

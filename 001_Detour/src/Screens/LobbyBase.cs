@@ -2303,11 +2303,12 @@ namespace Detour.Screens
         /// <summary>
         /// A game leaves its Steam lobby (GameWrapperClient) and the host opens a new one after it,
         /// so a member back in the lobby screen without a Steam lobby joins the one its host owns,
-        /// asking for the lobby list every 2 seconds of real time until it is there.
+        /// asking for the lobby list every 2 seconds of real time until it is there. A kicked
+        /// member's lobby screen, still updated while it animates out, is not the current one.
         /// </summary>
         void CheckHostLobby()
         {
-            if (DetourBase.Gm.IsLobbyHost || SteamLinkHook.SteamLobbyID != 0 || Detour.Gt.TotalRealTime.TotalSeconds < NextLobbyListTime)
+            if (DetourBase.Gm.CurrentScreen != this || DetourBase.Gm.IsLobbyHost || SteamLinkHook.SteamLobbyID != 0 || Detour.Gt.TotalRealTime.TotalSeconds < NextLobbyListTime)
                 return;
             NextLobbyListTime = Detour.Gt.TotalRealTime.TotalSeconds + 2;
             SteamLinkHook.SteamLink_Matchmaking_RequestLobbyList(3);
