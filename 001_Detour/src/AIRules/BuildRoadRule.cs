@@ -462,6 +462,7 @@ namespace Detour.AIRules
                         return Player.CooldownTable[Player.MenuItemId.BuildBridge];
                     }
 
+                    p.FocusCoords = nt.LocationBoard;
                     p.TheBlueprint = new BridgeBlueprint(p);
                     p.TheBlueprint.Rotation = 0;
                     Communicators.Communicator.Communicators
@@ -491,6 +492,7 @@ namespace Detour.AIRules
                         return Player.CooldownTable[Player.MenuItemId.BuildBridge];
                     }
 
+                    p.FocusCoords = nt.LocationBoard;
                     p.TheBlueprint = new BridgeBlueprint(p);
                     p.TheBlueprint.Rotation = Tile.ONEEIGHTY;
                     Communicators.Communicator.Communicators
@@ -520,6 +522,7 @@ namespace Detour.AIRules
                         return Player.CooldownTable[Player.MenuItemId.BuildBridge];
                     }
 
+                    p.FocusCoords = nt.LocationBoard;
                     p.TheBlueprint = new BridgeBlueprint(p);
                     p.TheBlueprint.Rotation = Tile.TWOSEVENTY;
                     Communicators.Communicator.Communicators
@@ -548,6 +551,7 @@ namespace Detour.AIRules
                         return DefaultCoolDownTime;
                     }
 
+                    p.FocusCoords = nt.LocationBoard;
                     p.TheBlueprint = new BridgeBlueprint(p);
                     p.TheBlueprint.Rotation = Tile.NINETY;
                     Communicators.Communicator.Communicators
