@@ -65,7 +65,7 @@ namespace Detour.AIRules
             bool canAffordDoubleShot = false;
 
             // two bombs vs. air turret. It's the law.
-            if (!DoDoubleShot && Owner.AISkillLevel != Player.AIDifficultyFlags.Easy && Sc.EnemyHasAirTurret(p))
+            if (!DoDoubleShot && !DoSecondShot && Owner.AISkillLevel != Player.AIDifficultyFlags.Easy && Sc.EnemyHasAirTurret(p))
             {
                 // At Medium, have 30% chance of doubleshotting
                 if (Owner.AISkillLevel== Player.AIDifficultyFlags.Hard ||
