@@ -59,11 +59,10 @@ namespace Detour.AIRules
 
             PathPoint point = null;
             int i = 0;
-            // The first element already meets i < Count/2, so the loop always takes the first path
-            // point, not the middle one.
+            // The loop takes the path point at index Count/2, the middle one.
             foreach (PathPoint pt in p.CurrentBestPathRoadOnly)
             {
-                if (i < p.CurrentBestPathRoadOnly.Count / 2)
+                if (i >= p.CurrentBestPathRoadOnly.Count / 2)
                 {
                     point = pt;
                     break;
