@@ -353,6 +353,13 @@ namespace Detour.Communicators
                     DetourBase.Sc.Board[y][x].GroundModelId = tileId;
                 }
             }
+            else if (DetourModel.GarageModel.ModelId == tileId)
+            {
+                if (DetourBase.Sc.IsTurretDefenseBuildable(x, y))
+                {
+                    DetourBase.Sc.Board[y][x].GroundModelId = tileId;
+                }
+            }
             else if (DetourModel.MountainModel.ModelId == tileId)
             {
                 if (DetourBase.Sc.IsTurretDefenseBuildable(x, y))
