@@ -35,9 +35,9 @@ namespace Detour.Communicators
             // args: 2: ushort number - new round or new wave number
             byte roundOrWave = (byte)(int)args[0];
             byte self = (byte)(int)args[1];
-            // The number is unboxed as a ushort but written as an int, so the writer emits 4 bytes
-            // while ReceiveImpl reads 2 bytes.
-            int number = (ushort)args[2];
+            // The number is unboxed and written as a ushort, so the writer emits the 2 bytes
+            // that ReceiveImpl reads.
+            ushort number = (ushort)args[2];
 
             ThePacketWriter.Write(roundOrWave);
             ThePacketWriter.Write(self);
