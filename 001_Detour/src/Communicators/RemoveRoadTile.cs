@@ -95,7 +95,7 @@ namespace Detour.Communicators
                 Broadcast(p, new object[] { x, y, RowsScrolled });
               
             }
-            if (Existing.Owner == p.PlayerPosition &&
+            else if (Existing.Owner == p.PlayerPosition &&
                      (Existing.IsRoadway || Existing.IsBridge || Existing.IsAnyTurret || Existing.IsDonutShop || Existing.IsTunnel) ||
                      Existing.IsRocky || Existing.IsTrees)
             {
