@@ -101,21 +101,22 @@ namespace Detour.Communicators
                 // server as validated on its own, just re-broadcast
                 float cost = TurretUpgradeCost(bx, by, id);
                 p.Coins -= cost;
+                Tile t = DetourBase.Sc.Board[by][bx];
                 if (id == Player.MenuItemId.UpgradeTurretArmor)
                 {
-                    Broadcast(p, id, (Int16)(p.FocusTile.TurretUpgradeLevelArmor + 1), bx, by);
+                    Broadcast(p, id, (Int16)(t.TurretUpgradeLevelArmor + 1), bx, by);
                 }
                 else if (id == Player.MenuItemId.UpgradeTurretRateOfFire)
                 {
-                    Broadcast(p, id, (Int16)(p.FocusTile.TurretUpgradeLevelRateOfFire + 1), bx, by);
+                    Broadcast(p, id, (Int16)(t.TurretUpgradeLevelRateOfFire + 1), bx, by);
                 }
                 else if (id == Player.MenuItemId.UpgradeTurretDamage)
                 {
-                    Broadcast(p, id, (Int16)(p.FocusTile.TurretUpgradeLevelDamage + 1), bx, by);
+                    Broadcast(p, id, (Int16)(t.TurretUpgradeLevelDamage + 1), bx, by);
                 }
                 else
                 {
-                    Broadcast(p, id, (Int16)(p.FocusTile.TurretUpgradeLevelRange + 1), bx, by);
+                    Broadcast(p, id, (Int16)(t.TurretUpgradeLevelRange + 1), bx, by);
                 }
             }
         }
