@@ -71,7 +71,7 @@ namespace Detour.Communicators
                             && AMgr.IsNoAIPlayers)
                         {
                             
-                            double gameTimeElapsed = Detour.GameStartTime.TotalGameTime.TotalSeconds - Detour.Gt.TotalGameTime.TotalSeconds;
+                            double gameTimeElapsed = Detour.Gt.TotalGameTime.TotalSeconds - Detour.GameStartTime.TotalGameTime.TotalSeconds;
                             if (gameTimeElapsed <= 30.0d
                                 && truckKiller.IsLocal == true
                                 && truckKiller.IsAI == false)
