@@ -182,7 +182,7 @@ namespace Detour.GamePlay
             // XNA multiplies row vectors, so the steps apply left to right: scale, offset, cab
             // drag transform, then scroll translation.
             Matrix finalWorldRotation = Matrix.CreateScale(TheScale) *
-                        Matrix.CreateTranslation(-50, 0, DetourBase.Sc.ScrollOffset) *
+                        Matrix.CreateTranslation(-50, 0, 0) *
                                 CabDragState.Mat *
                                 Matrix.CreateTranslation(0, 0, DetourBase.Sc.ScrollOffset);
             foreach (DetourAnimatedModel tempModel in TheModel)
