@@ -52,9 +52,8 @@ namespace Detour.GamePlay
 
             CabDragState.Update(Interps.XYZ);
             this.Rotation = CabDragState.Angles;
-            // Moves the cab by -50 in X and the scroll offset, applies the drag matrix, then moves
-            // back by the scroll offset.
-            Matrix correction = Matrix.CreateTranslation(-50f, 0, DetourBase.Sc.ScrollOffset) * CabDragState.Mat * Matrix.CreateTranslation(0, 0, DetourBase.Sc.ScrollOffset);
+            // Moves the cab by -50 in X, applies the drag matrix, then adds the scroll offset once.
+            Matrix correction = Matrix.CreateTranslation(-50f, 0, 0) * CabDragState.Mat * Matrix.CreateTranslation(0, 0, DetourBase.Sc.ScrollOffset);
             Matrix m;
             foreach (DetourAnimatedModel model in TheModel)
             {
