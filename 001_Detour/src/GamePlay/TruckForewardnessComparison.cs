@@ -8,10 +8,14 @@ namespace Detour.GamePlay
         {
             Tile xBoardTile = x.BoardTile;
             Tile yBoardTile = y.BoardTile;
-            // A truck with no board tile makes the result 10000 whichever argument it is, so x is
-            // reported as greater even when only y has no tile.
+            // A truck with no board tile sorts after every truck that has one; trucks without
+            // tiles are ordered among themselves by Id.
             if (null == xBoardTile || null == yBoardTile)
-                return 10000;
+            {
+                if (null == xBoardTile && null == yBoardTile)
+                    return x.Id.CompareTo(y.Id);
+                return null == xBoardTile ? 10000 : -10000;
+            }
             // The Id divided by 10000 breaks ties so trucks on equally costed tiles keep a fixed
             // order; Id 7 at cost 3 becomes 3.0007.
             float thisCostToEdge = xBoardTile.PathCostToEdgeForOwner(xBoardTile.OwnerPlayer, false) + x.Id / 10000.0f;
