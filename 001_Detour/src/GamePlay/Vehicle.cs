@@ -227,7 +227,8 @@ namespace Detour.GamePlay
         }
         public virtual bool  RemoveModelForPlayer(Player player)
         {
-            PreRemoval();
+            if (NeedsRemoval)
+                PreRemoval();
             for (int x = 0; x < TheModel.Count; ++x)
             {
                 if (TheModel[x].ClientData as Player == player)
