@@ -346,8 +346,9 @@ namespace Detour.GamePlay
                             Interps.Add(LocationWorld + new Vector3(-hop, 0, 000), 0.001f);
                         }                        
                         // The straight leg gets what is left of the tile time after the turn. For
-                        // example, MoveTimePerTile 1 with a turn taking 0.6 leaves 0.4.
-                        Interps.Add(nextTileLocation + new Vector3(-hop, 0, 000), MoveTimePerTile - b * MoveTimePerTile);
+                        // example, MoveTimePerTile 1 with a turn taking 0.6 leaves 0.4; a turn taking all of it leaves
+                        // a near-instant step.
+                        Interps.Add(nextTileLocation + new Vector3(-hop, 0, 000), Math.Max(MoveTimePerTile - b, 0.001f));
                     }
                     else
                     {
@@ -368,7 +369,7 @@ namespace Detour.GamePlay
                         {
                             Interps.Add(LocationWorld + new Vector3(-hop, 0, 000), 0.001f);
                         }
-                        Interps.Add(nextTileLocation + new Vector3(hop, 0, 000), MoveTimePerTile - b * MoveTimePerTile);
+                        Interps.Add(nextTileLocation + new Vector3(hop, 0, 000), Math.Max(MoveTimePerTile - b, 0.001f));
                     }
                 }
                 else
@@ -392,7 +393,7 @@ namespace Detour.GamePlay
                         {
                             Interps.Add(LocationWorld + new Vector3(-hop, 0, 000), 0.001f);
                         }
-                        Interps.Add(nextTileLocation + new Vector3(000, 0, -hop), MoveTimePerTile - b * MoveTimePerTile);
+                        Interps.Add(nextTileLocation + new Vector3(000, 0, -hop), Math.Max(MoveTimePerTile - b, 0.001f));
                     }
                     else
                     {
@@ -413,7 +414,7 @@ namespace Detour.GamePlay
                         {
                             Interps.Add(LocationWorld + new Vector3(-hop, 0, 000), 0.001f);
                         }
-                        Interps.Add(nextTileLocation + new Vector3(000, 0, hop), MoveTimePerTile - b * MoveTimePerTile);
+                        Interps.Add(nextTileLocation + new Vector3(000, 0, hop), Math.Max(MoveTimePerTile - b, 0.001f));
                     }
                 }
             }
