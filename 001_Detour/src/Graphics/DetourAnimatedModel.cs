@@ -38,7 +38,7 @@ namespace Detour.Graphics
         private Matrix[] partWorlds;
         /// <summary>
         /// One scene instance per model part. A slot is null while that part's drawing is disabled,
-        /// so loops over it that dereference can fail after SetDrawingEnabled(i, false).
+        /// so loops over it skip null slots.
         /// </summary>
         private DetourModel[] parts;
         private Engine.Scene scene;
@@ -89,9 +89,9 @@ namespace Detour.Graphics
             for (int i = 0; i < partWorlds.Length; i++)
             {
                 partWorlds[i] = Matrix.CreateTranslation(0, 0, 50) * partWorlds[i];
-                // Order here is part * world, while the World setter uses world * part; with
-                // non-commuting matrices the two can place parts differently.
-                parts[i].World = partWorlds[i] * world;
+                // Order here is part * world, the same as in the World setter.
+                if (parts[i] != null)
+                    parts[i].World = partWorlds[i] * world;
             }
         }
 
@@ -108,7 +108,8 @@ namespace Detour.Graphics
                 world = value;
                 for (int i = 0; i < parts.Length; i++)
                 {
-                    parts[i].World = world * partWorlds[i];
+                    if (parts[i] != null)
+                        parts[i].World = partWorlds[i] * world;
                 }
             }
         }
@@ -121,7 +122,8 @@ namespace Detour.Graphics
         {
             for(int i = 0; i < parts.Length; i++)
             {
-                parts[i].World = m;
+                if (parts[i] != null)
+                    parts[i].World = m;
             }
         }
 
@@ -131,7 +133,8 @@ namespace Detour.Graphics
             {
                 for (int i = 0; i < parts.Length; i++)
                 {
-                    parts[i].TeamColor = value;
+                    if (parts[i] != null)
+                        parts[i].TeamColor = value;
                 }
             }
         }
@@ -142,7 +145,8 @@ namespace Detour.Graphics
             {
                 for(int i = 0; i < parts.Length; i++)
                 {
-                    parts[i].Alpha = value;
+                    if (parts[i] != null)
+                        parts[i].Alpha = value;
                 }
             }
         }
@@ -153,7 +157,8 @@ namespace Detour.Graphics
             {
                 for (int i = 0; i < parts.Length; i++)
                 {
-                    parts[i].Tint = value;
+                    if (parts[i] != null)
+                        parts[i].Tint = value;
                 }
             }
         }
@@ -207,13 +212,14 @@ namespace Detour.Graphics
         }
 
         /// <summary>
-        /// The World assignment runs before the enable or disable step. It needs parts[idx] to be
-        /// non-null, so the part must be enabled on entry even when it is being enabled here.
+        /// The World assignment runs before the enable or disable step and is skipped when parts[idx]
+        /// is null; a part enabled here is then created at the new matrix.
         /// </summary>
         public void SetPartMatrix(int idx, ref Matrix m, bool setDrawingEnabled)
         {
             partWorlds[idx] = m;
-            parts[idx].World = partWorlds[idx] * world;
+            if (parts[idx] != null)
+                parts[idx].World = partWorlds[idx] * world;
             SetDrawingEnabled(idx, setDrawingEnabled);
         }
     }
