@@ -166,7 +166,7 @@ namespace Detour.Graphics
 
             foreach (Vector2 vert in screenResList)
             {
-                if ((int)vert.X == ScreenWidth)
+                if ((int)vert.X == ScreenWidth && (int)vert.Y == ScreenHeight)
                 {
                     screenWidthFound = true;
                 }
