@@ -96,7 +96,7 @@ namespace Detour.Interp {
             if (InterpCacheTop >= 0) {
                 T = InterpCache[InterpCacheTop];
                 InterpCacheTop--;
-                T.ResetTo(startV, endV, duration);
+                T.ResetTo(startV, endV, duration, false);
             } else {
                 T = new Interp(startV, endV, duration);
             }
