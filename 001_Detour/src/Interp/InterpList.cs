@@ -65,6 +65,7 @@ namespace Detour.Interp
             if (Interps.Count <= 1)
                 return;
             var firstI=Interps.First();
+            Interps.RemoveFirst();
 
             Dispose();
 
