@@ -488,8 +488,6 @@ namespace Detour
                 return true;
             }
             
-            Owner.LastActionWasMouse = false;
-
             return false;
         }
         #endregion
