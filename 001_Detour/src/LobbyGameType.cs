@@ -225,6 +225,7 @@ namespace Detour
 
         public void Popup(ScreenBase caller, Player p)
         {
+            IsWaitingForNet = false;
             LoadIsDoneFlag = LoadingStatusType.Loading;
             LabelSeriesIdx = 0;
             NextLabelCountDown = 0.25f;
@@ -479,11 +480,11 @@ namespace Detour
             ScreenBase.A.ShowBackgroundBar = true;
             ScreenBase.B.ShowBackgroundBar = true;
 
-            SetupMenuItems();
-            // ChosenTheme is taken from the player after the menu is rebuilt, so the player's
-            // theme is selected only on the next relayout.
+            // ChosenTheme is taken from the player before the menu is rebuilt, so the player's
+            // theme is the one selected.
             if (this.ThePlayer != null)
                 ChosenTheme = this.ThePlayer.Theme;
+            SetupMenuItems();
         }
 
 

@@ -119,6 +119,10 @@ namespace Detour.ScreenComponents
 
         public int GetNearestValueIndex(float value)
         {
+            // An exact value is taken wherever it stands, since the values need not be in order.
+            int exact = PossibleValues.IndexOf(value);
+            if (exact >= 0)
+                return exact;
             int idx = 0;
             foreach(float cv in PossibleValues)
             {
