@@ -96,6 +96,7 @@ namespace Detour. Screens {
       OriginalSource               = Sc.SourceLocation;
       OriginalHadAI                = Sc.LoadedWithNoAIPlayersSet;
       OriginalIsDamagedInEditor    = Sc.IsDamagedInEditor;
+      OriginalSerializedMap        = null;
       
       NoAIPlayers                  = noAIPlayers;
       ReturnToThisScreenWhenDone   = caller;
