@@ -102,7 +102,7 @@ namespace Detour.NetFacade
 
         public void SendDataToAllClients(Microsoft.Xna.Framework.Net.PacketWriter packetWriter, Microsoft.Xna.Framework.Net.SendDataOptions sendDataOptions)
         {
-            (NetGamer as LocalNetworkGamer).SendData(ThePacketWriter, sendDataOptions);
+            (NetGamer as LocalNetworkGamer).SendData(packetWriter, sendDataOptions);
         }
 
         public bool IsMutedByLocalUser { get { return NetGamer != null && NetGamer.IsMutedByLocalUser; } }
