@@ -44,8 +44,9 @@ namespace Detour.NetFacade
 
             //Now attach our callback handlers
             ses.GamerJoined += session_GamerJoined;
-            // InviteAccepted is not wired here, so the InviteAccepted event of this facade is
-            // raised only if something else calls session_InviteAccepted.
+            // InviteAccepted is a static event of NetworkSession, so it is hooked on the type and
+            // unhooked again in Dispose.
+            NetworkSession.InviteAccepted += session_InviteAccepted;
             ses.GamerLeft += session_GamerLeft;
             ses.GameStarted += session_GameStarted;
             ses.GameEnded += session_GameEnded;
@@ -126,6 +127,8 @@ namespace Detour.NetFacade
         /// </summary>
         public void Dispose()
         {
+            NetworkSession.InviteAccepted -= session_InviteAccepted;
+
             // A second call, or a call after the session was disposed elsewhere, returns here
             // without touching it.
             if (!IsAlive)

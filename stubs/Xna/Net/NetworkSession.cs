@@ -44,6 +44,7 @@ namespace Microsoft.Xna.Framework.Net
 		public event EventHandler<GameEndedEventArgs> GameEnded;
 		public event EventHandler<HostChangedEventArgs> HostChanged;
 		public event EventHandler<NetworkSessionEndedEventArgs> SessionEnded;
+		public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted;
 
 		public NetworkSessionType SessionType { get; private set; }
 		public NetworkSessionState SessionState { get; private set; }
