@@ -682,10 +682,11 @@ namespace Detour
 		{
 			UpdateGamerTagAssocTable();
 			string fileName = null;
-			// With no known file for this gamer tag, a fresh random name is used, so the delete
+			// With no known file for this gamer id, a fresh random name is used, so the delete
 			// targets a file that does not exist.
-			if (GamerTagToGamerFileName.ContainsKey(this.GamerTag))
-				fileName = GamerTagToGamerFileName[this.GamerTag];
+			string gamerId = (this.TheGamer as SteamGamer).SteamID.ToString();
+			if (GamerTagToGamerFileName.ContainsKey(gamerId))
+				fileName = GamerTagToGamerFileName[gamerId];
 			else
 				fileName = Guid.NewGuid().ToString() + ".gmr";
 			string dirName = Path.Combine(Gm.StoragePath, GamerPrefsDirectory);
