@@ -470,7 +470,7 @@ namespace Detour
 					}
 					catch (Exception)
 					{
-						SetupDefaultHotKeyBindingMap(KeyBindingMap);
+						SetupDefaultKeyBindingMap(KeyBindingMap);
 					}
 				}
                 else if (st.Iz("scnloc"))

@@ -508,10 +508,9 @@ namespace Detour
             }
             catch
             {
-                // On a parse failure only the hot key codes are rebuilt on top of whatever was
-                // loaded before the throw. Non-hot-key codes that were not yet reached stay
-                // absent; the full default map is not restored.
-                SetupDefaultHotKeyBindingMap(KeyBindingMap);
+                // On a parse failure whatever was loaded before the throw is discarded and the
+                // full default map is restored, including the hot keys.
+                SetupDefaultKeyBindingMap(KeyBindingMap);
             }
         }
 
