@@ -136,7 +136,7 @@ namespace Detour {
 
     public override Vector2 MinimapRotateBoardCoords(float boardx, float boardy) {
       // Swaps axes so the west target is shown facing one fixed direction on the minimap.
-      return new Vector2(Sc.WidthInTiles - boardy - 1, boardx);
+      return new Vector2(Sc.HeightInTiles - boardy - 1, boardx);
     }
 
     public override float FractionToTarget(Point boardPt) {

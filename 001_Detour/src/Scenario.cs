@@ -947,11 +947,11 @@ namespace Detour
             }
             if (targetSide == Player.BoardSideType.East)
             {
-                return new Vector2(boardY, HeightInTiles - boardX - 1);
+                return new Vector2(boardY, WidthInTiles - boardX - 1);
             }
             if (targetSide == Player.BoardSideType.West)
             {
-                return new Vector2(WidthInTiles - boardY - 1, boardX);
+                return new Vector2(HeightInTiles - boardY - 1, boardX);
             }
             return new Vector2(boardX, boardY);
         }
