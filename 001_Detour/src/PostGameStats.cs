@@ -154,7 +154,23 @@ namespace Detour{
                 NailsUsed = NailsUsed,
                 NailsSwept = NailsSwept,
                 Rival = Rival,
-                MVP = MVP
+                MVP = MVP,
+                IsValid = IsValid,
+                SegsAchieved = SegsAchieved,
+                TrucksLostToLargeBombs = TrucksLostToLargeBombs,
+                TruckWinsAtMaxSpeed = TruckWinsAtMaxSpeed,
+                ScoredWithTurretThreatenedTruck = ScoredWithTurretThreatenedTruck,
+                TurretsDestroyed = TurretsDestroyed,
+                TruckBreakSaves = TruckBreakSaves,
+                DestroyedEnemyTruckWithMissileWhile3EnemyAirTurrestInPlay = DestroyedEnemyTruckWithMissileWhile3EnemyAirTurrestInPlay,
+                BuildingsLost = BuildingsLost,
+                BuildingsDestroyed = BuildingsDestroyed,
+                ImmovableGroundTargetsDestroyed = ImmovableGroundTargetsDestroyed,
+                ImmovableGroundTargetsLost = ImmovableGroundTargetsLost,
+                ASingleGroundTurretDestroyed15Buildings = ASingleGroundTurretDestroyed15Buildings,
+                BombsLazered = BombsLazered,
+                HasBeenScanned = HasBeenScanned,
+                HasHadTruckRevealed = HasHadTruckRevealed
             };
         }
 	}
