@@ -2114,7 +2114,7 @@ namespace Detour
                     Tile t = Board[j][k];
                     if (t.IsFactoryGarage)
                     {
-                        if (t != Factories[0])
+                        if (Array.IndexOf(Factories, t) < 0)
                         {
                             Factories[fIdx++] = t;
                         }
@@ -4475,10 +4475,10 @@ namespace Detour
                 Vehicle v = p.Vehicles[j];
                 if (v is Truck)
                 {
-                    // Board coordinates are compared with world X and Y, so radius is measured in
-                    // world units here.
-                    int xDelta = (int)Math.Abs(x - v.LocationWorld.X);
-                    int yDelta = (int)Math.Abs(y - v.LocationWorld.Y);
+                    // Board coordinates are compared with the truck's board position, so radius is
+                    // measured in tiles here.
+                    int xDelta = Math.Abs(x - v.BoardX);
+                    int yDelta = Math.Abs(y - v.BoardY);
                     if (xDelta <= radius && yDelta <= radius)
                     {
                         return true;
