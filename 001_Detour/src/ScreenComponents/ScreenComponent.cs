@@ -824,15 +824,16 @@ namespace Detour.ScreenComponents
         public virtual void Layout()
         {
             LayoutHappenedThisFrame = true;
+            Point oldAbsolutePt = _absolutePt;
             LayoutSkipChildren();
+            bool moved = oldAbsolutePt != _absolutePt;
             lock (Children)
             {
                 foreach (ScreenComponent c in Children)
                 {
-                    // Only invalid children are laid out again. Since Invalidate bubbles upward, a
-                    // valid child keeps its old absolute position even when this parent has moved,
-                    // unless ForceInvalidDown was called first.
-                    if (!c.IsValid)
+                    // Only invalid children are laid out again, unless this parent's absolute
+                    // position has changed, in which case every child is laid out again.
+                    if (!c.IsValid || moved)
                     {
                         c.Layout();
                     }
