@@ -64,9 +64,9 @@ namespace Detour.ScreenComponents {
 
         public override void Draw(bool idle) {
             if (TheTexture != null) {
-                // The source rectangle takes its size from the component, so a component larger
-                // than the texture samples past its edge.
-                Sd.Draw(Dc, TheTexture, AbsoluteRect, new Rectangle(0, 0, Width, Height), TheColor);
+                // The source rectangle covers the whole texture, so it is stretched over the
+                // component's rectangle.
+                Sd.Draw(Dc, TheTexture, AbsoluteRect, new Rectangle(0, 0, TheTexture.Width, TheTexture.Height), TheColor);
                 // Flushed straight away so this sprite is drawn in order with the component's
                 // children.
                 FlushGraphics();
