@@ -108,23 +108,22 @@ namespace Detour {
         }
 
         public void DrawString(ScreenDrawContext sdc, SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth) {
-            // The position is converted to pixels here and handed to Sd.DrawString along with
-            // Gm.DrawContext rather than sdc.
-            Sd.DrawString(Gm.DrawContext, spriteFont, text, sdc.ToPixels(position), color, rotation, origin, scale * sdc.Scale, effects, layerDepth);
+            // The position is converted to pixels here and handed straight to the sprite batch.
+            Gm.TheSpriteBatch.DrawString(spriteFont, text, sdc.ToPixels(position), color, rotation, origin, scale * sdc.Scale, effects, layerDepth);
         }
 
         public void DrawString(ScreenDrawContext sdc, SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth) {
             // rotation, origin, effects and layerDepth passed in here are ignored; fixed defaults
             // are used.
-            Sd.DrawString(Gm.DrawContext, spriteFont, text, sdc.ToPixels(position), color, 0, Vector2.Zero, scale * sdc.Scale, SpriteEffects.None, .5f);
+            Gm.TheSpriteBatch.DrawString(spriteFont, text, sdc.ToPixels(position), color, 0, Vector2.Zero, scale * sdc.Scale, SpriteEffects.None, .5f);
         }
 
         public void DrawString(ScreenDrawContext sdc, SpriteFont spriteFont, StringBuilder text, Vector2 position, Color color, float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth) {
-            Sd.DrawString(Gm.DrawContext, spriteFont, text, sdc.ToPixels(position), color, 0, Vector2.Zero, scale * sdc.Scale, SpriteEffects.None, .5f);
+            Gm.TheSpriteBatch.DrawString(spriteFont, text, sdc.ToPixels(position), color, rotation, origin, scale * sdc.Scale, effects, layerDepth);
         }
 
         public void DrawString(ScreenDrawContext sdc, SpriteFont spriteFont, StringBuilder text, Vector2 position, Color color, float rotation, Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth) {
-            Sd.DrawString(Gm.DrawContext, spriteFont, text, sdc.ToPixels(position), color, 0, Vector2.Zero, scale * sdc.Scale, SpriteEffects.None, .5f);
+            Gm.TheSpriteBatch.DrawString(spriteFont, text, sdc.ToPixels(position), color, 0, Vector2.Zero, scale * sdc.Scale, SpriteEffects.None, .5f);
         }
 
         }

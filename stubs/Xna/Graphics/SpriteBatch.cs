@@ -134,6 +134,12 @@ namespace Microsoft.Xna.Framework.Graphics
 			DrawString(spriteFont, text.ToString(), position, color, rotation, origin, new Vector2(scale, scale), effects, layerDepth);
 		}
 
+		public void DrawString(SpriteFont spriteFont, StringBuilder text, Vector2 position, Color color, float rotation,
+			Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth)
+		{
+			DrawString(spriteFont, text.ToString(), position, color, rotation, origin, scale, effects, layerDepth);
+		}
+
 		/// <summary>Each line starts LineSpacing below the last; flips mirror the text within its measured box.</summary>
 		public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation,
 			Vector2 origin, Vector2 scale, SpriteEffects effects, float layerDepth)
