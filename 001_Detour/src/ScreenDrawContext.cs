@@ -84,7 +84,7 @@ namespace Detour {
 
         public Point Center {
             get {
-                return new Point(ToPixelsX(PixelRect.X + PixelRect.Width / 2), ToPixelsY(PixelRect.Y + PixelRect.Height / 2));
+                return new Point(PixelRect.X + PixelRect.Width / 2, PixelRect.Y + PixelRect.Height / 2);
             }
         }
 
