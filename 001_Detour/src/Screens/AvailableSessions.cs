@@ -166,11 +166,10 @@ namespace Detour.Screens
                             {
                                 // Maps the mouse Y to a row: subtract the list top (the same
                                 // AbsoluteY + 25 + RowGap the first data row in Draw uses), divide
-                                // by RowGap. Example: a mouse 175 virtual pixels below AbsoluteY
-                                // gives (175 - 75) / 50 = 2, so row 2 of the visible page. Draw
-                                // advances rows by 0x23 (35) while this divides by 50, so this
-                                // mapping matches Draw's rows only for the first row.
-                                int index = (Gm.DrawContext.PixelsToVirtualY(Gm.CurrentMouseState.Y) - (this.MainMenuBackground.AbsoluteY + 25 + this.RowGap)) / this.RowGap;
+                                // by 0x23 (35), the step Draw advances rows by. Example: a mouse 175
+                                // virtual pixels below AbsoluteY gives (175 - 75) / 35 = 2, so row 2
+                                // of the visible page.
+                                int index = (Gm.DrawContext.PixelsToVirtualY(Gm.CurrentMouseState.Y) - (this.MainMenuBackground.AbsoluteY + 25 + this.RowGap)) / 0x23;
                                 // Turns the visible row into a list index, so the mouse selection
                                 // follows the scrolled page.
                                 index += this.StartOffset;
