@@ -40,6 +40,8 @@ namespace Detour.Screens.Blueprints {
             Tile Focus = DetourBase.Sc.Board[boardy][boardx];
             // No factories in corners.
             if ((Focus.BoardX == 0 && Focus.BoardY == 0) ||
+                (Focus.BoardX == DetourBase.Sc.WidthInTiles - 1 && Focus.BoardY == 0) ||
+                (Focus.BoardX == 0 && Focus.BoardY == DetourBase.Sc.HeightInTiles - 1) ||
                 (Focus.BoardX == DetourBase.Sc.WidthInTiles - 1 && Focus.BoardY == DetourBase.Sc.HeightInTiles - 1)) {
                 return false;
             }
