@@ -300,7 +300,7 @@ namespace Detour.Screens {
 
             if (k == Keys.Enter) {
                 // Blank or whitespace-only text is not sent, yet Enter still closes the pop-up.
-                if (TheText.Label.Trim().Length>0) {
+                if (!IsFileNameInput && TheText.Label.Trim().Length>0) {
                     Communicator.Communicators[(int)Chat.Id].TellHost(Gm.ALocalGamer, IsAll, TheText.Label);
                 }
                 SwitchTo(BackgroundScreen, ReasonType.ChatEntered, Gm.ALocalGamer);
