@@ -269,9 +269,9 @@ namespace Detour.Screens {
 			}
 		}
 
-		// Only the camera look-at is restored. FocusCoords stays at the last symmetric location
-		// visited.
+		// The camera look-at and the focus coordinates are both restored to the edited tile.
 		p.LookAtPoint = backupLookat;
+		p.FocusCoords = backupFocus;
 	}	
 
 	public void EditTileOkButtonCallback( ScreenComponent source, Player p, ScreenComponent nextScreen ) {
