@@ -165,7 +165,7 @@ namespace Detour.Screens.Elements
             {
                 // Pulsing only runs when no old label is fading. Cos(time) - 1 lies between -2 and
                 // 0, so alpha dips by up to 200 and returns, for example from 255 down to 55.
-                c.A = (byte)Math.Min(255, (Math.Cos((double)time) - 1) * 100 + c.A );
+                c.A = (byte)Math.Max(0, Math.Min(255, (Math.Cos((double)time) - 1) * 100 + c.A ));
             }
 
             if (showBackgroundBar)
@@ -199,10 +199,10 @@ namespace Detour.Screens.Elements
             if ( Pulse )
                 time = ( time + dt * 0.005f ) % (float)(Math.PI*2);
 
-            // FadeColorSpeed (15) divides 255 exactly, so the byte reaches 0 without wrapping; a
-            // speed that does not divide it evenly would wrap the value.
+            // The alpha is lowered by FadeColorSpeed and held at 0, so the byte never wraps, even
+            // when the starting alpha is not a multiple of the speed.
             if (pLabelColor.A > 0)
-                pLabelColor.A -= FadeColorSpeed;
+                pLabelColor.A = (byte)Math.Max(0, pLabelColor.A - FadeColorSpeed);
             
 
             float buttonBarScreenCenter = 840;
@@ -224,7 +224,7 @@ namespace Detour.Screens.Elements
                     if (target.X < buttonBarScreenCenter)
                         position.X = -ButtonBar.Width;
                 }
-                else if (position.X > target.X - 0.01f)
+                else if (position.X > target.X + 0.01f)
                 {
                     // Moves 1% of the remaining distance per millisecond, so the element eases
                     // toward its target and snaps to it once within 0.01.
