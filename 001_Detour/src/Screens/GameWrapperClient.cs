@@ -273,8 +273,8 @@ namespace Detour.Screens
                     X.Visible = false;
                 }
 
-                // Both branches come before the blueprint check below, which decides X.Visible on
-                // every frame.
+                // Both branches come before the blueprint check below, which leaves X.Visible as
+                // set here during the postgame.
                 ScreenBase.SetDefaultButtonPositionsEtc();
             }
             else if (DetourBase.Gm.IsTurretDefense)
@@ -283,7 +283,11 @@ namespace Detour.Screens
             }
 
             // Show X button only for a bridge or tunnel blueprint outside the postgame
-            if (Detour.IsPostGame || DetourBase.Gm.ALocalGamer.TheBlueprint == null ||
+            if (Detour.IsPostGame)
+            {
+                // The postgame branch above has already set X.Visible.
+            }
+            else if (DetourBase.Gm.ALocalGamer.TheBlueprint == null ||
                 (!(DetourBase.Gm.ALocalGamer.TheBlueprint is global::Detour.Screens.Blueprints.BridgeBlueprint) &&
                  !(DetourBase.Gm.ALocalGamer.TheBlueprint is global::Detour.Screens.Blueprints.TunnelBlueprint)))
             {
