@@ -110,8 +110,8 @@ namespace Detour.Screens
             HeightSlider.CurrentIdx = HeightSlider.GetNearestValueIndex((int)Gm.DefaultHeight);
             HeightSlider.SetToolTip("video_options_default_height_tooltip");
 
-            // The resolution, particle, complex and simple controls exist only on PC, yet Accept
-            // and OnLeave read them, so those paths need them to be built.
+            // The resolution, particle, complex and simple controls exist only on PC; Accept and
+            // OnLeave read them only on PC.
             if (true == Detour.IsPC)
             {
                 this.ScreenResolution = new NumberSelectionComponent(MainMenuButtonsList, "screen_resolution_label",
@@ -283,9 +283,12 @@ true, SwitchScreenButtonCallback, BOrBackButtonTarget);
             MultiSampleType multiSampleType = MultiSampleType.None;
             Gm.ShowTooltips = Gm.ConfigInfo.ShowToolTips = TooltipsCheckBox.TheValue;
             Gm.ShowHints = Gm.ConfigInfo.ShowHints = HintsCheckBox.TheValue;
-            Gm.ShowParticles = DrawParticlesCheckbox.TheValue;
-            Gm.DrawComplex = DrawComplexCheckbox.TheValue;
-            PalmEngine.Rendering.Model.InstanceShadersOnly = Gm.SuperSimpleGraphics = DrawSimpleCheckbox.TheValue;
+            if (Detour.IsPC)
+            {
+                Gm.ShowParticles = DrawParticlesCheckbox.TheValue;
+                Gm.DrawComplex = DrawComplexCheckbox.TheValue;
+                PalmEngine.Rendering.Model.InstanceShadersOnly = Gm.SuperSimpleGraphics = DrawSimpleCheckbox.TheValue;
+            }
             Gm.ShowPortraits = Gm.ConfigInfo.ShowPortraits = PortraitCheckBox.TheValue;
 
 
@@ -295,8 +298,11 @@ true, SwitchScreenButtonCallback, BOrBackButtonTarget);
             Gm.ConfigInfo.AntiAliasType = multiSampleType;
             // The selector's current value is used as an index into screenResList, so the choice
             // values must be valid positions in that list.
-            Gm.ConfigInfo.ScreenWidth = (int)Gm.ConfigInfo.screenResList[(int)ScreenResolution.CurrentValue].X;
-            Gm.ConfigInfo.ScreenHeight = (int)Gm.ConfigInfo.screenResList[(int)ScreenResolution.CurrentValue].Y;
+            if (Detour.IsPC)
+            {
+                Gm.ConfigInfo.ScreenWidth = (int)Gm.ConfigInfo.screenResList[(int)ScreenResolution.CurrentValue].X;
+                Gm.ConfigInfo.ScreenHeight = (int)Gm.ConfigInfo.screenResList[(int)ScreenResolution.CurrentValue].Y;
+            }
             // The new size and multisampling are applied first, and only then written to the
             // config file.
             Gm.SetScreenResolution(Gm.ConfigInfo.ScreenWidth, Gm.ConfigInfo.ScreenHeight, 0, multiSampleType);
