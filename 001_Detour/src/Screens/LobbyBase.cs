@@ -951,16 +951,16 @@ namespace Detour.Screens
         {
             CheckMapLoadActivity();
             CheckHostLobby();
-            if (DetourBase.Gm.GameType == GameTypeType.FreeForAll || DetourBase.Gm.IsTurretDefense || DetourBase.Gm.IsSurvival)
+            if (DetourBase.Gm.GameType == GameTypeType.FreeForAll)
             {
-                if (ChooseColorItem.EventHandler != new ClickHandler(ChooseColorCallback))
+                if (ChooseColorItem == null ? Detour.IsPC : ChooseColorItem.EventHandler != new ClickHandler(ChooseColorCallback))
                 {
                     SetupMenuItems();
                 }
             }
-            else
+            else if (DetourBase.Gm.GameType == GameTypeType.Conglomerate || DetourBase.Gm.GameType == GameTypeType.Merge)
             {
-                if (ChooseColorItem.EventHandler != new ClickHandler(ChooseTeamCallback))
+                if (ChooseColorItem == null ? Detour.IsPC : ChooseColorItem.EventHandler != new ClickHandler(ChooseTeamCallback))
                 {
                     SetupMenuItems();
                 }
