@@ -48,9 +48,9 @@ namespace Detour.Screens {
 
       // AI players have no gamer, so mute and gamercard options are left out for them.
       if (!SelectedPlayer.IsAI) {
-        // When the player is already muted by the local user the button labelled mute is shown,
+        // When the player is not muted by the local user the button labelled mute is shown,
         // and its callback turns voice sending off.
-        if (SelectedPlayer.TheGamer.IsMutedByLocalUser) {
+        if (!SelectedPlayer.TheGamer.IsMutedByLocalUser) {
           new TextButtonComponent(MainMenuButtonsList, "scoreboard_mute",
                                                    this.MuteCallback).SetToolTip("scoreboard_mute_tooltip");
         } else {
