@@ -70,9 +70,9 @@ namespace Detour.Screens
 
             if (conLobby >= 0)
             {
-                // 15 is the length of "+connect_lobby "; parsing takes the rest of the string, so
-                // any text after the lobby id makes ulong.Parse throw.
-                ulong lid = ulong.Parse(mainargs.Substring(conLobby + 15));
+                // 15 is the length of "+connect_lobby "; parsing takes the text up to the next
+                // space, so any arguments after the lobby id are ignored here.
+                ulong lid = ulong.Parse(mainargs.Substring(conLobby + 15).Split(' ')[0]);
 
                 if (NetFacade.SteamLinkHook.SteamLink_IsValidID(lid))
                 {
