@@ -244,8 +244,8 @@ namespace Detour {
             if (Gm.IsEditing) {
                 return 0;
             };
-            // This coordinate form always charges the base 10, whatever the current engine level.
-            return 10;
+            // This coordinate form charges the same as the player form, by the current engine level.
+            return 10 + p.Stats.TruckEngineLevel * 10;
         }
 
         public float AirTurretCost(Player p) {
