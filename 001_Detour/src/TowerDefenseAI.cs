@@ -105,6 +105,8 @@ namespace Detour
             this.TrucksLaunchedThisRound = 0;
             this.InterRoundPauseTimer = 5f;
             this.explodingRowQueue.Clear();
+            this.explodingRowY = -1;
+            this.explodingRowX = 0;
 
             Trucks.Clear();
             truckLaunchTimer = 0f;
@@ -115,6 +117,7 @@ namespace Detour
 
             // Grass points are used in this order, one per finished wave, and sent with the
             // between-rounds message.
+            NewGrassPoints.Clear();
             NewGrassPoints.Add(new Point(2, 4));
             NewGrassPoints.Add(new Point(6, 6));
             NewGrassPoints.Add(new Point(2, 0));
