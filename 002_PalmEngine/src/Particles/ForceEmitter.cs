@@ -43,10 +43,13 @@ namespace PalmEngine.Particles
     {
         public float Lifetime;
 
+        private float? previousTime;
+
         protected internal override bool Update(float currentTime)
         {
             // Read before base.Update moves lastTime forward.
-            float elapsed = currentTime - lastTime;
+            float elapsed = currentTime - (previousTime ?? lastTime);
+            previousTime = currentTime;
             bool killed = false;
 
             // If lifetime expires kill this emitter

@@ -50,12 +50,15 @@ namespace PalmEngine.Particles
             base.EmitParticle(ref particle, settings);
         }
 
+        private float? previousTime;
+
         protected internal override bool Update(float currentTime)
         {
             bool killed = false;
 
             // Must run before base.Update advances lastTime, otherwise elapsed would be near zero.
-            float elapsed = (currentTime - lastTime) / AnimationTime;
+            float elapsed = (currentTime - (previousTime ?? lastTime)) / AnimationTime;
+            previousTime = currentTime;
 
             pathTime += elapsed;
 
