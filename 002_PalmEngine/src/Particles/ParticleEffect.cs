@@ -94,25 +94,31 @@ namespace PalmEngine.Particles
 
         internal void Draw()
         {
-            // The ring fills downward, so the live range runs from firstParticle up to
-            // lastParticle; when it wraps it is drawn in two calls, the tail of the array and then
-            // the start.
-            if (lastParticle > firstParticle)
+            // The ring fills downward, so the live range runs from the quad after firstParticle up
+            // to and including lastParticle; when it wraps it is drawn in two calls, the tail of
+            // the array and then the start.
+            if (lastParticle == firstParticle)
+                return;
+            int start = firstParticle + 4;
+            int end = lastParticle + 4;
+            if (start == particles.Length)
+                start = 0;
+            if (end > start)
             {
                 // Every quad uses the same index pattern, so the indices start at 0 and the vertex
-                // range starts at firstParticle. The primitive count is the vertex count halved,
-                // which is two triangles per four vertices.
-                Device.DrawUserIndexedPrimitives<Particle>(PrimitiveType.TriangleList, particles, firstParticle, lastParticle - firstParticle,
-                    indices, 0, (lastParticle - firstParticle) >> 1);
+                // range starts at the first live quad. The primitive count is the vertex count
+                // halved, which is two triangles per four vertices.
+                Device.DrawUserIndexedPrimitives<Particle>(PrimitiveType.TriangleList, particles, start, end - start,
+                    indices, 0, (end - start) >> 1);
             }
-            else if (lastParticle != firstParticle)
+            else
             {
-                Device.DrawUserIndexedPrimitives<Particle>(PrimitiveType.TriangleList, particles, firstParticle, particles.Length - firstParticle,
-                    indices, 0, (particles.Length - firstParticle) >> 1);
-                if (lastParticle > 0)
+                Device.DrawUserIndexedPrimitives<Particle>(PrimitiveType.TriangleList, particles, start, particles.Length - start,
+                    indices, 0, (particles.Length - start) >> 1);
+                if (end > 0)
                 {
-                    Device.DrawUserIndexedPrimitives<Particle>(PrimitiveType.TriangleList, particles, 0, lastParticle,
-                        indices, 0, lastParticle >> 1);
+                    Device.DrawUserIndexedPrimitives<Particle>(PrimitiveType.TriangleList, particles, 0, end,
+                        indices, 0, end >> 1);
                 }
             }
         }
