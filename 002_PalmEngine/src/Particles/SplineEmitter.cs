@@ -31,10 +31,9 @@ namespace PalmEngine.Particles
                 {
                     float path = i * pos;
                     animationPathX.Keys.Add(new CurveKey(path, value[i].X));
-                    // Y and Z are swapped here and again when evaluated in EmitParticle, so the
-                    // point's Y ends up as the output Y.
-                    animationPathY.Keys.Add(new CurveKey(path, value[i].Z));
-                    animationPathZ.Keys.Add(new CurveKey(path, value[i].Y));
+                    // Each axis feeds its own curve, so the point's Y ends up as the output Y.
+                    animationPathY.Keys.Add(new CurveKey(path, value[i].Y));
+                    animationPathZ.Keys.Add(new CurveKey(path, value[i].Z));
                 }
             }
         }
