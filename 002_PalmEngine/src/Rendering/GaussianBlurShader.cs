@@ -118,19 +118,29 @@ namespace PalmEngine.Rendering
                 spriteBatch = new SpriteBatch(this.GraphicsDevice);
             }
 
+            if (blurTarget == null || blurTarget.Width != target.Width || blurTarget.Height != target.Height || blurTarget.Format != target.Format)
+            {
+                if (blurTarget != null)
+                {
+                    blurTarget.Dispose();
+                }
+                blurTarget = new RenderTarget2D(this.GraphicsDevice, target.Width, target.Height, 1, target.Format,
+                    this.GraphicsDevice.PresentationParameters.MultiSampleType, this.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+            }
+
             // Horizontal pass
-            this.GraphicsDevice.SetRenderTarget(0, target);
+            this.GraphicsDevice.SetRenderTarget(0, blurTarget);
             this.DrawPass(blurWeightH, blurOffsetH, rect, texture);
             // The target must be unbound before GetTexture, or its contents cannot be read as a
             // texture.
             this.GraphicsDevice.SetRenderTarget(0, null);
 
-            Texture2D tempTexture = target.GetTexture();
+            Texture2D tempTexture = blurTarget.GetTexture();
 
             // Vertical pass
             this.GraphicsDevice.SetRenderTarget(0, target);
-            // Reads the horizontal result from the same target it writes to; this relies on the
-            // texture taken from the target being separate from the surface being rendered.
+            // Reads the horizontal result from the intermediate target, separate from the surface
+            // being rendered.
             this.DrawPass(blurWeightV, blurOffsetV, rect, tempTexture);
             this.GraphicsDevice.SetRenderTarget(0, null);
         }
@@ -145,7 +155,7 @@ namespace PalmEngine.Rendering
 
             // The sprite batch sets up the quad; the effect pass begun after it supplies the blur
             // pixel shader in place of the sprite batch's own.
-            spriteBatch.Begin(SpriteBlendMode.None);
+            spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
             effect.Begin();
             effect.CurrentTechnique.Passes[0].Begin();
 
@@ -249,5 +259,6 @@ namespace PalmEngine.Rendering
         static GaussianBlurShader instance = null;
         static ResolveTexture2D resolvedBackbuffer = null;
         static SpriteBatch spriteBatch = null;
+        static RenderTarget2D blurTarget = null;
     }
 }

@@ -23,6 +23,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public int Width { get { return texture.Width; } }
 		public int Height { get { return texture.Height; } }
+		public SurfaceFormat Format { get { return texture.Format; } }
 
 		public Texture2D GetTexture()
 		{

@@ -15,7 +15,7 @@ namespace Microsoft.Xna.Framework.Graphics
 {
 	public enum SpriteBlendMode { None, AlphaBlend, Additive }
 
-	public enum SpriteSortMode { Deferred }
+	public enum SpriteSortMode { Deferred, Immediate }
 
 	public enum SaveStateMode { None }
 
