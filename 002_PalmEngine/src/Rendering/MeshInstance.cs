@@ -93,10 +93,10 @@ namespace PalmEngine.Rendering
 		public override string HashKey()
 		{
 			// Default values (white, alpha 1, CullMode.None) add nothing, which keeps keys short;
-			// the texture goes in by Name, so two textures with the same name share a key.
+			// the texture goes in by Name and by its object hash code, so textures sharing a name still differ.
 			return base.HashKey() + "MeshUtil" + (color != Vector3.One ? "t" + color.X + "," + color.Y + "," + color.Z : "") +
 				(culling != CullMode.None ? "c" + (int)culling : "") + "x" +
-				(texture != null ? texture.Name: "") + (alpha != 1.0f ? "a" + alpha : "");
+				(texture != null ? texture.Name + "#" + System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(texture) : "") + (alpha != 1.0f ? "a" + alpha : "");
 		}
 
 		/// <summary>
