@@ -177,9 +177,9 @@ namespace PalmEngine.Rendering
 			for (int i = 0; i < 37; i++)
 				verts[37 - i] = new VertexPositionNormalTexture(new Vector3((float)Math.Sin(i * step), 0, (float)Math.Cos(i * step)), Vector3.UnitY, Vector2.One);
 
-			// A fan from vertex 0: triangle i uses i+1 and (i+2) % 38. For i = 36 that is 37 and
-			// 0, and for i = 37 it is 38 and 1.
-			for (int i = 0; i < vertCount; i++)
+			// A fan from vertex 0: triangle i uses i+1 and (i+2) % 38. The last one, i = 35, uses
+			// 36 and 37.
+			for (int i = 0; i < vertCount - 2; i++)
 			{
 				indices[i * 3 + 0] = 0;
 				indices[i * 3 + 1] = (short)(i + 1);
