@@ -279,7 +279,7 @@ namespace PalmEngine.Rendering
 		/// Geeft een unieke identifier van deze ModelInstance. Als de hash gelijk is moeten de waardes die worden teruggegeven
 		/// door Model.PartInstanceHashKey ook gelijk zijn. Typische formaten:
 		/// {ModelId}P{ModelPart}: Model zonder eigen lichtbron
-		/// {ModelId}P{ModelPart}{localLight}: Model met eigen lichtbron
+		/// {ModelId}P{ModelPart}L{localLight}: Model met eigen lichtbron
 		/// </summary>
 		/// <returns>De sleutel</returns>
 		public virtual string HashKey()
@@ -291,7 +291,7 @@ namespace PalmEngine.Rendering
 			// Batches are keyed by this string, so it has to agree with IsEqual: equal keys should
 			// mean batch-compatible instances.
 			return model.ModelId + "P" + modelPart +
-				(LocalLight != null ? localLightId.ToString() : "");
+				(LocalLight != null ? "L" + localLightId.ToString() : "");
         }
 
 		/// <summary>
