@@ -267,7 +267,7 @@ namespace PalmEngine.Rendering
                     // pass later reads it from texture slot 1.
                     Draw(Pass.Depth, ref camera);
 
-                    if ((EnabledPasses & Pass.Refraction) != 0)
+                    if ((EnabledPasses & (Pass.Refraction | Pass.Bloom)) != 0)
                     {
                         device.SetRenderTarget(0, framebuffer);
                     }
@@ -276,8 +276,8 @@ namespace PalmEngine.Rendering
                         device.SetRenderTarget(0, null);
                     }
 
-                    // Only targets the framebuffer when refraction is on. Otherwise the colour
-                    // pass draws directly to the screen.
+                    // Only targets the framebuffer when refraction or bloom is on. Otherwise the
+                    // colour pass draws directly to the screen.
                     device.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Microsoft.Xna.Framework.Graphics.Color.DarkBlue, 1, 0);
 
                     Draw(Pass.Color, ref camera);
@@ -363,6 +363,21 @@ namespace PalmEngine.Rendering
 
                         Shader.End();
                     }
+
+                    device.SetRenderTarget(0, null);
+                }
+                else if ((EnabledPasses & Pass.Bloom) != 0)
+                {
+                    spriteBatch.Begin(SpriteBlendMode.Additive);
+
+                    device.RenderState.DepthBufferWriteEnable = false;
+                    device.RenderState.DepthBufferEnable = false;
+
+                    spriteBatch.Draw(bloombuffer.GetTexture(), new Rectangle(0, 0, framebuffer.Width, framebuffer.Height), Color.White);
+                    spriteBatch.End();
+
+                    device.RenderState.DepthBufferEnable = true;
+                    device.RenderState.DepthBufferWriteEnable = true;
 
                     device.SetRenderTarget(0, null);
                 }
