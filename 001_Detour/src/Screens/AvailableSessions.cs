@@ -320,7 +320,7 @@ namespace Detour.Screens
                             white = ScreenComponent.AddInBlinking(white, false);
                         }
 
-                        name = Detour.StringFromIntPtr(SteamLinkHook.SteamLink_Matchmaking_GetLobbyData(steamID, "name"));
+                        name = Detour.SanitizeGamerTag(Detour.StringFromIntPtr(SteamLinkHook.SteamLink_Matchmaking_GetLobbyData(steamID, "name")));
 
                         Gm.DrawStringInCurrentBatch(Gm.Font18, num6 + 1, absoluteY + 1, Color.Black, name, new object[0]);
                         Gm.DrawStringInCurrentBatch(Gm.Font18, num6, absoluteY, white, name, new object[0]);
