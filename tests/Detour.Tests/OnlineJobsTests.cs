@@ -10,6 +10,7 @@ using Detour.Communicators;
 using Detour.NetFacade;
 using Detour.ScreenComponents;
 using Detour.Screens;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using SteamLink;
 using Xunit;
@@ -259,6 +260,60 @@ namespace Detour.Tests
             DetourBase.Gm.CurrentScreen = Splash.Singelton;
             typeof(Splash).GetMethod("SwitchToMainMenuIfSignedIn", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Splash.Singelton, null);
             Assert.Same(MainMenu.Singelton, DetourBase.Gm.CurrentScreen);
+        }
+
+        [Fact]
+        public void ConnectLobbyFollowedByOtherArgumentsStillJoins()
+        {
+            SteamClient host = Other("Inviter");
+            ulong lobby = HostLobby(host, 4);
+            GlobalArgs = new[] { "+connect_lobby", lobby.ToString(), "-windowed" };
+            DetourBase.Gm.CurrentScreen.SwitchTo(SteamConnectWaiting.Singelton, me);
+            Assert.True(Until(() => SteamLinkHook.SteamGameHostID == host.SteamID, host));
+            SteamConnectWaiting.Singelton.Update(false);
+            WaitForLobby(host);
+        }
+
+        [Fact]
+        public void TheMouseOverARowOfTheJoinListSelectsThatLobby()
+        {
+            for (int i = 0; i < 5; i++)
+                HostLobby(Other("Row" + i), 4);
+            Press(MainMenu.Singelton, 1, me);
+            Press(HostOrJoin.Singelton, 0, me);
+            Assert.Same(AvailableSessions.Singelton, DetourBase.Gm.CurrentScreen);
+            AvailableSessions.Singelton.StartOffset = 0;
+
+            // The pointer halfway down the fourth row: the rows start 75 below the list's top
+            // and are drawn 35 apart.
+            object over = new MouseState();
+            int y = AvailableSessions.Singelton.MainMenuBackground.AbsoluteY + 75 + 3 * 35 + 17;
+            typeof(MouseState).GetProperty("X").SetValue(over, DetourBase.Gm.DrawContext.ToPixelsX(DetourBase.ScreenCenter.X));
+            typeof(MouseState).GetProperty("Y").SetValue(over, DetourBase.Gm.DrawContext.ToPixelsY(y));
+            DetourBase.Gm.LastMouseState = DetourBase.Gm.CurrentMouseState = (MouseState)over;
+            AvailableSessions.Singelton.Update(false);
+            DetourBase.Gm.LastMouseState = DetourBase.Gm.CurrentMouseState = new MouseState();
+            Assert.Equal(3, DetourBase.Gm.SelectedSessionIndex);
+        }
+
+        [Fact]
+        public void AHostNameWithABraceDoesNotStopTheJoinListDrawing()
+        {
+            SteamClient bob = Other("Bob{1}");
+            ulong lobby = HostLobby(bob, 4);
+            bob.SetLobbyData(lobby, "name", "Bob");
+            SteamClient ann = Other("Ann");
+            ann.SetLobbyData(HostLobby(ann, 4), "name", "Ann");
+            Press(MainMenu.Singelton, 1, me);
+            Press(HostOrJoin.Singelton, 0, me);
+            AvailableSessions.Singelton.Draw(false);
+            Microsoft.Xna.Framework.Vector2 end = DetourBase.Gm.TheStringDrawer.TheOriginalScreenLocation;
+
+            // With a brace in the name the list still draws down to the same last text.
+            bob.SetLobbyData(lobby, "name", "Bob{1}");
+            DetourBase.Gm.StartInitAvailableNetworkSessions(HostOrJoin.Singelton.NetworkSessionStyle, global::Detour.Detour.SkillLevel.Beginner);
+            AvailableSessions.Singelton.Draw(false);
+            Assert.Equal(end, DetourBase.Gm.TheStringDrawer.TheOriginalScreenLocation);
         }
 
         [Fact]
