@@ -331,8 +331,27 @@ namespace Detour.Tests
             Assert.Equal(Player.PlayerThemeType.HotRod, p.Theme);
         }
 
+        // The theme popup opens on the theme the player has each time it is opened.
+        [Fact]
+        public void TheThemePopupOpensOnThePlayersTheme()
+        {
+            p.EnabledThemesBits = (int)(Player.PlayerThemeType.Default | Player.PlayerThemeType.HotRod);
+            DetourBase.Gm.CurrentScreen = LobbySystemLink.Singelton;
+            FieldInfo chooser = typeof(ChoosePlayerTheme).GetField("ThemeChooser", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (Player.PlayerThemeType theme in new[] { Player.PlayerThemeType.Default, Player.PlayerThemeType.HotRod })
+            {
+                p.Theme = theme;
+                LobbySystemLink.Singelton.ChooseThemeCallback(null, p, null);
+                Assert.Same(ChoosePlayerTheme.Singelton, DetourBase.Gm.CurrentScreen);
+                Assert.Equal((float)theme, ((IconChoiceComponent)chooser.GetValue(ChoosePlayerTheme.Singelton)).CurrentValue);
+                ChoosePlayerTheme.Singelton.ThemeCallback(null, p, null);
+                Assert.Equal(theme, p.Theme);
+            }
+        }
+
         // With no profile on disk nothing changes and the default map is written as the last
-        // board; a keymap that cannot be read does not stop the rest of the profile from loading.
+        // board; a keymap that cannot be read gives the default bindings and does not stop the
+        // rest of the profile from loading.
         [Fact]
         public void ProfileMissingOrWithABadKeymap()
         {
@@ -353,6 +372,10 @@ namespace Detour.Tests
             p.LoadGamerPrefsIf();
             Assert.Equal(9, p.SinglePlayerMaxUnlockedNumber);
             Assert.True(p.KeyBindingMap.ContainsKey(KeyBinding.BindingCode.LaunchTruck));
+            // The whole default map is back, not only the hot keys.
+            Assert.True(Bound(p.KeyBindingMap, KeyBinding.BindingCode.MainAction, Keys.LeftControl));
+            Assert.True(Bound(p.KeyBindingMap, KeyBinding.BindingCode.MenuAction, Keys.Enter));
+            Assert.True(Bound(p.KeyBindingMap, KeyBinding.BindingCode.Escape, Keys.Escape));
         }
 
         // F12 / F11: one PNG of the frame per press, in the storage folder.

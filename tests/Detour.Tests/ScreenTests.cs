@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using Detour.NetFacade;
 using Detour.Screens;
 using Detour.ScreenComponents;
+using SteamLink;
 using Xunit;
 
 namespace Detour.Tests
@@ -61,6 +63,27 @@ namespace Detour.Tests
             Press(MainMenu.Singelton, 4, p);
             OkCancelPopup.Singelton.OkCallback(null, p, null);
             Assert.Equal(ScreenBase.ReasonType.ExitGame, ScreenBase.TheReason);
+        }
+
+        [Fact]
+        public void SinglePlayerStillOpensAfterAJoinThatFailed()
+        {
+            // A join whose host cannot be reached ends its wait on the main menu.
+            SteamLinkHook.SteamGameHostID = SteamClient.IndividualID(7999);
+            LoadingPopup.Singelton.PopupNetWait(MainMenu.Singelton, p);
+            SteamLinkHook.SH.SetupGameServer();
+            LoadingPopup.Singelton.Update(false);
+            Assert.Same(MainMenu.Singelton, DetourBase.Gm.CurrentScreen);
+
+            Press(MainMenu.Singelton, 0, p);
+            for (int i = 0; i < 500 && LoadingPopup.Singelton.LoadIsDoneFlag != LoadingPopup.LoadingStatusType.Done; i++)
+                Thread.Sleep(10);
+            LoadingPopup.Singelton.Update(false);
+            Assert.Same(Singleplayer.Singelton, DetourBase.Gm.CurrentScreen);
+
+            SteamLinkHook.SH.DestroyGameServer();
+            SteamLinkHook.P2PFailedFlag = false;
+            SteamLinkHook.SteamGameHostID = 0;
         }
 
         [Fact]
