@@ -192,6 +192,27 @@ namespace Detour.Tests
             Assert.Contains("NEW_ACHIEVEMENT_2_3", Stored());
         }
 
+        // The local player's truck kill counts only within the game's first thirty seconds.
+        [Fact]
+        public void TheCoffeeItBurnsNeedsATruckDestroyedInTheFirstThirtySeconds()
+        {
+            Start();
+            TimeSpan start = global::Detour.Detour.GameStartTime.TotalGameTime;
+            foreach (int second in new[] { 40, 20 })
+            {
+                TimeSpan at = start + TimeSpan.FromSeconds(second);
+                global::Detour.Detour.Gt = new GameTime(at, TimeSpan.Zero, at, TimeSpan.Zero, false);
+                Communicator.Communicators[(int)LaunchTruck.Id].Broadcast(p);
+                DetourBase.Gm.ProcessNetworkEvents();
+                Truck truck = p.Vehicles.OfType<Truck>().Last();
+                Communicator.Communicators[(int)VehicleDestroyed.Id].Broadcast(p, truck.Id, p.GamerTag, false);
+                DetourBase.Gm.ProcessNetworkEvents();
+                DetourBase.AMgr.Update(false);
+                Assert.True(truck.IsExploding);
+                Assert.Equal(second <= 30, Stored().Contains("NEW_ACHIEVEMENT_1_13"));
+            }
+        }
+
         [Fact]
         public void PliableNeedsChallengeNineWon()
         {

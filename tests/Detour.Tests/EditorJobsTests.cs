@@ -277,6 +277,34 @@ namespace Detour.Tests
             Assert.Contains("DefaultLobby", Listed(chooser));
         }
 
+        // A map loaded through the editor's Load stays loaded when a later chooser, opened from
+        // the main menu, is left with Esc.
+        [Fact]
+        public void ALaterCancelledChooserKeepsTheMapLoadedInTheEditor()
+        {
+            DetourBase.Sc.SetupEmptyBoard(12, 12);
+            DetourBase.Sc.Name = "mine1";
+            DetourBase.Sc.SaveToFile(Scenario.ScenarioSource.MyMaps);
+            NewBoard();
+            KeyFrame(GameWrapperEditor.Singelton, Keys.Escape);
+            Press(EditorSaveOptions.Singelton, 3, p);
+            MapChooser chooser = MapChooser.Singelton;
+            Assert.Same(chooser, DetourBase.Gm.CurrentScreen);
+            Tab(chooser, Scenario.ScenarioSource.MyMaps);
+            ScreenComponent entry = Entry(chooser, "mine1");
+            chooser.FileFocusedAction(entry, p, null);
+            chooser.FileSelectedAction(entry, p, null);
+            Assert.Same(EditorSaveOptions.Singelton, DetourBase.Gm.CurrentScreen);
+            Press(EditorSaveOptions.Singelton, 6, p);
+            Assert.Same(MainMenu.Singelton, DetourBase.Gm.CurrentScreen);
+
+            chooser = OpenChooserFromTheMenu();
+            KeyFrame(chooser, Keys.Escape);
+            Assert.Same(MapEditorNewOrLoad.Singelton, DetourBase.Gm.CurrentScreen);
+            Assert.Equal("mine1", DetourBase.Sc.Name);
+            Assert.Equal(12, DetourBase.Sc.WidthInTiles);
+        }
+
         // The editor saves under no name it may not use: Save refuses the default name, Save As
         // refuses the default name, a name already taken and an empty name, and needs two
         // factories before it asks for a name.
@@ -437,6 +465,35 @@ namespace Detour.Tests
             p.SymmetryLevel = 4;
             KeyFrame(GameWrapperEditor.Singelton, Keys.LeftAlt);
             Assert.Equal(1, p.SymmetryLevel);
+        }
+
+        // A factory goes in none of the four corners: the team popup does not open and nothing
+        // is placed.
+        [Fact]
+        public void NoFactoryGoesInAnyCorner()
+        {
+            NewBoard();
+            foreach (Point corner in new[] { new Point(0, 0), new Point(18, 0), new Point(0, 18), new Point(18, 18) })
+            {
+                Place(Player.MenuItemId.EditorFactory, corner.X, corner.Y);
+                Assert.Same(GameWrapperEditor.Singelton, DetourBase.Gm.CurrentScreen);
+                Assert.Equal(0, DetourBase.Sc.GetDefinedFactoriesCount());
+            }
+        }
+
+        // With four-way symmetry, changing a mine's capacity changes its mirrored copy too and
+        // leaves the focus on the tile being edited.
+        [Fact]
+        public void MirroredMineCapacityEditKeepsTheFocusOnTheEditedTile()
+        {
+            NewBoard();
+            p.SymmetryLevel = 4;
+            Place(Player.MenuItemId.EditorMine, 4, 5);
+            KeyFrame(GameWrapperEditor.Singelton, Keys.Space);
+            Assert.Same(EditorTileOptions.Singelton, DetourBase.Gm.CurrentScreen);
+            ((NumberSelectionComponent)EditorTileOptions.Singelton.MainMenuButtonsList.Children[0]).Step(1, p);
+            Assert.Equal(250f, DetourBase.Sc.Board[5][14].GoldMineCapacity);
+            Assert.Equal(new Point(4, 5), p.FocusCoords);
         }
 
         // Resizing, loading or replacing the board from a popup leaves the selected tool working.

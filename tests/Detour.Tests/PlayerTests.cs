@@ -1,4 +1,6 @@
+using System.Linq;
 using Detour.GamePlay;
+using Detour.ScreenComponents;
 using Detour.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -86,6 +88,33 @@ namespace Detour.Tests
             p.KeyBindingMap[KeyBinding.BindingCode.Bulldoze].Add(new KeyBinding(p, KeyBinding.BindingCode.Bulldoze, Keys.B));
             Press(Keys.B);
             Assert.False(front.IsRoadway);
+        }
+
+        // A left click on one of the menu's icons selects its item instead of acting at the cone,
+        // though the other keys are read after the click in the same frame.
+        [Fact]
+        public void AClickOnAMenuIconSelectsItsItem()
+        {
+            StartGame();
+            Select(Player.MenuItemId.BuildRoad);
+            ScreenComponent icon = p.VerticalCategoryIcons.Children.Where(l => l.IsVisible).SelectMany(l => l.Children)
+                .First(i => i is InGameIconButtonComponent && i.ClientInt != (int)Player.MenuItemId.BuildRoad);
+
+            var dc = DetourBase.Gm.DrawContext;
+            object down = new MouseState(), up = new MouseState();
+            foreach (object s in new[] { down, up })
+            {
+                typeof(MouseState).GetProperty("X").SetValue(s, dc.ToPixelsX(icon.AbsoluteRect.Center.X));
+                typeof(MouseState).GetProperty("Y").SetValue(s, dc.ToPixelsY(icon.AbsoluteRect.Center.Y));
+            }
+            typeof(MouseState).GetProperty("LeftButton").SetValue(down, ButtonState.Pressed);
+            DetourBase.Gm.LastMouseState = (MouseState)up;
+            DetourBase.Gm.CurrentMouseState = (MouseState)down;
+            Press();
+            DetourBase.Gm.LastMouseState = DetourBase.Gm.CurrentMouseState = (MouseState)up;
+
+            Assert.Equal(icon.ClientInt, p.GetSelectedItemId());
+            Assert.True(p.LastActionWasMouse);
         }
 
         [Fact]
