@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
+using Detour.AIRules;
+using Detour.GamePlay;
 using Detour.NetFacade;
 using Detour.ScreenComponents;
 using Detour.Screens;
@@ -431,6 +434,232 @@ namespace Detour.Tests
             Assert.Equal(0, DetourBase.Gm.TowerAI.GarageCount);
             Assert.True(p.ShowWinLosePopup);
             Assert.Equal(GameWrapper.GamesSubStateType.ShowingWinner, GameWrapperClient.Singelton.SubState);
+            EndGame();
+        }
+
+        /// <summary>Key 7 on a grass tile off the truck lanes: the player's ground turret.</summary>
+        Tile PlaceTurret(int skip)
+        {
+            Tile at = null;
+            foreach (Tile[] row in DetourBase.Sc.Board)
+                foreach (Tile t in row)
+                    if (at == null && t.IsGrass && !Tile.IsTowerDefenseLanePosition(t.BoardX, t.BoardY) && skip-- == 0)
+                        at = t;
+            p.FocusCoords = at.LocationBoard;
+            CoolDown();
+            Press(Keys.D7);
+            Assert.True(at.IsAnyTurret);
+            return at;
+        }
+
+        [Fact]
+        public void BulldozingOwnTurretInTurretDefenseCostsOneRemoval()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.TurretDefense);
+            p.Coins = 100;
+            Tile turret = PlaceTurret(0);
+            Assert.Equal(p.PlayerPosition, turret.Owner);
+
+            p.Coins = 50;
+            Assert.True(p.ActionBulldoze());
+            for (int i = 0; i < 4; i++)
+                DetourBase.Gm.ProcessNetworkEvents();
+            Assert.False(turret.IsAnyTurret);
+            Assert.Equal(50 - p.BuildCostCalc.RoadDestroyCost(p), p.Coins);
+            EndGame();
+        }
+
+        [Fact]
+        public void ATurretUpgradeGoesToTheTileAskedForThoughTheFocusMovesOn()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.TurretDefense);
+            p.Coins = 100;
+            Tile a = PlaceTurret(0);
+            Tile b = PlaceTurret(5);
+            a.TurretUpgradeLevelRange = 2;
+
+            // The range upgrade is asked for at A; the focus is on B by the time the host reads it.
+            p.FocusCoords = a.LocationBoard;
+            CoolDown();
+            Assert.True(p.ActOnMenuItem((int)Player.MenuItemId.UpgradeTurretRange));
+            p.FocusCoords = b.LocationBoard;
+            for (int i = 0; i < 4; i++)
+                DetourBase.Gm.ProcessNetworkEvents();
+            Assert.Equal(3, a.TurretUpgradeLevelRange);
+            Assert.Equal(0, b.TurretUpgradeLevelRange);
+            EndGame();
+        }
+
+        [Theory]
+        [InlineData(global::Detour.Detour.GameTypeType.Merge, global::Detour.Detour.GameTypeType.SurvivalCompete)]
+        [InlineData(global::Detour.Detour.GameTypeType.Conglomerate, global::Detour.Detour.GameTypeType.TurretDefense)]
+        public void TheLobbyMenuStaysBuiltAfterATeamTypeGivesWayToAnother(global::Detour.Detour.GameTypeType team, global::Detour.Detour.GameTypeType next)
+        {
+            HostFromTheMenus();
+            ChooseGameType(team);
+            LobbySystemLink.Singelton.Update(false);
+            ChooseGameType(next);
+            LobbySystemLink.Singelton.Update(false);
+            TextureComponent menu = LobbySystemLink.Singelton.MainMenuBackground;
+            for (int i = 0; i < 3; i++)
+                LobbySystemLink.Singelton.Update(false);
+            Assert.Same(menu, LobbySystemLink.Singelton.MainMenuBackground);
+            EndAndLeaveTheLobby();
+            EndGame();
+        }
+
+        [Fact]
+        public void AnEnemyTruckGoingIntoFogLosesItsModelButStaysInPlay()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.FreeForAll);
+            Player rival = new Player();
+            rival.IsAI = true;
+            rival.PlayerPosition = Player.PlayerPositionType.Three;
+            rival.CreateTileTrackers();
+            DetourBase.Gm.Players.Add(rival);
+            try
+            {
+                Point at = p.FactoryInFrontTile.LocationBoard;
+                p.TileTrackers[at.Y][at.X].ClearFog();
+                Truck truck = new Truck(rival, at, Player.BoardSideType.East);
+                Assert.Single(truck.TheModel);
+
+                // The fog closes over the truck: the local view drops it, the game keeps it.
+                p.TileTrackers[at.Y][at.X].SetFoggy();
+                truck.UpdateModelsList();
+                Assert.Empty(truck.TheModel);
+                Assert.False(truck.IsRemoving);
+                Assert.Empty(rival.VehiclesDefunct);
+            }
+            finally
+            {
+                DetourBase.Gm.Players.Remove(rival);
+                EndGame();
+            }
+        }
+
+        [Fact]
+        public void AComputerTurretGoesBesideTheMiddleOfItsRoad()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.FreeForAll);
+            p.Coins = 100;
+            BuildRoadToTargetEdge();
+            Frame();
+            Point front = p.FactoryInFrontTile.LocationBoard;
+            DetourBase.Sc.FindBestPathTowardEdge(p, front.X, front.Y, 2000, true, false, p.CurrentBestPathRoadOnly);
+            PathPoint middle = p.CurrentBestPathRoadOnly.ElementAt(p.CurrentBestPathRoadOnly.Count / 2);
+
+            p.Coins = 100;
+            Assert.NotEqual(AIRule.EVAL_FAILED, new GroundTurretRule(p).Evaluate(p));
+            for (int i = 0; i < 4; i++)
+                DetourBase.Gm.ProcessNetworkEvents();
+            // The turret stands on a tile beside the middle of the road, not by its start.
+            Tile turret = DetourBase.Sc.Board.SelectMany(row => row).Single(t => t.IsGroundTurret);
+            Assert.Equal(1, System.Math.Abs(turret.BoardX - middle.X) + System.Math.Abs(turret.BoardY - middle.Y));
+            EndGame();
+        }
+
+        [Fact]
+        public void AHardComputerFollowsItsEmpAtAnAirTurretWithTheLargeBomb()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.FreeForAll);
+            p.Coins = 100;
+            p.FocusCoords = p.FactoryInFrontTile.LocationBoard;
+            Press(Keys.D1);
+            Point spot = GrassPathToTargetEdge()[1];
+            Tile turret = DetourBase.Sc.Board[spot.Y][spot.X];
+            p.FocusCoords = turret.LocationBoard;
+            p.SetSelectedIconButtonItemById(Player.MenuItemId.BuildAirTurret);
+            CoolDown();
+            Assert.True(p.ActOnMenuItem((int)Player.MenuItemId.BuildAirTurret));
+            for (int i = 0; i < 4; i++)
+                DetourBase.Gm.ProcessNetworkEvents();
+            Assert.True(turret.IsAirTurret);
+
+            Player rival = new Player();
+            rival.IsAI = true;
+            rival.AISkillLevel = Player.AIDifficultyFlags.Hard;
+            rival.PlayerPosition = Player.PlayerPositionType.Three;
+            rival.CreateTileTrackers();
+            rival.Coins = 100;
+            DetourBase.Gm.Players.Add(rival);
+            try
+            {
+                // The large bomb rule has just fired, so the turret rule takes the shots.
+                rival.FindAIRule(typeof(LargeBombRule)).StartCooldown();
+                DestroyTurretRule rule = rival.TheDestroyTurretRule;
+                rule.SuggestedTarget = turret;
+                // The EMP goes first, and the large bomb is owed.
+                Assert.NotEqual(AIRule.EVAL_FAILED, rule.Evaluate(rival));
+                Assert.True(rule.DoSecondShot);
+                Assert.False(rule.DoDoubleShot);
+                // The next turn pays it: the pair is done, not begun again.
+                Assert.NotEqual(AIRule.EVAL_FAILED, rule.Evaluate(rival));
+                Assert.False(rule.DoSecondShot);
+                Assert.False(rule.DoDoubleShot);
+            }
+            finally
+            {
+                DetourBase.Gm.Players.Remove(rival);
+                EndGame();
+            }
+        }
+
+        [Fact]
+        public void TheMinimapTurnedEastOrWestKeepsEveryTileOfANonSquareBoard()
+        {
+            // The survival board is 16 wide and 20 high.
+            StartGame(global::Detour.Detour.GameTypeType.SurvivalCompete);
+            int w = DetourBase.Sc.WidthInTiles, h = DetourBase.Sc.HeightInTiles;
+            Assert.NotEqual(w, h);
+            Player.BoardSideType target = p.PlayerTarget;
+            try
+            {
+                foreach (Player.BoardSideType side in new[] { Player.BoardSideType.East, Player.BoardSideType.West })
+                {
+                    p.PlayerTarget = side;
+                    for (int y = 0; y < h; y++)
+                        for (int x = 0; x < w; x++)
+                        {
+                            // One pixel a tile from the corner: the tile's centre is half a pixel in.
+                            Vector2 at = DetourBase.Sc.MinimapCoordToScreen(x, y, p, 0, 0, 1) - new Vector2(0.5f, 0.5f);
+                            Assert.InRange(at.X, 0, h - 1);
+                            Assert.InRange(at.Y, 0, w - 1);
+                        }
+                }
+            }
+            finally
+            {
+                p.PlayerTarget = target;
+                EndGame();
+            }
+        }
+
+        [Fact]
+        public void ASweeperTurningOnATileTakesTheTileTime()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.FreeForAll);
+            p.Coins = 100;
+            BuildRoadToTargetEdge();
+            Frame();
+            global::Detour.Detour.DeltaT = 0.001f;
+            // Facing each way in turn: straight on, a turn either way and a U-turn.
+            foreach (float heading in new[] { Tile.ZERO, Tile.NINETY, Tile.ONEEIGHTY, Tile.TWOSEVENTY })
+            {
+                Sweeper sweeper = new Sweeper(p, p.FactoryInFrontTile.LocationBoard);
+                sweeper.CabDragState.Angles.Y = heading;
+                // Standing on the tile, as its last move leaves it.
+                sweeper.Interps.Add(sweeper.LocationWorld, 0);
+                sweeper.Repath();
+                float seconds = 0;
+                for (; !sweeper.Interps.IsDone && seconds < 2; seconds += global::Detour.Detour.DeltaT)
+                {
+                    sweeper.Interps.Update(1);
+                    Assert.False(float.IsNaN(sweeper.Interps.XYZ.X) || float.IsNaN(sweeper.Interps.XYZ.Z), heading.ToString());
+                }
+                Assert.InRange(seconds, sweeper.MoveTimePerTile - 0.01f, sweeper.MoveTimePerTile + 0.01f);
+                sweeper.PreRemoval();
+            }
             EndGame();
         }
 
