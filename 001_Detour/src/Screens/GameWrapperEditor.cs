@@ -34,10 +34,11 @@ namespace Detour.Screens
 
         public override void OnEnter()
         {
-            // The right-hand column of prompts sits 250 pixels in from the right screen edge.
-            const int XRIGHT = 250;
+            // The left column of prompts sits 250 pixels in from the left screen edge, the right
+            // column as far in from the right edge.
+            const int XLEFT = 250;
 
-            int XLEFT = DetourBase.Gm.ScreenRect.Width - 250;
+            int XRIGHT = DetourBase.Gm.ScreenRect.Width - XLEFT;
 
             const int YSTEP = 42;
 
@@ -72,40 +73,40 @@ namespace Detour.Screens
             A.Visible = true;
             A.ShowBackgroundBar = true;
             A.IconToTheRightOfTheText = false;
-            A.Position = new Vector2(XRIGHT, yLeft);
+            A.Position = new Vector2(XLEFT, yLeft);
             yLeft += YSTEP;
 
             B.Label = global::Detour.Properties.Resources.editor_b_button_prompt;
             B.Visible = true;
             B.ShowBackgroundBar = true;
             B.IconToTheRightOfTheText = true;
-            B.Position = new Vector2(XLEFT, yRight);
+            B.Position = new Vector2(XRIGHT, yRight);
             yRight += YSTEP;
 
             X.Label = global::Detour.Properties.Resources.editor_x_button_prompt;
             X.Visible = true;
             X.ShowBackgroundBar = true;
             X.IconToTheRightOfTheText = false;
-            X.Position = new Vector2(XRIGHT + X_OFF, yLeft);
+            X.Position = new Vector2(XLEFT + X_OFF, yLeft);
             yLeft += YSTEP;
 
             Y.Label = global::Detour.Properties.Resources.editor_y_button_promp;
             Y.Visible = true;
             Y.ShowBackgroundBar = true;
-            Y.Position = new Vector2(XLEFT - X_OFF, yRight);
+            Y.Position = new Vector2(XRIGHT - X_OFF, yRight);
             yRight += YSTEP;
 
             Back.ShowBackgroundBar = true;
             Back.Visible = true;
             Back.IconToTheRightOfTheText = false;
-            Back.Position = new Vector2(XRIGHT + X_OFF, yLeft);
+            Back.Position = new Vector2(XLEFT + X_OFF, yLeft);
             yLeft += YSTEP;
 
             LeftBumper.Label = global::Detour.Properties.Resources.controls_editor_LB;
             LeftBumper.Visible = true;
             LeftBumper.ShowBackgroundBar = true;
             LeftBumper.IconToTheRightOfTheText = false;
-            LeftBumper.Position = new Vector2(XRIGHT + X_OFF * 2, yLeft);
+            LeftBumper.Position = new Vector2(XLEFT + X_OFF * 2, yLeft);
             yLeft += YSTEP;
 
 
@@ -113,7 +114,7 @@ namespace Detour.Screens
             LeftThumbstick.IconToTheRightOfTheText = false;
             LeftThumbstick.Label = global::Detour.Properties.Resources.editor_leftthumbstick_prompt;
             LeftThumbstick.Visible = true;
-            LeftThumbstick.Position = new Vector2(XRIGHT + X_OFF * 3, yLeft);
+            LeftThumbstick.Position = new Vector2(XLEFT + X_OFF * 3, yLeft);
             yLeft += YSTEP;
 
 
@@ -123,14 +124,14 @@ namespace Detour.Screens
             Start.Pulse = false;
             Start.Dimmed = false;
             Start.Visible = true;
-            Start.Position = new Vector2(XLEFT - X_OFF * 2, yRight);
+            Start.Position = new Vector2(XRIGHT - X_OFF * 2, yRight);
             yRight += YSTEP;
 
             RightBumper.Visible = true;
             RightBumper.Label = global::Detour.Properties.Resources.rb_minimap;
             RightBumper.ShowBackgroundBar = true;
             RightBumper.IconToTheRightOfTheText = true;
-            RightBumper.Position = new Vector2(XLEFT - X_OFF * 3, yRight);
+            RightBumper.Position = new Vector2(XRIGHT - X_OFF * 3, yRight);
             yRight += YSTEP;
             // This leaves an extra 20-pixel gap before the right-trigger prompt.
             yRight += 20;
@@ -140,7 +141,7 @@ namespace Detour.Screens
             RightTrigger.Label = global::Detour.Properties.Resources.factory_team_prompt;
             RightTrigger.IconToTheRightOfTheText = true;
             RightTrigger.ShowBackgroundBar = true;
-            RightTrigger.Position = new Vector2(XLEFT - X_OFF * 4, yRight);
+            RightTrigger.Position = new Vector2(XRIGHT - X_OFF * 4, yRight);
             yRight += YSTEP;
 
             // The prompt layout is set before base.OnEnter runs.
