@@ -266,33 +266,33 @@ namespace Detour.Screens
 
             // Horizontal base for all columns: the background texture's left edge plus 100 pixels,
             // since the element is placed by its center.
-            int num2 = 100 + ((int)this.TheMenuBackgroundElement.Position.X) - (this.TheMenuBackgroundElement.Texture.Width / 2);
+            int columnOffsetX = 100 + ((int)this.TheMenuBackgroundElement.Position.X) - (this.TheMenuBackgroundElement.Texture.Width / 2);
             int absoluteY = this.MainMenuBackground.AbsoluteY + 25;
             int absoluteX = this.MainMenuBackground.AbsoluteX + 10;
-            int num5 = this.MainMenuBackground.AbsoluteY + 750;
-            int num6 = absoluteX + num2;
-            int num7 = (absoluteX + 380) + num2;
-            int num8 = (absoluteX + 660) + num2;
-            int num9 = (absoluteX + 940) + num2;
+            int statusY = this.MainMenuBackground.AbsoluteY + 750;
+            int leaderColumnX = absoluteX + columnOffsetX;
+            int modeColumnX = (absoluteX + 380) + columnOffsetX;
+            int playersColumnX = (absoluteX + 660) + columnOffsetX;
+            int mapColumnX = (absoluteX + 940) + columnOffsetX;
             // Ping header column, 0x4fc (1276) pixels right of the left edge; rows draw no ping
             // value under it.
-            int num10 = (absoluteX + 0x4fc) + num2;
-            Color white = Color.White;
+            int pingColumnX = (absoluteX + 0x4fc) + columnOffsetX;
+            Color rowColor = Color.White;
             // Headers are drawn 2 pixels lower, then the offset is undone so the rows start at the
             // unshifted top plus RowGap.
             absoluteY += 2;
             // Each text is drawn twice: black one pixel down and right as a shadow, then the
             // colored text over it.
-            Gm.DrawStringInCurrentBatch(Gm.Font22, num6 + 1, absoluteY + 1, Color.Black, Resources.avail_sessions_partyleader, new object[0]);
-            Gm.DrawStringInCurrentBatch(Gm.Font22, num6, absoluteY, white, Resources.avail_sessions_partyleader, new object[0]);
-            Gm.DrawStringInCurrentBatch(Gm.Font22, num7 + 1, absoluteY + 1, Color.Black, Resources.avail_sessions_mode, new object[0]);
-            Gm.DrawStringInCurrentBatch(Gm.Font22, num7, absoluteY, white, Resources.avail_sessions_mode, new object[0]);
-            Gm.DrawStringInCurrentBatch(Gm.Font22, num8 + 1, absoluteY + 1, Color.Black, Resources.avail_sessions_players, new object[0]);
-            Gm.DrawStringInCurrentBatch(Gm.Font22, num8, absoluteY, white, Resources.avail_sessions_players, new object[0]);
-            Gm.DrawStringInCurrentBatch(Gm.Font22, num9 + 1, absoluteY + 1, Color.Black, Resources.avail_sessions_map, new object[0]);
-            Gm.DrawStringInCurrentBatch(Gm.Font22, num9, absoluteY, white, Resources.avail_sessions_map, new object[0]);
-            Gm.DrawStringInCurrentBatch(Gm.Font22, num10 + 1, absoluteY + 1, Color.Black, Resources.avail_sessions_ping, new object[0]);
-            Gm.DrawStringInCurrentBatch(Gm.Font22, num10, absoluteY, white, Resources.avail_sessions_ping, new object[0]);
+            Gm.DrawStringInCurrentBatch(Gm.Font22, leaderColumnX + 1, absoluteY + 1, Color.Black, Resources.avail_sessions_partyleader, new object[0]);
+            Gm.DrawStringInCurrentBatch(Gm.Font22, leaderColumnX, absoluteY, rowColor, Resources.avail_sessions_partyleader, new object[0]);
+            Gm.DrawStringInCurrentBatch(Gm.Font22, modeColumnX + 1, absoluteY + 1, Color.Black, Resources.avail_sessions_mode, new object[0]);
+            Gm.DrawStringInCurrentBatch(Gm.Font22, modeColumnX, absoluteY, rowColor, Resources.avail_sessions_mode, new object[0]);
+            Gm.DrawStringInCurrentBatch(Gm.Font22, playersColumnX + 1, absoluteY + 1, Color.Black, Resources.avail_sessions_players, new object[0]);
+            Gm.DrawStringInCurrentBatch(Gm.Font22, playersColumnX, absoluteY, rowColor, Resources.avail_sessions_players, new object[0]);
+            Gm.DrawStringInCurrentBatch(Gm.Font22, mapColumnX + 1, absoluteY + 1, Color.Black, Resources.avail_sessions_map, new object[0]);
+            Gm.DrawStringInCurrentBatch(Gm.Font22, mapColumnX, absoluteY, rowColor, Resources.avail_sessions_map, new object[0]);
+            Gm.DrawStringInCurrentBatch(Gm.Font22, pingColumnX + 1, absoluteY + 1, Color.Black, Resources.avail_sessions_ping, new object[0]);
+            Gm.DrawStringInCurrentBatch(Gm.Font22, pingColumnX, absoluteY, rowColor, Resources.avail_sessions_ping, new object[0]);
             absoluteY -= 2;
             absoluteY += this.RowGap;
 
@@ -312,18 +312,18 @@ namespace Detour.Screens
                     for (index = this.StartOffset; (index < count) && (index < (this.StartOffset + this.MaxRows)); index++)
                     {
                         steamID = SteamLinkHook.SteamLink_Matchmaking_GetLobbyIDByIndex(index);
-                        white = Color.White;
+                        rowColor = Color.White;
                         // Only the selected lobby blinks; the color is reset each row so the blink
                         // does not carry on to later rows.
                         if (index == Detour.Gm.SelectedSessionIndex)
                         {
-                            white = ScreenComponent.AddInBlinking(white, false);
+                            rowColor = ScreenComponent.AddInBlinking(rowColor, false);
                         }
 
                         name = Detour.SanitizeGamerTag(Detour.StringFromIntPtr(SteamLinkHook.SteamLink_Matchmaking_GetLobbyData(steamID, "name")));
 
-                        Gm.DrawStringInCurrentBatch(Gm.Font18, num6 + 1, absoluteY + 1, Color.Black, name, new object[0]);
-                        Gm.DrawStringInCurrentBatch(Gm.Font18, num6, absoluteY, white, name, new object[0]);
+                        Gm.DrawStringInCurrentBatch(Gm.Font18, leaderColumnX + 1, absoluteY + 1, Color.Black, name, new object[0]);
+                        Gm.DrawStringInCurrentBatch(Gm.Font18, leaderColumnX, absoluteY, rowColor, name, new object[0]);
                         // Each lobby field is read on its own, so a failure on one field shows
                         // "(unavailable)" for it and still draws the rest of the row.
                         string mode = "(unavailable)";
@@ -346,12 +346,12 @@ namespace Detour.Screens
                         }
                         catch { }
 
-                        Gm.DrawStringInCurrentBatch(Gm.Font18, num7 + 1, absoluteY + 1, Color.Black, mode, new object[0]);
-                        Gm.DrawStringInCurrentBatch(Gm.Font18, num7, absoluteY, white, mode, new object[0]);
-                        Gm.DrawStringInCurrentBatch(Gm.Font18, num8 + 1, absoluteY + 1, Color.Black, players, new object[0]);
-                        Gm.DrawStringInCurrentBatch(Gm.Font18, num8, absoluteY, white, players, new object[0]);
-                        Gm.DrawStringInCurrentBatch(Gm.Font18, num9 + 1, absoluteY + 1, Color.Black, map, new object[0]);
-                        Gm.DrawStringInCurrentBatch(Gm.Font18, num9, absoluteY, white, map, new object[0]);
+                        Gm.DrawStringInCurrentBatch(Gm.Font18, modeColumnX + 1, absoluteY + 1, Color.Black, mode, new object[0]);
+                        Gm.DrawStringInCurrentBatch(Gm.Font18, modeColumnX, absoluteY, rowColor, mode, new object[0]);
+                        Gm.DrawStringInCurrentBatch(Gm.Font18, playersColumnX + 1, absoluteY + 1, Color.Black, players, new object[0]);
+                        Gm.DrawStringInCurrentBatch(Gm.Font18, playersColumnX, absoluteY, rowColor, players, new object[0]);
+                        Gm.DrawStringInCurrentBatch(Gm.Font18, mapColumnX + 1, absoluteY + 1, Color.Black, map, new object[0]);
+                        Gm.DrawStringInCurrentBatch(Gm.Font18, mapColumnX, absoluteY, rowColor, map, new object[0]);
 
                         absoluteY += 0x23;
                     }
@@ -360,17 +360,17 @@ namespace Detour.Screens
                 {
                     string text = Resources.available_session_loading;
                     Detour.MeasureStringSafe(Gm.Font22, text);
-                    int num13 = this.MainMenuBackground.AbsoluteX + 80;
-                    Gm.DrawStringInCurrentBatch(Gm.Font22, num13 + 1, num5 + 1, Color.Black, text, new object[0]);
-                    Gm.DrawStringInCurrentBatch(Gm.Font22, num13, num5, Color.White, text, new object[0]);
+                    int statusX = this.MainMenuBackground.AbsoluteX + 80;
+                    Gm.DrawStringInCurrentBatch(Gm.Font22, statusX + 1, statusY + 1, Color.Black, text, new object[0]);
+                    Gm.DrawStringInCurrentBatch(Gm.Font22, statusX, statusY, Color.White, text, new object[0]);
                 }
                 else
                 {
                     string text = Resources.available_sessions_failed;
                     Detour.MeasureStringSafe(Gm.Font22, text);
-                    int num14 = this.MainMenuBackground.AbsoluteX + 80;
-                    Gm.DrawStringInCurrentBatch(Gm.Font22, num14 + 1, num5 + 1, Color.Black, text, new object[0]);
-                    Gm.DrawStringInCurrentBatch(Gm.Font22, num14, num5, Color.White, text, new object[0]);
+                    int statusX = this.MainMenuBackground.AbsoluteX + 80;
+                    Gm.DrawStringInCurrentBatch(Gm.Font22, statusX + 1, statusY + 1, Color.Black, text, new object[0]);
+                    Gm.DrawStringInCurrentBatch(Gm.Font22, statusX, statusY, Color.White, text, new object[0]);
                 }
             }
 
