@@ -17,11 +17,11 @@ namespace Detour.ScreenComponents
 
         public override string ToString()
         {
-            return "Grid: " + CountHorizontal + " by " + CountVetical;
+            return "Grid: " + CountHorizontal + " by " + CountVertical;
         }
 
         public            int        CountHorizontal     =  9;
-        public            int        CountVetical        =  3;
+        public            int        CountVertical       =  3;
         public            int        HorizontalGroupCount = 3;
 
         public            int        HGap                = 30;
@@ -46,19 +46,19 @@ namespace Detour.ScreenComponents
 		{
 			base.Add( child );   
     
-            int quick = Children.Count - 1;
+            int childIndex = Children.Count - 1;
 
-            int ibps = HorizontalGroupCount * CountVetical;
-            int qq   = quick / ibps;
-            int x    = qq * HorizontalGroupCount + quick % HorizontalGroupCount;
-            int y    = (quick / HorizontalGroupCount) % CountVetical;
+            int itemsPerBlock = HorizontalGroupCount * CountVertical;
+            int blockIndex = childIndex / itemsPerBlock;
+            int x    = blockIndex * HorizontalGroupCount + childIndex % HorizontalGroupCount;
+            int y    = (childIndex / HorizontalGroupCount) % CountVertical;
 
-            child.X = x * HGap + qq * HGapExtra;
+            child.X = x * HGap + blockIndex * HGapExtra;
             child.Y = y * VGap;
 
             child.GridX = x;
             child.GridY = y;
-            child.GridIdx = quick;
+            child.GridIdx = childIndex;
             
 		}
 
@@ -67,11 +67,11 @@ namespace Detour.ScreenComponents
         /// </summary>
         public int GridXYToIdx(int x, int y)
         {
-            int ibps = HorizontalGroupCount * CountVetical;
+            int itemsPerBlock = HorizontalGroupCount * CountVertical;
 
-            int quick = ibps * ( x / HorizontalGroupCount) + y * HorizontalGroupCount + (x % HorizontalGroupCount);
+            int childIndex = itemsPerBlock * ( x / HorizontalGroupCount) + y * HorizontalGroupCount + (x % HorizontalGroupCount);
             
-            return quick;
+            return childIndex;
 
         }
 

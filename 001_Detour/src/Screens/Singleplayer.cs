@@ -201,7 +201,7 @@ namespace Detour.Screens
             // one of the three panel backgrounds. HGapExtra adds spacing between the groups.
             Grid = new GridComponent(this);
             Grid.CountHorizontal = 9;
-            Grid.CountVetical = 3;
+            Grid.CountVertical = 3;
             Grid.HorizontalGroupCount = 3;
             Grid.LocationMethod = LocationMethodEnum.Centered;
             Grid.X = -434;
