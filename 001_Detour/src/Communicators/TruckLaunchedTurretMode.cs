@@ -50,8 +50,8 @@ namespace Detour.Communicators
             int xBoardOffset = (int)args[0];
             int yBoardOffset = (int)args[1];
             int RowsScrolled = (int)args[2];
-            float v1 = (float)args[3];
-            float v2 = (float)args[4];
+            float speed = (float)args[3];
+            float shields = (float)args[4];
             Player.PlayerThemeType thm = (Player.PlayerThemeType) args[5];
             float TheScale = (float) args[6];
             int TruckID = (int)args[7];
@@ -60,8 +60,8 @@ namespace Detour.Communicators
             ThePacketWriter.Write((byte)(xBoardOffset));
             ThePacketWriter.Write((byte)(yBoardOffset));
             ThePacketWriter.Write(RowsScrolled);
-            ThePacketWriter.Write(v1);
-            ThePacketWriter.Write(v2);
+            ThePacketWriter.Write(speed);
+            ThePacketWriter.Write(shields);
             ThePacketWriter.Write((byte)((int)thm));
             ThePacketWriter.Write(TheScale);
             ThePacketWriter.Write(TruckID);
@@ -76,8 +76,8 @@ namespace Detour.Communicators
             int yBoardOffset = (int)ThePacketReader.ReadByte();
             
             int RowsScrolled = ThePacketReader.ReadInt32();
-            float v1 = (float)ThePacketReader.ReadSingle();
-            float v2 = (float)ThePacketReader.ReadSingle();
+            float speed = (float)ThePacketReader.ReadSingle();
+            float shields = (float)ThePacketReader.ReadSingle();
             Player.PlayerThemeType thm = (Player.PlayerThemeType)ThePacketReader.ReadByte();
             float TheScale = (float)ThePacketReader.ReadSingle();
             int TruckID = (int)ThePacketReader.ReadInt32();
@@ -102,10 +102,10 @@ namespace Detour.Communicators
                 v.Rotation.X = 0.0f;
                 v.Rotation.Y = Tile.ONEEIGHTY;
                 v.Rotation.Z = 0.0f;
-                v.Velocity.X = -v1;
+                v.Velocity.X = -speed;
                 v.Velocity.Y = 0.0f;
                 v.Velocity.Z = 0.0f;
-                v.Shields = v2;
+                v.Shields = shields;
                 v.LocationWorld.Y -= 20.0f;
                 v.Skin = thm;
                 v.TheScale = TheScale;
