@@ -419,7 +419,7 @@ namespace Detour
 
 		public class CooldownTracker
 		{
-			public float f = 0;
+			public float SecondsLeft = 0;
 		}
 		public enum AIDifficultyFlags { Easy = 0, Medium = 1, Hard = 2, NoAI = 3, }
 		public enum BoardSideType { North, South, East, West, None, };

@@ -103,12 +103,12 @@ namespace Detour.AIRules
                 }
             }
 
-            foreach (Player.MenuItemId enu in p.CooldownTrackers.Keys)
+            foreach (Player.MenuItemId id in p.CooldownTrackers.Keys)
             {
-                Player.CooldownTracker c = p.CooldownTrackers[enu];
-                if (c.f > 0)
+                Player.CooldownTracker c = p.CooldownTrackers[id];
+                if (c.SecondsLeft > 0)
                 {
-                    c.f -= DeltaT;
+                    c.SecondsLeft -= DeltaT;
                 }
             }
         }
@@ -164,12 +164,12 @@ namespace Detour.AIRules
             }
 
             c = p.CooldownTrackers[id];
-            if (c.f > 0)
+            if (c.SecondsLeft > 0)
             {
                 return false;
             }
 
-            c.f = Player.CooldownTable[id];
+            c.SecondsLeft = Player.CooldownTable[id];
             return true;
         }
 
