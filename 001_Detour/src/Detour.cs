@@ -2229,9 +2229,9 @@ namespace Detour
         private void DrawSingleAnnouncement(AnnouncementItem ai)
         {
             float highlightFlash = ai.TimeToLive > 4.0f ? 1.0f : ai.TimeToLive / 4.0f;
-            float darkb =  1.0f;
-            float darkb2 = 1.0f;
-            float darkb3 = 1.0f;
+            float red =   1.0f;
+            float green = 1.0f;
+            float blue =  1.0f;
             if (!DriftingTextFirstItemDrew)
             {
                 DriftingTextFirstItemDrew = true;
@@ -2239,7 +2239,7 @@ namespace Detour
                 ScreenDrawer.Draw(DrawContext, ButtonBarMiddle, new Rectangle((int)ai.floatX - 50, (int)ai.floatY + 3, 500, 40), new Color(1f, 1f, 1f, highlightFlash));
                 EndDrawDefault();
             }
-            var v = new Vector4(darkb, darkb2, darkb3, highlightFlash);
+            var v = new Vector4(red, green, blue, highlightFlash);
             DrawStringInOwnBatch(DrawContext, Font24Bold, (int)(ai.floatX + 2f), (int)(ai.floatY + 2f), new Color(v), ai.FormatText(v, highlightFlash, false));
         }
         #endregion DrawingText
