@@ -150,33 +150,33 @@ namespace Detour.AIRules
             {
                 foreach (Point delta in Scenario.AdjacentDeltas)
                 {
-                    Point nnnp = new Point(ppt.BoardX + delta.X, ppt.BoardY + delta.Y);
-                    Point nnp = new Point(ppt.BoardX + delta.X * 2, ppt.BoardY + delta.Y * 2);
+                    Point besidePoint = new Point(ppt.BoardX + delta.X, ppt.BoardY + delta.Y);
+                    Point farPoint = new Point(ppt.BoardX + delta.X * 2, ppt.BoardY + delta.Y * 2);
 
-                    if (DetourBase.Sc.IsOnBoard(ref nnnp) && DetourBase.Sc.IsOnBoard(ref nnp))
+                    if (DetourBase.Sc.IsOnBoard(ref besidePoint) && DetourBase.Sc.IsOnBoard(ref farPoint))
                     {
-                        Tile seaPath = DetourBase.Sc.Board[nnnp.Y][nnnp.X];
-                        if (seaPath.IsUnOwned)
+                        Tile betweenTile = DetourBase.Sc.Board[besidePoint.Y][besidePoint.X];
+                        if (betweenTile.IsUnOwned)
                         {
-                            Tile nextnextpt = DetourBase.Sc.Board[nnp.Y][nnp.X];
-                            if (nextnextpt.IsAddonGarage || nextnextpt.IsAddonMine)
+                            Tile farTile = DetourBase.Sc.Board[farPoint.Y][farPoint.X];
+                            if (farTile.IsAddonGarage || farTile.IsAddonMine)
                             {
-                                if (IsRoadableGround(p, seaPath))
+                                if (IsRoadableGround(p, betweenTile))
                                 {
-                                    if (p.Coins < p.BuildCostCalc.RoadBuildCost(seaPath.BoardX, seaPath.BoardY))
+                                    if (p.Coins < p.BuildCostCalc.RoadBuildCost(betweenTile.BoardX, betweenTile.BoardY))
                                     {
-                                        p.AICoinsTarget = p.BuildCostCalc.RoadBuildCost(seaPath.BoardX, seaPath.BoardY);
+                                        p.AICoinsTarget = p.BuildCostCalc.RoadBuildCost(betweenTile.BoardX, betweenTile.BoardY);
                                         p.AICoinTargetRule = this;
 
                                         return DefaultCoolDownTime;
                                     }
 
-                                    p.FocusCoords = seaPath.LocationBoard;
+                                    p.FocusCoords = betweenTile.LocationBoard;
                                     Communicators.Communicator.Communicators[AddGenericTile.Id].TellHost(p, RoadStraightModel.ModelId);
 
                                     return DefaultCoolDownTime;
                                 }
-                                else if (IsTunnelable(p, seaPath))
+                                else if (IsTunnelable(p, betweenTile))
                                 {
                                     if (p.Coins < p.BuildCostCalc.RoadBuildTunnelCost(p))
                                     {
@@ -186,10 +186,10 @@ namespace Detour.AIRules
                                         return DefaultCoolDownTime;
                                     }
 
-                                    p.FocusCoords = seaPath.LocationBoard;
+                                    p.FocusCoords = betweenTile.LocationBoard;
                                     // Tunnels run along the axis of the predicted flag: TUNNEL_X
                                     // means no rotation, anything else is turned ninety degrees.
-                                    if (seaPath.PathPredictedFlag[(int)Owner.PlayerPosition] == Tile.PathFlagType.TUNNEL_X)
+                                    if (betweenTile.PathPredictedFlag[(int)Owner.PlayerPosition] == Tile.PathFlagType.TUNNEL_X)
                                         p.ScriptRotation = 0;
                                     else
                                         p.ScriptRotation = Tile.NINETY;
@@ -198,16 +198,16 @@ namespace Detour.AIRules
 
                                     return DefaultCoolDownTime;
                                 }
-                                else if (IsDynamiteable(p, seaPath))
+                                else if (IsDynamiteable(p, betweenTile))
                                 {
-                                    p.FocusCoords = seaPath.LocationBoard;
+                                    p.FocusCoords = betweenTile.LocationBoard;
                                     Communicators.Communicator.Communicators[SmallBomb.Id].TellHost(p, p.FocusCoords);
 
                                     return DefaultCoolDownTime;
                                 }
-                                else if (IsBulldozeable(p, seaPath))
+                                else if (IsBulldozeable(p, betweenTile))
                                 {
-                                    p.FocusCoords = seaPath.LocationBoard;
+                                    p.FocusCoords = betweenTile.LocationBoard;
                                     Communicators.Communicator.Communicators[RemoveRoadTile.Id].TellHost(p, p.FocusCoords);
 
                                     return DefaultCoolDownTime;
