@@ -31,23 +31,23 @@ namespace Detour.Screens.Blueprints {
             // Symmetry levels below 4 place at most two mirrored copies, higher levels up to four.
             int maxIterations = (DetourBase.Gm.ALocalGamer.SymmetryLevel < 4 ? 2 : 4);
             for(int iterations = 0; iterations < maxIterations; iterations ++) {
-                Tile fake = GetSymmetricTile(DetourBase.Gm.ALocalGamer.SymmetryLevel, t, symmetryIndex);
+                Tile symTile = GetSymmetricTile(DetourBase.Gm.ALocalGamer.SymmetryLevel, t, symmetryIndex);
                 // Tiles already holding a tunnel are left as they are, so repeated placement does
                 // not reset their rotation.
-                if (fake.GroundModelId != ModelId) {
-                    if(fake.IsBridge) {
-                        Tile other = fake.OtherEndOfBridge;
+                if (symTile.GroundModelId != ModelId) {
+                    if(symTile.IsBridge) {
+                        Tile other = symTile.OtherEndOfBridge;
                         // A bridge is cleared to water before the tile is turned into a tunnel.
-                        DetourBase.Sc.ClearTileToWater(null, fake.BoardX, fake.BoardY);
+                        DetourBase.Sc.ClearTileToWater(null, symTile.BoardX, symTile.BoardY);
                     }
-                    fake.Artifact = null;
-                    fake.GroundModelId = ModelId;
-                    fake.Owner = Player.PlayerPositionType.None;
-                    RotateBySymmetryIndex(symmetryIndex, fake);
+                    symTile.Artifact = null;
+                    symTile.GroundModelId = ModelId;
+                    symTile.Owner = Player.PlayerPositionType.None;
+                    RotateBySymmetryIndex(symmetryIndex, symTile);
                     // Locking keeps the rotation set by the symmetry index from being changed by
                     // the neighbour check that follows.
-                    fake.LockRotation = true;
-                    fake.FlagCheckForNeighborsNearAndFar();
+                    symTile.LockRotation = true;
+                    symTile.FlagCheckForNeighborsNearAndFar();
                 }
                 // SymmetryInc returning -1 means no further symmetric positions, which ends the
                 // loop before maxIterations.
