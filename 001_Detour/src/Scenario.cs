@@ -3064,8 +3064,8 @@ namespace Detour
             }
             if (f.IsBridgeFarEnd)
             {
-                Tile fas = f.OtherEndOfBridge;
-                if (fas != null && fas.RotationRads != Tile.ROT_MINUSY && fas.RotationRads != Tile.ROT_PLUSY)
+                Tile otherEnd = f.OtherEndOfBridge;
+                if (otherEnd != null && otherEnd.RotationRads != Tile.ROT_MINUSY && otherEnd.RotationRads != Tile.ROT_PLUSY)
                 {
                     return true;
                 }
@@ -3089,8 +3089,8 @@ namespace Detour
             }
             if (f.IsBridgeFarEnd)
             {
-                Tile fas = f.OtherEndOfBridge;
-                if (fas != null && fas.RotationRads != Tile.ROT_PLUSX && fas.RotationRads != Tile.ROT_MINUSX)
+                Tile otherEnd = f.OtherEndOfBridge;
+                if (otherEnd != null && otherEnd.RotationRads != Tile.ROT_PLUSX && otherEnd.RotationRads != Tile.ROT_MINUSX)
                 {
                     return true;
                 }
