@@ -83,14 +83,14 @@ namespace Detour.Communicators
 
         public override void BroadcastImpl(Player p, params object[] args)
         {
-            int BOx = (int)args[0];
-            int BOy = (int)args[1];
+            int xBoardOffset = (int)args[0];
+            int yBoardOffset = (int)args[1];
             bool IsHigh = (bool)args[2];
             int RowsScrolled = (int)args[3];
 
             WriteGamerTag(p);
-            ThePacketWriter.Write((byte)(BOx));
-            ThePacketWriter.Write((byte)(BOy));
+            ThePacketWriter.Write((byte)(xBoardOffset));
+            ThePacketWriter.Write((byte)(yBoardOffset));
             ThePacketWriter.Write((bool)(IsHigh));
             ThePacketWriter.Write(RowsScrolled);
             ThePacketWriter.Write(p.Coins);
@@ -101,8 +101,8 @@ namespace Detour.Communicators
         {
             String GamerTag = ThePacketReader.ReadString();
             
-            int BOx = (int)ThePacketReader.ReadByte();
-            int BOy = (int)ThePacketReader.ReadByte();
+            int xBoardOffset = (int)ThePacketReader.ReadByte();
+            int yBoardOffset = (int)ThePacketReader.ReadByte();
             bool IsHigh = ThePacketReader.ReadBoolean();
             int RowsScrolled = ThePacketReader.ReadInt32();
             float Coins = (float)ThePacketReader.ReadSingle();
@@ -111,7 +111,7 @@ namespace Detour.Communicators
             if (null == p) return;
 
             int RowsMine = (RowsScrolled - DetourBase.Sc.TotalRowsScrolled);
-            if ( DetourBase.Sc.IsOffBoard(BOx, BOy + RowsMine))
+            if ( DetourBase.Sc.IsOffBoard(xBoardOffset, yBoardOffset + RowsMine))
             {
                 return;
             }
@@ -119,7 +119,7 @@ namespace Detour.Communicators
             p.Coins = Coins;
             p.Stats.NailsUsed++;
             
-            Tile FrontTile = DetourBase.Sc.Board[BOy + RowsMine][BOx];
+            Tile FrontTile = DetourBase.Sc.Board[yBoardOffset + RowsMine][xBoardOffset];
 
 
             NailsOnRoad Nails = new NailsOnRoad(p, FrontTile,IsHigh);
