@@ -449,12 +449,12 @@ namespace Detour.Screens
         {
             int screenX = DetourBase.ScreenWidth - DEFAULT_CONTROLLER_BUTTON_A_XPOS_FROM_RIGHT;
             int screenY = DEFAULT_CONTROLLER_BUTTON_A_YPOS;
-            int betweenles = DEFAULT_CONTROLLER_BUTTON_VERT_SPACE;
-            A.Position = new Vector2(screenX, screenY); screenY += betweenles;
-            B.Position = new Vector2(screenX, screenY); screenY += betweenles;
-            X.Position = new Vector2(screenX, screenY); screenY += betweenles;
-            Y.Position = new Vector2(screenX, screenY); screenY += betweenles;
-            Start.Position = new Vector2(screenX, screenY); screenY += betweenles;
+            int ysep = DEFAULT_CONTROLLER_BUTTON_VERT_SPACE;
+            A.Position = new Vector2(screenX, screenY); screenY += ysep;
+            B.Position = new Vector2(screenX, screenY); screenY += ysep;
+            X.Position = new Vector2(screenX, screenY); screenY += ysep;
+            Y.Position = new Vector2(screenX, screenY); screenY += ysep;
+            Start.Position = new Vector2(screenX, screenY); screenY += ysep;
             A.ShowBackgroundBar = B.ShowBackgroundBar = X.ShowBackgroundBar = Y.ShowBackgroundBar = true;
         }
         public static void DrawPromptButtons(float delta)
