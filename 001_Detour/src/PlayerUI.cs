@@ -260,9 +260,9 @@ namespace Detour {
                         // Only the focused flat-tire truck gets a steady white icon and the pump
                         // prompt. Other flat-tire trucks pulse.
                         bool isdrawn = t == FocusedFlatTireTruck;
-                        // brit swings between 0.7 and 1.3 with the blink timer. Values above 1
+                        // brightness swings between 0.7 and 1.3 with the blink timer. Values above 1
                         // saturate to full white, so the icon holds bright for half of each cycle.
-                        float brit = 0.7f + 0.3f * (1.0f + (float)Math.Sin((Detour.Gt.TotalGameTime.TotalSeconds - ScreenComponent.blinkTimerBase) * Detour.FlashMultiplier));
+                        float brightness = 0.7f + 0.3f * (1.0f + (float)Math.Sin((Detour.Gt.TotalGameTime.TotalSeconds - ScreenComponent.blinkTimerBase) * Detour.FlashMultiplier));
                         Rectangle smallSafeArea = Gm.ScreenRect;
                         // The screen rectangle shrinks by 230 on the left and right and by 180 on
                         // the top and bottom. A truck whose anchor falls outside it is shown by an
@@ -273,7 +273,7 @@ namespace Detour {
                             Sd.Draw(DrawContext, TruckFlatTireIcon, off, 
                                 isdrawn 
                                     ? Color.White 
-                                    : new Color(brit, brit, brit));
+                                    : new Color(brightness, brightness, brightness));
                         }
                         else
                         {
