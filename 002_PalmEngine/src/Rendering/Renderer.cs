@@ -314,7 +314,7 @@ namespace PalmEngine.Rendering
 
                     // The texture must be taken after unbinding the target. It is then drawn back
                     // into the same target as the base for the refraction pass.
-                    Texture2D framebuF = framebuffer.GetTexture();
+                    Texture2D framebufferTexture = framebuffer.GetTexture();
 
                     if (refractionShader == null)
                     {
@@ -323,7 +323,7 @@ namespace PalmEngine.Rendering
 
                     if (refractionShader != null)
                     {
-                        refractionShader.Framebuffer = framebuF;
+                        refractionShader.Framebuffer = framebufferTexture;
                     }
                     
                     device.SetRenderTarget(0, framebuffer);
@@ -345,7 +345,7 @@ namespace PalmEngine.Rendering
                     device.RenderState.DepthBufferEnable = true;
                     device.RenderState.DepthBufferWriteEnable = true;
 
-                    spriteBatch.Draw(framebuF, Vector2.Zero, Color.TransparentWhite);
+                    spriteBatch.Draw(framebufferTexture, Vector2.Zero, Color.TransparentWhite);
 
                     spriteBatch.End();
 
