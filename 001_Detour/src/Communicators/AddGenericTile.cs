@@ -135,7 +135,7 @@ namespace Detour.Communicators
             string gamerTag = ThePacketReader.ReadString();
 
             int x = ThePacketReader.ReadByte();
-            int tempY = ThePacketReader.ReadByte();
+            int sentY = ThePacketReader.ReadByte();
             float rotation = ThePacketReader.ReadSingle();
             UInt16 tileId = ThePacketReader.ReadUInt16();
             int totalRowsScrolledTheirs = ThePacketReader.ReadInt32();
@@ -146,7 +146,7 @@ namespace Detour.Communicators
             if (theP == null) { return; }
 
             int adjY = totalRowsScrolledTheirs - DetourBase.Sc.TotalRowsScrolled;
-            int y = tempY + adjY;
+            int y = sentY + adjY;
             
 
             float placeCost = 0;
@@ -230,7 +230,7 @@ namespace Detour.Communicators
             if (valid && placeCost <= theP.Coins)
             {
                 theP.Coins -= placeCost;
-                Broadcast(theP, x, tempY, rotation, tileId, totalRowsScrolledTheirs);
+                Broadcast(theP, x, sentY, rotation, tileId, totalRowsScrolledTheirs);
             }
         }
 
@@ -250,14 +250,14 @@ namespace Detour.Communicators
         {
             int i = 0;
             int x = (int)args[i++];
-            int tempY = (int)args[i++];
+            int sentY = (int)args[i++];
             float rotation = (float)args[i++];
             UInt16 roadId = (UInt16)args[i++];
             int totalRowsScrolledTheirs = (int)args[i++];
 
             WriteGamerTag(p);
             ThePacketWriter.Write((byte)x);
-            ThePacketWriter.Write((byte)tempY);
+            ThePacketWriter.Write((byte)sentY);
             ThePacketWriter.Write(rotation);
             ThePacketWriter.Write(roadId);
             ThePacketWriter.Write(totalRowsScrolledTheirs);
@@ -268,7 +268,7 @@ namespace Detour.Communicators
         {
             string gamerTag = ThePacketReader.ReadString();
             int x = ThePacketReader.ReadByte();
-            int tempY = ThePacketReader.ReadByte();
+            int sentY = ThePacketReader.ReadByte();
             float rotation = ThePacketReader.ReadSingle();
             UInt16 tileId = ThePacketReader.ReadUInt16();
             int totalRowsScrolledTheirs = ThePacketReader.ReadInt32();
@@ -280,7 +280,7 @@ namespace Detour.Communicators
             }
 
             int adjY = totalRowsScrolledTheirs - DetourBase.Sc.TotalRowsScrolled;
-            int y = tempY + adjY;
+            int y = sentY + adjY;
             Player player = DetourBase.Gm.FindPlayerByGamerTag(gamerTag);
             if (player == null) { return; }
             if (!DetourBase.Sc.IsOnBoard(x, y)) 
