@@ -802,15 +802,15 @@ namespace Detour.Screens
         }
         private static void SetupOnScreenButtonHintsCustom()
         {
-            int xinhere = DetourBase.ScreenWidth - 330;
-            int yinhere = 640;
+            int buttonX = DetourBase.ScreenWidth - DEFAULT_CONTROLLER_BUTTON_A_XPOS_FROM_RIGHT;
+            int buttonY = 640;
             int ysep = DEFAULT_CONTROLLER_BUTTON_VERT_SPACE;
             ScreenBase.RightBumper.Visible = ScreenBase.LeftTrigger.Visible =
                 ScreenBase.Start.Visible = ScreenBase.X.Visible = ScreenBase.A.Visible = ScreenBase.Y.Visible = ScreenBase.B.Visible = true;
             ScreenBase.Back.Visible = DetourBase.Gm.ALocalGamer.Stats.IsValid;
-            ScreenBase.Start.Position = new Vector2(xinhere, yinhere);
+            ScreenBase.Start.Position = new Vector2(buttonX, buttonY);
             ScreenBase.Start.Label = Resources.lobby_start;
-            yinhere += ysep;
+            buttonY += ysep;
 
             ScreenBase.LeftTrigger.Visible = false;
             ScreenBase.LeftTrigger.IconToTheRightOfTheText = true;
@@ -821,36 +821,36 @@ namespace Detour.Screens
             ScreenBase.Back.ShowBackgroundBar = ScreenBase.A.ShowBackgroundBar = ScreenBase.B.ShowBackgroundBar = ScreenBase.X.ShowBackgroundBar = ScreenBase.Y.ShowBackgroundBar = true;
             if (DetourBase.Gm.ALocalGamer.Stats.IsValid)
             {
-                ScreenBase.Back.Position = new Vector2(xinhere, yinhere);
+                ScreenBase.Back.Position = new Vector2(buttonX, buttonY);
                 ScreenBase.Back.IconToTheRightOfTheText = true;
                 ScreenBase.Back.Label = Resources.lobby_back_show_stats;
                 ScreenBase.Back.Visible = true;
             }
-            yinhere += ysep;
+            buttonY += ysep;
 
-            ScreenBase.X.Position = new Vector2(xinhere, yinhere);
+            ScreenBase.X.Position = new Vector2(buttonX, buttonY);
             ScreenBase.X.IconToTheRightOfTheText = true;
             ScreenBase.X.Label = Resources.lobby_x_when_ready;
             ScreenBase.X.Visible = true;
-            yinhere += ysep;
+            buttonY += ysep;
 
-            ScreenBase.A.Position = new Vector2(xinhere, yinhere);
+            ScreenBase.A.Position = new Vector2(buttonX, buttonY);
             ScreenBase.A.IconToTheRightOfTheText = true;
             ScreenBase.A.Label = Resources.lobby_a_left_menu;
             ScreenBase.A.Visible = true;
-            yinhere += ysep;
+            buttonY += ysep;
 
-            ScreenBase.Y.Position = new Vector2(xinhere, yinhere);
+            ScreenBase.Y.Position = new Vector2(buttonX, buttonY);
             ScreenBase.Y.Label = Resources.lobby_y;
             ScreenBase.Y.IconToTheRightOfTheText = true;
             ScreenBase.Y.Visible = true;
-            yinhere += ysep;
+            buttonY += ysep;
 
-            ScreenBase.B.Position = new Vector2(xinhere, yinhere);
+            ScreenBase.B.Position = new Vector2(buttonX, buttonY);
             ScreenBase.B.Label = Resources.lobby_b;
             ScreenBase.B.IconToTheRightOfTheText = true;
             ScreenBase.B.Visible = true;
-            yinhere += ysep;
+            buttonY += ysep;
         }
 
         public void SetSlotStatus(int slotN, SlotStatusType st)
@@ -1933,12 +1933,12 @@ namespace Detour.Screens
             DetourBase.Gm.DrawStringInCurrentBatch(DetourBase.Gm.DrawContext, DetourBase.Gm.Font22, pt.X + 145, pt.Y + 9, Color.Black, p.GamerTag);
             if (DetourBase.Gm.GameType == GameTypeType.FreeForAll)
             {
-                string xsl = Resources.spchallenges_easy;
+                string difficultyText = Resources.spchallenges_easy;
                 if (p.AISkillLevel == Player.AIDifficultyFlags.Medium)
-                    xsl = Resources.spchallenges_medium;
+                    difficultyText = Resources.spchallenges_medium;
                 else if (p.AISkillLevel == Player.AIDifficultyFlags.Hard)
-                    xsl = Resources.spchallenges_hard;
-                DetourBase.Gm.DrawStringInCurrentBatch(DetourBase.Gm.DrawContext, DetourBase.Gm.Font18, pt.X + 145, pt.Y + 40, Color.Black, string.Format(Resources.difficulty_label, xsl));
+                    difficultyText = Resources.spchallenges_hard;
+                DetourBase.Gm.DrawStringInCurrentBatch(DetourBase.Gm.DrawContext, DetourBase.Gm.Font18, pt.X + 145, pt.Y + 40, Color.Black, string.Format(Resources.difficulty_label, difficultyText));
             }
             else
             {
