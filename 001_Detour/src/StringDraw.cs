@@ -349,19 +349,19 @@ namespace Detour {
                                 TheColor = ColorUtil.FromHexString(hex);
                                 CompileBuffer.Add(new ColorChange(this, TheColor));
                             } else if(attempt.StartsWith("F")) {
-                                string os = attempt.Substring(1);
-                                int osi = int.Parse(os);
+                                string sizeText = attempt.Substring(1);
+                                int fontSize = int.Parse(sizeText);
                                 // Only sizes 12, 15, 18, 22 and 24 switch fonts. Any other number
                                 // re-emits the current font.
-                                if(osi == 12) {
+                                if(fontSize == 12) {
                                     TheFont = Gm.Font12;
-                                } else if(osi == 15) {
+                                } else if(fontSize == 15) {
                                     TheFont = Gm.Font15;
-                                } else if(osi == 18) {
+                                } else if(fontSize == 18) {
                                     TheFont = Gm.Font18;
-                                } else if(osi == 22) {
+                                } else if(fontSize == 22) {
                                     TheFont = Gm.Font22;
-                                } else if(osi == 24) {
+                                } else if(fontSize == 24) {
                                     TheFont = Gm.Font24;
                                 }
                                 CompileBuffer.Add(new FontChange(this, TheFont));
