@@ -688,7 +688,7 @@ namespace Detour
             PlayerDestinationProcessor.Init();
             UseMouse = true;
             UseKeyboard = true;
-            this.TargetElapsedTime = TimeSpan.FromSeconds((double)1.0 / (double)60.0);
+            this.TargetElapsedTime = TimeSpan.FromSeconds(1.0 / 60.0);
             SetupDrawContext();
             // Set up the VertexDeclaration for the type of vertex we're using.
             positionColorVertexDeclaration = new VertexDeclaration(GraphicsDevice, VertexPositionColor.VertexElements);

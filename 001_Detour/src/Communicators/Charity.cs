@@ -67,7 +67,7 @@ namespace Detour.Communicators
         public override void ReceiveImpl(IGamer n)
         {
             String GamerTag = ThePacketReader.ReadString();
-            float Coins = (float)ThePacketReader.ReadSingle();
+            float Coins = ThePacketReader.ReadSingle();
 
             Player p = DetourBase.Gm.FindPlayerByGamerTag(GamerTag);
             if (null == p) return;

@@ -105,7 +105,7 @@ namespace Detour.Communicators
             int yBoardOffset = (int)ThePacketReader.ReadByte();
             bool IsHigh = ThePacketReader.ReadBoolean();
             int RowsScrolled = ThePacketReader.ReadInt32();
-            float Coins = (float)ThePacketReader.ReadSingle();
+            float Coins = ThePacketReader.ReadSingle();
 
             Player p = DetourBase.Gm.FindPlayerByGamerTag(GamerTag);
             if (null == p) return;

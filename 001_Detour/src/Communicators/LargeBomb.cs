@@ -98,8 +98,8 @@ namespace Detour.Communicators
             int uy = (int)ThePacketReader.ReadByte();
             int tx = (int)ThePacketReader.ReadByte();
             int ty = (int)ThePacketReader.ReadByte();
-            int totalRowsScrolled = (int)ThePacketReader.ReadInt32();
-            int vehicleId = (int)ThePacketReader.ReadInt32();
+            int totalRowsScrolled = ThePacketReader.ReadInt32();
+            int vehicleId = ThePacketReader.ReadInt32();
             float coins = ThePacketReader.ReadSingle();
 
             Player p = Gm.FindPlayerByGamerTag(tag);

@@ -103,7 +103,7 @@ namespace Detour.Communicators
                 Player.BoardSideType playerSide = (Player.BoardSideType)ThePacketReader.ReadByte();
                 Player.PlayerColor color = (Player.PlayerColor)ThePacketReader.ReadByte();
                 Player.PlayerThemeType playerTheme = (Player.PlayerThemeType)ThePacketReader.ReadUInt16();
-                bool isJoiningFlag = (bool)ThePacketReader.ReadBoolean();
+                bool isJoiningFlag = ThePacketReader.ReadBoolean();
                 int x = (int)ThePacketReader.ReadByte();
                 int y = (int)ThePacketReader.ReadByte();
                 bool isPartyLeader = ThePacketReader.ReadByte() == 1;

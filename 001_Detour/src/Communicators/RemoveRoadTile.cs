@@ -128,7 +128,7 @@ namespace Detour.Communicators
             int y = (int)ThePacketReader.ReadByte();
 
             int RowsScrolled = ThePacketReader.ReadInt32();
-            float Coins = (float)ThePacketReader.ReadSingle();
+            float Coins = ThePacketReader.ReadSingle();
             int RowsMine = (RowsScrolled - DetourBase.Sc.TotalRowsScrolled);
             if (DetourBase.Sc.IsOffBoard(x, y + RowsMine))
             {

@@ -43,8 +43,8 @@ namespace Detour.Communicators
             }
             else
             {
-                w.Write((float)0f);
-                w.Write((float)0f);
+                w.Write(0f);
+                w.Write(0f);
             }
             w.Write((byte)t.Owner);
             w.Write((bool)t.IsBridgeFarEndFlag);

@@ -76,13 +76,13 @@ namespace Detour.Communicators
             int yBoardOffset = (int)ThePacketReader.ReadByte();
             
             int RowsScrolled = ThePacketReader.ReadInt32();
-            float speed = (float)ThePacketReader.ReadSingle();
-            float shields = (float)ThePacketReader.ReadSingle();
+            float speed = ThePacketReader.ReadSingle();
+            float shields = ThePacketReader.ReadSingle();
             Player.PlayerThemeType thm = (Player.PlayerThemeType)ThePacketReader.ReadByte();
-            float TheScale = (float)ThePacketReader.ReadSingle();
-            int TruckID = (int)ThePacketReader.ReadInt32();
+            float TheScale = ThePacketReader.ReadSingle();
+            int TruckID = ThePacketReader.ReadInt32();
 
-            float Coins = (float)ThePacketReader.ReadSingle();
+            float Coins = ThePacketReader.ReadSingle();
 
 
             DetourBase.Gm.ALocalGamer.Coins = Coins;

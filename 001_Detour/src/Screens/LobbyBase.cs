@@ -43,7 +43,7 @@ namespace Detour.Screens
 		public static Texture2D PlayerSignTexture = 
             DetourBase.Gm.Content.Load<Texture2D>("GUI\\playersign");
 
-        public static float lastPlayerPosBroadcastTime = (float)0f;
+        public static float lastPlayerPosBroadcastTime = 0f;
 
         public static Texture2D LobbyLocalTexture =
             DetourBase.Gm.Content.Load<Texture2D>("GUI\\lobby_local");
@@ -1714,7 +1714,7 @@ namespace Detour.Screens
 			int i = 0;
 			for (i = 0; i < DetourBase.Gm.DriftingText.Count && i < Chat.Length; i++)
 			{
-				Chat[i].SetLabelLitteral(DetourBase.Gm.DriftingText[(int)(DetourBase.Gm.DriftingText.Count) - 1 - i].TheText);
+				Chat[i].SetLabelLitteral(DetourBase.Gm.DriftingText[DetourBase.Gm.DriftingText.Count - 1 - i].TheText);
 			}
 			
 			for (; i < Chat.Length; i++)
