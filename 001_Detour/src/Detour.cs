@@ -869,8 +869,7 @@ namespace Detour
                     i++;
                     ab[i] = Marshal.ReadByte(p, i);
                 }
-                String r = System.Text.Encoding.UTF8.GetString(ab, 0, i);
-                return r;
+                return System.Text.Encoding.UTF8.GetString(ab, 0, i);
             }
             catch
             {
@@ -2279,8 +2278,7 @@ namespace Detour
 
         public Point CoinsOdoLocation()
         {
-            Point pt = ALocalGamer.CoinsOdoLocation();
-            return pt;
+            return ALocalGamer.CoinsOdoLocation();
         }
         public void PushViewport(Rectangle r)
         {

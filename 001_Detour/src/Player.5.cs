@@ -198,8 +198,7 @@ namespace Detour
         {
             if (VerticalCategoryIcons == null)
                 return null;
-            ScreenComponent item = VerticalCategoryIcons.GetFocusItem();
-            return item;            
+            return VerticalCategoryIcons.GetFocusItem();
         }
 
         /// <summary>

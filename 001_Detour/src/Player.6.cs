@@ -120,8 +120,7 @@ namespace Detour
                         {
                             button.StartCooldown();
                         }
-                        bool ret = Communicator.Communicators[AddGenericTile.Id].TellHost(this, TurretAirModel.ModelId);
-                        return ret;
+                        return Communicator.Communicators[AddGenericTile.Id].TellHost(this, TurretAirModel.ModelId);
                     }
                 }
             }
@@ -161,8 +160,7 @@ namespace Detour
                         {
                             button.StartCooldown();
                         }
-                        bool ret = Communicator.Communicators[AddGenericTile.Id].TellHost(this, TurretGroundModel.ModelId);
-                        return ret;
+                        return Communicator.Communicators[AddGenericTile.Id].TellHost(this, TurretGroundModel.ModelId);
                     }
                 }
             }
@@ -266,8 +264,7 @@ namespace Detour
                     {
                         button.StartCooldown();
                     }
-                    bool ret = Communicator.Communicators[AddGenericTile.Id].TellHost(this, modelId);
-                    return ret;
+                    return Communicator.Communicators[AddGenericTile.Id].TellHost(this, modelId);
                 }
             }
 
@@ -299,8 +296,7 @@ namespace Detour
                 {
                     button.StartCooldown();
                 }
-                bool ret = Communicator.Communicators[AddGenericTile.Id].TellHost(this, ScannerTowerModel.ModelId);
-                return ret;
+                return Communicator.Communicators[AddGenericTile.Id].TellHost(this, ScannerTowerModel.ModelId);
             }
 
             if (!Sc.IsDistanceFromEnemyFactories(this, 5))

@@ -38,8 +38,7 @@ namespace Detour {
         public Rectangle FromScreenXYScreenWHCentered(int rawW, int rawH) {
             int virtualX = Gm.DrawContext.PixelsToVirtualX(Gm.ScreenRect.Width / 2) - rawW / 2;
             int virtualY = Gm.DrawContext.PixelsToVirtualY(Gm.ScreenRect.Height / 2) - rawH / 2;
-            Rectangle r = new Rectangle(virtualX, virtualY, rawW, rawH);
-            return r;
+            return new Rectangle(virtualX, virtualY, rawW, rawH);
         }
 
 
@@ -50,8 +49,7 @@ namespace Detour {
         public Rectangle FromScreenXYScreenWH(int screenX, int screenY, int rawW, int rawH) {
             int virtualX = Gm.DrawContext.PixelsToVirtualX(screenX) - rawW / 2;
             int virtualY = Gm.DrawContext.PixelsToVirtualY(screenY) - rawH / 2;
-            Rectangle r = new Rectangle(virtualX, virtualY, rawW, rawH);
-            return r;
+            return new Rectangle(virtualX, virtualY, rawW, rawH);
         }
         
 

@@ -252,8 +252,7 @@ namespace Detour.NetFacade
         {
             get 
             {
-                bool ret = "true" == Detour.StringFromIntPtr(SteamLinkHook.SteamLink_Matchmaking_GetLobbyMemberData(SteamLinkHook.SteamLobbyID, this.SteamID, "isready"));
-                return ret;
+                return "true" == Detour.StringFromIntPtr(SteamLinkHook.SteamLink_Matchmaking_GetLobbyMemberData(SteamLinkHook.SteamLobbyID, this.SteamID, "isready"));
             }
             set
             {

@@ -21,8 +21,7 @@ namespace Detour.Screens
                 build.Append(strings[i]);
                 build.Append(" ");
             }
-            string ret = build.ToString();
-            return ret;
+            return build.ToString();
         }
 
         public SteamConnectWaiting(ScreenComponent parent)
