@@ -1148,14 +1148,14 @@ namespace Detour
                         // Each shifted tile gets 400 added to its path cost, capped at 10000 so
                         // repeated scrolls can't overflow.
                         t.PathCostToEdge[p] += 400;
-                        if (t.PathCostToEdge[p] > 10000)
+                        if (t.PathCostToEdge[p] > Tile.NOPATH)
                         {
-                            t.PathCostToEdge[p] = 10000;
+                            t.PathCostToEdge[p] = Tile.NOPATH;
                         }
                         t.PathCostToEdgePredictive[p] += 400;
-                        if (t.PathCostToEdgePredictive[p] > 10000)
+                        if (t.PathCostToEdgePredictive[p] > Tile.NOPATH)
                         {
-                            t.PathCostToEdgePredictive[p] = 10000;
+                            t.PathCostToEdgePredictive[p] = Tile.NOPATH;
                         }
                     }
 

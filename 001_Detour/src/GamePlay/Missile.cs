@@ -735,7 +735,7 @@ namespace Detour.GamePlay
             {
                 // A small bomb halves a full-shield bridge before it starts to show damage. Any
                 // other hit switches the bridge to the damaged model.
-                if ((!isLargeBomb) && (t.ShieldValue == 100))
+                if ((!isLargeBomb) && (t.ShieldValue == Tile.DEFAULT_SHIELD))
                 {
                     t.ShieldValue = 50;
                 }
@@ -757,7 +757,7 @@ namespace Detour.GamePlay
 
                 if (tt != null)
                 {
-                    if ((!isLargeBomb) && (tt.ShieldValue == 100))
+                    if ((!isLargeBomb) && (tt.ShieldValue == Tile.DEFAULT_SHIELD))
                     {
                         tt.ShieldValue = 50;
                     }

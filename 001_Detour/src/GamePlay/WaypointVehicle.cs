@@ -293,10 +293,10 @@ namespace Detour.GamePlay
             }
 
             // Trucks ride at 475, or 505 on bridges, which is 10 lower than the simple mover.
-            Vector3 nextTileLocation = nextTile.LocationWorld + new Vector3(0, 475, 0);
+            Vector3 nextTileLocation = nextTile.LocationWorld + new Vector3(0, Tile.DefaultSurfaceHeight, 0);
             if (nextTile.IsBridge)
             {
-                nextTileLocation.Y += 30;
+                nextTileLocation.Y += Tile.DefaultBridgeHeight;
             }
 
             if (curTile.IsBridge)   // Bridges are 45 degrees
