@@ -79,7 +79,7 @@ namespace Detour
         };
 
         public static int TimeTillWeatherChangeSetting = 147;
-        public float TimeUntilWeatherChange = 147.0f;
+        public float TimeUntilWeatherChange = TimeTillWeatherChangeSetting;
 
         public string GamerTag = null;
 

@@ -338,8 +338,8 @@ namespace Detour.Screens
                         try
                         {
                             map = Detour.StringFromIntPtr(SteamLinkHook.SteamLink_Matchmaking_GetLobbyData(steamID, "map"));
-                            // A map value of "9999" is shown as "(unknown)".
-                            if (map == "9999") map = "(unknown)";
+                            // A custom map's uid (UidForCustomMaps) is shown as "(unknown)".
+                            if (map == Scenario.UidForCustomMaps.ToString()) map = "(unknown)";
                             // A default map's uid is shown by its name, from the cache OnEnter fills.
                             int uid;
                             if (int.TryParse(map, out uid) && Scenario.MapUidToName.ContainsKey(uid)) map = Scenario.MapUidToName[uid];
