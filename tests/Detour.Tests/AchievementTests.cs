@@ -13,7 +13,7 @@ using Xunit;
 namespace Detour.Tests
 {
     /// <summary>
-    /// The achievements of issue 9, fired by the manager from the local player's stats when a game
+    /// The achievements fired by the manager from the local player's stats when a game
     /// ends with the winner message. AchievementMgr.TestFlag stands in for the second human of a
     /// multiplayer game.
     /// </summary>

@@ -14,8 +14,8 @@ using Xunit;
 namespace Detour.Tests
 {
     /// <summary>
-    /// Single-player challenges (jobs row 3), computer opponents (row 6) and achievements fired in
-    /// play (row 19), through the challenge screen, the tutorial scripts and the AI rules.
+    /// Single-player challenges, computer opponents and achievements fired in play, through the
+    /// challenge screen, the tutorial scripts and the AI rules.
     /// </summary>
     [Collection("Game")]
     public class ChallengeJobsTests : IDisposable
@@ -100,7 +100,7 @@ namespace Detour.Tests
             }
         }
 
-        // ---- Row 3: the challenges ----
+        // ---- The challenges ----
 
         [Fact]
         public void TheChallengeScreenListsTheChallengesAndLocksThoseAfterTheFirstUnwon()
@@ -236,7 +236,7 @@ namespace Detour.Tests
             Assert.True(DetourBase.Gm.IsPlaying);
         }
 
-        // ---- Row 6: computer opponents ----
+        // ---- Computer opponents ----
 
         [Fact]
         public void JoiningARoadToAGoldMineInChallengeThreeBringsItsLine()
@@ -358,7 +358,7 @@ namespace Detour.Tests
             Assert.Equal(Player.PlayerPositionType.TeamOne, p.PlayerTeam);
         }
 
-        // ---- Row 19: achievements ----
+        // ---- Achievements ----
 
         string StoredAchievements()
         {

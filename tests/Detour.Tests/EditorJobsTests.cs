@@ -151,7 +151,7 @@ namespace Detour.Tests
             return chooser.MainMenuButtonsList.Children.Select(c => (c.ClientObject as ScenarioFileInfo)?.Name).Where(n => n != null).ToArray();
         }
 
-        // Row 13: a new board edited with every tool and both popups, saved under a typed name,
+        // A new board edited with every tool and both popups, saved under a typed name,
         // comes back through the map chooser as it was saved.
         [Fact]
         public void AnEditedBoardSavedUnderATypedNameLoadsBackAsSaved()
@@ -221,7 +221,7 @@ namespace Detour.Tests
             Assert.NotNull(p.TheBlueprint);
         }
 
-        // Row 14: each tab lists its own folder; Del removes a My map (after asking) and copies a
+        // Each tab lists its own folder; Del removes a My map (after asking) and copies a
         // Recent map into My maps (asking before it replaces one).
         [Fact]
         public void ChooserTabsListTheirMapsAndDelRemovesOrCopies()
@@ -345,7 +345,7 @@ namespace Detour.Tests
             Assert.Equal("name_taken", OkPopup.Singelton.MessageResourceTag);
         }
 
-        // Issue 17: a name tapped in faster than the frames come reaches the name box one press a
+        // A name tapped in faster than the frames come reaches the name box one press a
         // frame, in the order typed and with the Shift it was typed with.
         [Fact]
         public void ANameTypedFasterThanTheFramesIsSavedAsTyped()

@@ -78,7 +78,7 @@ namespace Detour.Tests
             HelpAndOptions.Singelton.Update(false);
         }
 
-        // Row 1: the splash leaves for the main menu on Enter.
+        // The splash leaves for the main menu on Enter.
         [Fact]
         public void SplashGoesToTheMainMenuOnAKey()
         {
@@ -89,7 +89,7 @@ namespace Detour.Tests
             Assert.Same(MainMenu.Singelton, DetourBase.Gm.CurrentScreen);
         }
 
-        // Row 15: the sliders set the volumes, which are saved to UserPrefs/v and come back from it.
+        // The sliders set the volumes, which are saved to UserPrefs/v and come back from it.
         [Fact]
         public void AudioSlidersSetTheVolumesAndSaveThem()
         {
@@ -128,7 +128,7 @@ namespace Detour.Tests
             Assert.Equal(0.5f, DetourBase.Gm.MusicVol, 3);
         }
 
-        // Row 16: Accept writes config.ini, and the next start's ConfigData reads the settings back.
+        // Accept writes config.ini, and the next start's ConfigData reads the settings back.
         [Fact]
         public void GraphicsAcceptWritesConfigIniThatIsReadBack()
         {
@@ -184,7 +184,7 @@ namespace Detour.Tests
             return map[code].Any(b => b.Keyboard1 == k);
         }
 
-        // Row 17 and 20: a key set on the key bindings screen and confirmed with OK is the
+        // A key set on the key bindings screen and confirmed with OK is the
         // player's, is stored in the profile and comes back from it.
         [Fact]
         public void KeyBindingEditedAndConfirmedIsKeptInTheProfile()
@@ -258,7 +258,7 @@ namespace Detour.Tests
             return HowToPlay.Singelton.MainMenuBackground.Children.OfType<LabelComponent>().Last().Label;
         }
 
-        // Row 18: How to play turns through its 14 pages with the arrows and stops at both ends;
+        // How to play turns through its 14 pages with the arrows and stops at both ends;
         // Escape on the credits goes back to Help and Options.
         [Fact]
         public void HowToPlayHasFourteenPagesAndCreditsGoBack()
@@ -284,7 +284,7 @@ namespace Detour.Tests
             Assert.Same(HelpAndOptions.Singelton, DetourBase.Gm.CurrentScreen);
         }
 
-        // Row 20: progress, theme, keymap and map choice are written to UserPrefs/<id>.gmr and
+        // Progress, theme, keymap and map choice are written to UserPrefs/<id>.gmr and
         // read back.
         [Fact]
         public void ProfileKeepsProgressThemeKeymapAndMapChoice()

@@ -13,7 +13,7 @@ using Xunit;
 namespace Detour.Tests
 {
     /// <summary>
-    /// Playing a game to its end (jobs rows 4, 5 and 7): trucks drive the road to the target
+    /// Playing a game to its end: trucks drive the road to the target
     /// edge, the winner is named and the post-game follows; each game mode runs its own rule to
     /// its own end (a team's win, a lost survival truck, every garage taken in turret defense);
     /// a hosted lobby starts each type on its own board, and starts the next game after one ends.

@@ -5,7 +5,7 @@ using Xunit;
 namespace Detour.Tests
 {
     /// <summary>
-    /// The menus' 3D background after a game (jobs rows 5 and 11): it comes out as before any game,
+    /// The menus' 3D background after a game: it comes out as before any game,
     /// not black.
     /// </summary>
     [Collection("Game")]
