@@ -34,7 +34,7 @@ namespace Detour.Tests
         {
             me = DetourBase.Gm.ALocalGamer;
             me.IsPartyLeader = true;
-            // The map a fresh profile names (Player.9.cs), which the lobby loads.
+            // The map a fresh profile names (Player.AIAndProfile.cs), which the lobby loads.
             me.LastScenarioName = "DefaultLobby";
             me.LastScenarioLocation = Scenario.ScenarioSource.DefaultMaps;
             DetourBase.Gm.IsLobbyHost = false;
