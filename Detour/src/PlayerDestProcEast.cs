@@ -118,10 +118,10 @@ namespace Detour
 
         public override Vector2 MinimapRotateBoardCoords(float boardx, float boardy)
         {
-            int bh = Sc.WidthInTiles;
-            // The board is turned so that East points up. x comes from boardy, and y is bh -
-            // boardx - 1; with bh = 10, the point (0, 3) maps to (3, 9).
-            return new Vector2(boardy, bh - boardx - 1);
+            int bw = Sc.WidthInTiles;
+            // The board is turned so that East points up. x comes from boardy, and y is bw -
+            // boardx - 1; with bw = 10, the point (0, 3) maps to (3, 9).
+            return new Vector2(boardy, bw - boardx - 1);
         }
 
 
