@@ -346,8 +346,8 @@ namespace Detour.GamePlay
                             Interps.Add(LocationWorld + new Vector3(-hop, 0, 000), 0.001f);
                         }                        
                         // The straight leg gets what is left of the tile time after the turn. For
-                        // example, MoveTimePerTile 1 with a turn taking 0.6 leaves 0.4; a turn taking all of it leaves
-                        // a near-instant step.
+                        // example, MoveTimePerTile 1 with a turn taking 0.6 leaves 0.4; a turn that
+                        // takes all of it leaves a near-instant step.
                         Interps.Add(nextTileLocation + new Vector3(-hop, 0, 000), Math.Max(MoveTimePerTile - b, 0.001f));
                     }
                     else
