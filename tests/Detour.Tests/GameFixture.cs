@@ -58,6 +58,18 @@ namespace Detour.Tests
             while (DetourBase.Sc.EnsureConnectedOwnership()) { }
         }
 
+        /// <summary>A mouse state with the pointer at a virtual point, the left button down if asked.</summary>
+        public static Microsoft.Xna.Framework.Input.MouseState MouseAt(Microsoft.Xna.Framework.Point at, bool pressed)
+        {
+            var dc = DetourBase.Gm.DrawContext;
+            object s = new Microsoft.Xna.Framework.Input.MouseState();
+            typeof(Microsoft.Xna.Framework.Input.MouseState).GetProperty("X").SetValue(s, dc.ToPixelsX(at.X));
+            typeof(Microsoft.Xna.Framework.Input.MouseState).GetProperty("Y").SetValue(s, dc.ToPixelsY(at.Y));
+            if (pressed)
+                typeof(Microsoft.Xna.Framework.Input.MouseState).GetProperty("LeftButton").SetValue(s, Microsoft.Xna.Framework.Input.ButtonState.Pressed);
+            return (Microsoft.Xna.Framework.Input.MouseState)s;
+        }
+
         /// <summary>Lets the Steam hook deliver the local user's arrival.</summary>
         public void SteamLinkPump()
         {

@@ -238,19 +238,12 @@ namespace Detour.Tests
         /// <summary>A left click at the middle of the component, in window pixels.</summary>
         static void ClickOn(ScreenComponent c)
         {
-            var dc = DetourBase.Gm.DrawContext;
-            object down = new MouseState(), up = new MouseState();
-            foreach (object s in new[] { down, up })
-            {
-                typeof(MouseState).GetProperty("X").SetValue(s, dc.ToPixelsX(c.AbsoluteRect.Center.X));
-                typeof(MouseState).GetProperty("Y").SetValue(s, dc.ToPixelsY(c.AbsoluteRect.Center.Y));
-            }
-            typeof(MouseState).GetProperty("LeftButton").SetValue(down, ButtonState.Pressed);
+            MouseState up = GameFixture.MouseAt(c.AbsoluteRect.Center, false);
             c.HasFocus = true;
-            DetourBase.Gm.LastMouseState = (MouseState)up;
-            DetourBase.Gm.CurrentMouseState = (MouseState)down;
+            DetourBase.Gm.LastMouseState = up;
+            DetourBase.Gm.CurrentMouseState = GameFixture.MouseAt(c.AbsoluteRect.Center, true);
             DetourBase.Gm.CurrentScreen.Update(false);
-            DetourBase.Gm.LastMouseState = DetourBase.Gm.CurrentMouseState = (MouseState)up;
+            DetourBase.Gm.LastMouseState = DetourBase.Gm.CurrentMouseState = up;
         }
 
         static string HowToPlayPage()

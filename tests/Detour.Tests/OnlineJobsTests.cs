@@ -286,11 +286,8 @@ namespace Detour.Tests
 
             // The pointer halfway down the fourth row: the rows start 75 below the list's top
             // and are drawn 35 apart.
-            object over = new MouseState();
             int y = AvailableSessions.Singelton.MainMenuBackground.AbsoluteY + 75 + 3 * 35 + 17;
-            typeof(MouseState).GetProperty("X").SetValue(over, DetourBase.Gm.DrawContext.ToPixelsX(DetourBase.ScreenCenter.X));
-            typeof(MouseState).GetProperty("Y").SetValue(over, DetourBase.Gm.DrawContext.ToPixelsY(y));
-            DetourBase.Gm.LastMouseState = DetourBase.Gm.CurrentMouseState = (MouseState)over;
+            DetourBase.Gm.LastMouseState = DetourBase.Gm.CurrentMouseState = GameFixture.MouseAt(new Microsoft.Xna.Framework.Point(DetourBase.ScreenCenter.X, y), false);
             AvailableSessions.Singelton.Update(false);
             DetourBase.Gm.LastMouseState = DetourBase.Gm.CurrentMouseState = new MouseState();
             Assert.Equal(3, DetourBase.Gm.SelectedSessionIndex);

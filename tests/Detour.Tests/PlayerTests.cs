@@ -100,18 +100,11 @@ namespace Detour.Tests
             ScreenComponent icon = p.VerticalCategoryIcons.Children.Where(l => l.IsVisible).SelectMany(l => l.Children)
                 .First(i => i is InGameIconButtonComponent && i.ClientInt != (int)Player.MenuItemId.BuildRoad);
 
-            var dc = DetourBase.Gm.DrawContext;
-            object down = new MouseState(), up = new MouseState();
-            foreach (object s in new[] { down, up })
-            {
-                typeof(MouseState).GetProperty("X").SetValue(s, dc.ToPixelsX(icon.AbsoluteRect.Center.X));
-                typeof(MouseState).GetProperty("Y").SetValue(s, dc.ToPixelsY(icon.AbsoluteRect.Center.Y));
-            }
-            typeof(MouseState).GetProperty("LeftButton").SetValue(down, ButtonState.Pressed);
-            DetourBase.Gm.LastMouseState = (MouseState)up;
-            DetourBase.Gm.CurrentMouseState = (MouseState)down;
+            MouseState up = GameFixture.MouseAt(icon.AbsoluteRect.Center, false);
+            DetourBase.Gm.LastMouseState = up;
+            DetourBase.Gm.CurrentMouseState = GameFixture.MouseAt(icon.AbsoluteRect.Center, true);
             Press();
-            DetourBase.Gm.LastMouseState = DetourBase.Gm.CurrentMouseState = (MouseState)up;
+            DetourBase.Gm.LastMouseState = DetourBase.Gm.CurrentMouseState = up;
 
             Assert.Equal(icon.ClientInt, p.GetSelectedItemId());
             Assert.True(p.LastActionWasMouse);
