@@ -298,7 +298,7 @@ namespace PalmEngine.Rendering
                     }
                 }
 
-                if ((EnabledPasses & Pass.Refraction) != 0)
+                if ((EnabledPasses & (Pass.Refraction | Pass.Bloom)) != 0)
                 {
                     // Adds the bloom onto the framebuffer with depth testing off, so it is not
                     // hidden by the scene's depth.
@@ -311,7 +311,10 @@ namespace PalmEngine.Rendering
                     spriteBatch.End();
 
                     device.SetRenderTarget(0, null);
+                }
 
+                if ((EnabledPasses & Pass.Refraction) != 0)
+                {
                     // The texture must be taken after unbinding the target. It is then drawn back
                     // into the same target as the base for the refraction pass.
                     Texture2D framebufferTexture = framebuffer.GetTexture();
@@ -368,18 +371,9 @@ namespace PalmEngine.Rendering
                 }
                 else if ((EnabledPasses & Pass.Bloom) != 0)
                 {
-                    spriteBatch.Begin(SpriteBlendMode.Additive);
-
-                    device.RenderState.DepthBufferWriteEnable = false;
-                    device.RenderState.DepthBufferEnable = false;
-
-                    spriteBatch.Draw(bloombuffer.GetTexture(), new Rectangle(0, 0, framebuffer.Width, framebuffer.Height), Color.White);
-                    spriteBatch.End();
-
+                    // Without refraction's pass 1 to turn depth back on, it is turned on here.
                     device.RenderState.DepthBufferEnable = true;
                     device.RenderState.DepthBufferWriteEnable = true;
-
-                    device.SetRenderTarget(0, null);
                 }
 
                 // Put the frame buffer on screen using a sprite.
