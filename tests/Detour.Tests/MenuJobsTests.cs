@@ -342,6 +342,25 @@ namespace Detour.Tests
             }
         }
 
+        // After a team is picked for an empty slot, the player's own team popup opens on the
+        // player's team.
+        [Fact]
+        public void TheTeamPopupOpensOnThePlayersTeamAfterAnotherSlotsPopup()
+        {
+            p.PlayerTeam = Player.PlayerPositionType.TeamOne;
+            DetourBase.Gm.CurrentScreen = LobbySystemLink.Singelton;
+            ChoosePlayerColor.Singelton.Popup(Player.PlayerPositionType.TeamTwo, LobbySystemLink.Singelton, true);
+            ChoosePlayerColor.Singelton.Update(false);
+            ChoosePlayerColor.Singelton.ColorCallback(null, p, null);
+            Assert.Equal(Player.PlayerColor.Blue, ChoosePlayerColor.Singelton.ChosenColor);
+
+            LobbySystemLink.Singelton.ChooseTeamCallback(null, p, null);
+            Assert.Same(ChoosePlayerColor.Singelton, DetourBase.Gm.CurrentScreen);
+            FieldInfo choice = typeof(ChoosePlayerColor).GetField("PlayerColorChoice", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.Equal((float)Player.PlayerColor.Red, ((IconChoiceComponent)choice.GetValue(ChoosePlayerColor.Singelton)).CurrentValue);
+            ChoosePlayerColor.Singelton.SwitchTo(LobbySystemLink.Singelton, ScreenBase.ReasonType.Cancel, p);
+        }
+
         // With no profile on disk nothing changes and the default map is written as the last
         // board; a keymap that cannot be read gives the default bindings and does not stop the
         // rest of the profile from loading.

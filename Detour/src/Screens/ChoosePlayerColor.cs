@@ -156,7 +156,6 @@ namespace Detour.Screens
 			SetButtonState("", "", null, null, null, null, null);
 			A.ShowBackgroundBar = true;
 			B.ShowBackgroundBar = true;
-			SetupMenuItems();
 			if (ThePlayer != null)
 			{
 				// In team mode the team maps to its colour (TeamTwo to Blue, TeamThree to Green,
@@ -166,6 +165,7 @@ namespace Detour.Screens
 				else
 					ChosenColor = ThePlayer.PositionColor;
 			}
+			SetupMenuItems();
 		}
 
 		/// <summary>
