@@ -249,9 +249,11 @@ namespace Detour.Interp {
 
         public float V {
             get {
+                // A tween of no time is already at its end.
+                if (Duration == 0) {
+                    return EndV;
+                }
                 if (this.TheStyle == InterpStyle.LINEAR) {
-                    // With Duration 0 this divides by zero. Callers must use a positive Duration
-                    // when reading V.
                     return (StartV + (EndV - StartV) * (Duration - TimeLeft) / Duration);
                 } else if (this.TheStyle == InterpStyle.ROOT) {
                     // ROOT starts fast and slows down. SQUARED starts slow and speeds up. LOGN and
