@@ -467,6 +467,23 @@ namespace Detour.Tests
             Assert.Equal(1, p.SymmetryLevel);
         }
 
+        // A tunnel's copies face as the mode turns them: the top-bottom mirror keeps one facing
+        // along X, the quarter turns turn it a quarter each way and the point copy a half.
+        [Fact]
+        public void MirroredAndTurnedTunnelCopiesFaceTheirOwnWay()
+        {
+            NewBoard();
+            p.SymmetryLevel = 3;
+            Place(Player.MenuItemId.BuildTunnel, 4, 5);
+            Assert.Equal(Tile.ZERO, DetourBase.Sc.Board[13][4].RotationRads);
+
+            p.SymmetryLevel = 5;
+            Place(Player.MenuItemId.BuildTunnel, 6, 2);
+            Assert.Equal(Tile.TWOSEVENTY, DetourBase.Sc.Board[6][16].RotationRads);
+            Assert.Equal(Tile.ONEEIGHTY, DetourBase.Sc.Board[16][12].RotationRads);
+            Assert.Equal(Tile.NINETY, DetourBase.Sc.Board[12][2].RotationRads);
+        }
+
         // A factory goes in none of the four corners: the team popup does not open and nothing
         // is placed.
         [Fact]

@@ -178,9 +178,19 @@ namespace Detour.Screens.Blueprints
         public static float RotateBySymmetryIndex(int symmetryIndex, float rot)
         {
             float res = rot;
+            int symmetryMode = DetourBase.Gm.ALocalGamer.SymmetryLevel;
             // Copies mirrored left to right flip only rotations on one axis, copies mirrored top
-            // to bottom only the other axis, and the point copy always turns 180 degrees.
-            if (symmetryIndex == 2 &&
+            // to bottom (mode 3's copy too) only the other axis, and the point copy always turns
+            // 180 degrees. Mode 5's copies turn a further quarter each, the other way round.
+            if (symmetryMode == 3)
+            {
+                symmetryIndex *= 3;
+            }
+            if (symmetryMode == 5)
+            {
+                res = rot + (4 - symmetryIndex) * Tile.NINETY;
+            }
+            else if (symmetryIndex == 2 &&
                 (rot == Tile.ZERO || rot == Tile.ONEEIGHTY))
             {
                 res = rot + Tile.ONEEIGHTY;
@@ -194,7 +204,7 @@ namespace Detour.Screens.Blueprints
             {
                 res = rot + Tile.ONEEIGHTY;
             }
-            return res;
+            return Tile.FixRotation(res);
         }
 
         public virtual bool CanBePlaced()
