@@ -667,6 +667,7 @@ namespace Detour
             // The skin and scale chosen above are applied after construction, and other machines
             // receive them in the launch broadcast.
             Truck newTruck = new Truck(null, t.LocationBoard, Player.BoardSideType.West, Player.PlayerThemeType.Default);
+            newTruck.Id = Vehicle.NextId++;
             TrucksLaunchedThisRound++;
             newTruck.Rotation.X = 0;
             newTruck.Rotation.Y = Tile.ONEEIGHTY;

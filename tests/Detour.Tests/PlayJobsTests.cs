@@ -437,6 +437,29 @@ namespace Detour.Tests
             EndGame();
         }
 
+        [Fact]
+        public void ATurretDefenseTruckReachesAMemberUnderItsOwnId()
+        {
+            StartGame(global::Detour.Detour.GameTypeType.TurretDefense);
+            TowerDefenseAI ai = DetourBase.Gm.TowerAI;
+            for (int i = 0; i < 600 && ai.Trucks.Count < 2; i++)
+            {
+                global::Detour.Detour.TotalSecondsSinceGameStart += global::Detour.Detour.DeltaT;
+                ai.Update();
+            }
+            List<Truck> launched = new List<Truck>(ai.Trucks);
+            Assert.Equal(2, launched.Count);
+
+            // This box reads the leader's launch messages as a member would.
+            p.IsPartyLeader = false;
+            for (int i = 0; i < 4; i++)
+                DetourBase.Gm.ProcessNetworkEvents();
+            p.IsPartyLeader = true;
+            foreach (Truck t in launched)
+                Assert.Single(ai.Trucks, c => c != t && c.Id == t.Id && c.BoardY == t.BoardY);
+            EndGame();
+        }
+
         /// <summary>Key 7 on a grass tile off the truck lanes: the player's ground turret.</summary>
         Tile PlaceTurret(int skip)
         {
@@ -660,6 +683,8 @@ namespace Detour.Tests
                 Assert.InRange(seconds, sweeper.MoveTimePerTile - 0.01f, sweeper.MoveTimePerTile + 0.01f);
                 sweeper.PreRemoval();
             }
+            // A step of no time stands at its end.
+            Assert.Equal(5f, global::Detour.Interp.Interp.GetInstance(0, 5, 0).V);
             EndGame();
         }
 

@@ -49,12 +49,12 @@ namespace Detour.Communicators
         {
             int xBoardOffset = (int)args[0];
             int yBoardOffset = (int)args[1];
-            int RowsScrolled = (int)args[2];
+            int RowsScrolled = (int)args[7];
             float speed = (float)args[3];
             float shields = (float)args[4];
             Player.PlayerThemeType thm = (Player.PlayerThemeType) args[5];
             float TheScale = (float) args[6];
-            int TruckID = (int)args[7];
+            int TruckID = (int)args[2];
 
             WriteGamerTag(p);
             ThePacketWriter.Write((byte)(xBoardOffset));
@@ -109,6 +109,7 @@ namespace Detour.Communicators
                 v.LocationWorld.Y -= 20.0f;
                 v.Skin = thm;
                 v.TheScale = TheScale;
+                v.Id = TruckID;
 
                 foreach (Player p in DetourBase.Gm.Players)
                 {
